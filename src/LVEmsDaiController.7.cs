@@ -1,0 +1,295 @@
+using System;
+using System.Windows;
+
+using RaltaLia.GarmeTec.Classes;
+
+using RaltaLia.Acq;
+using LVAcqEmsDaiDataReceiver = RaltaLia.GarmeTec.Acq.LVAcqEmsDaiDataReceiver;
+using LVMeteringController = RaltaLia.GarmeTec.Acq.LVMeteringController;
+using LVHarmonicController = RaltaLia.GarmeTec.Acq.LVHarmonicController;
+using LVSynchroscopeController = RaltaLia.GarmeTec.Acq.LVSynchroscopeController;
+using LVHomeEnergyController = RaltaLia.GarmeTec.Acq.LVHomeEnergyController;
+using LVPwmRectifierController = RaltaLia.GarmeTec.Acq.LVPwmRectifierController;
+using LVDfigController = RaltaLia.GarmeTec.Acq.LVDfigController;
+
+using RaltaLia.GarmeTec.LVEmsCommon;
+using Common.Forms;
+using RaltaLia.Settings;
+using LVChannelMetaData = RaltaLia.GarmeTec.LVEmsCommon.LVEmsUtils.LVChannelMetaData;
+using LVEmsGroupList = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.LVEmsGroupList;
+
+namespace RaltaLia.GarmeTec.Acq
+{
+    public partial class LVEmsDaiController : MarshalByRefObject, RaltaLia.GarmeTec.LVEmsCommon.IEmsDaiController, IController, IBufferController
+    {
+        private LVHomeEnergyController homeEnergyController;
+        private LVHarmonicController harmonicController;
+		private LVPwmRectifierController pwmRectifierController;
+        private LVSynchroscopeController synchroscopeController;
+        private LVDfigController dfigController;
+
+        /// <summary>
+        /// Returns the conflict for the selected harmonic input, or None. Each branch assigns, so a
+        /// later matching test overrides an earlier one, but only one can match because the input
+        /// is a single value.
+        /// </summary>
+        private LVEmsGlobal.ErrorType ValidateHarmonicInputForPwmRectifier()
+        {
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
+            // In both three-phase and single-phase modes, the rectifier blocks every input from 1
+            // to 8. Inputs 1-4 map to E1-E4 and 5-8 map to I1-I4.
+            if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.ThreePhases)
+            {
+                if (harmonicController.GetHarmonicInput() == 5)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI1;
+                }
+                if (harmonicController.GetHarmonicInput() == 6)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI2;
+                }
+                if (harmonicController.GetHarmonicInput() == 7)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI3;
+                }
+                if (harmonicController.GetHarmonicInput() == 8)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI4;
+                }
+                if (harmonicController.GetHarmonicInput() == 1)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE1;
+                }
+                if (harmonicController.GetHarmonicInput() == 2)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE2;
+                }
+                if (harmonicController.GetHarmonicInput() == 3)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE3;
+                }
+                if (harmonicController.GetHarmonicInput() == 4)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE4;
+                }
+            }
+            else if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.SinglePhase)
+            {
+                if (harmonicController.GetHarmonicInput() == 5)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI1;
+                }
+                if (harmonicController.GetHarmonicInput() == 6)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI2;
+                }
+                if (harmonicController.GetHarmonicInput() == 7)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI3;
+                }
+                if (harmonicController.GetHarmonicInput() == 8)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierI4;
+                }
+                if (harmonicController.GetHarmonicInput() == 1)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE1;
+                }
+                if (harmonicController.GetHarmonicInput() == 2)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE2;
+                }
+                if (harmonicController.GetHarmonicInput() == 3)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE3;
+                }
+                if (harmonicController.GetHarmonicInput() == 4)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE4;
+                }
+            }
+            return error;
+        }
+
+        /// <summary>
+        /// The STATCOM check reads the PWM rectifier controller's type, not a controller of its
+        /// own. Only the three-phase type blocks inputs, and it blocks the same 1-8 range as the
+        /// rectifier.
+        /// </summary>
+        private LVEmsGlobal.ErrorType ValidateHarmonicInputForStatCom()
+        {
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
+            if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.ThreePhases)
+            {
+                if (harmonicController.GetHarmonicInput() == 5)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComI1;
+                }
+                if (harmonicController.GetHarmonicInput() == 6)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComI2;
+                }
+                if (harmonicController.GetHarmonicInput() == 7)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComI3;
+                }
+                if (harmonicController.GetHarmonicInput() == 8)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComI4;
+                }
+                if (harmonicController.GetHarmonicInput() == 1)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComE1;
+                }
+                if (harmonicController.GetHarmonicInput() == 2)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComE2;
+                }
+                if (harmonicController.GetHarmonicInput() == 3)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComE3;
+                }
+                if (harmonicController.GetHarmonicInput() == 4)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForStatComE4;
+                }
+            }
+            return error;
+        }
+
+        /// <summary>
+        /// Only the iPC2 synchroscope type blocks anything, and it blocks only inputs 3 and 4 (E3,
+        /// E4).
+        /// </summary>
+        private LVEmsGlobal.ErrorType ValidateHarmonicInputForSynchroscope()
+        {
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
+            if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.iPC2)
+            {
+                if (harmonicController.GetHarmonicInput() == 3)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForSynchroscopeE3;
+                }
+                if (harmonicController.GetHarmonicInput() == 4)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForSynchroscopeE4;
+                }
+            }
+            return error;
+        }
+
+        /// <summary>
+        /// Blocks depend on the home-energy type. Econome adds E2, I2 and I3. Habitat adds I2 and
+        /// I3.
+        /// </summary>
+        private LVEmsGlobal.ErrorType ValidateHarmonicInputForHomeEnergy()
+        {
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
+            if (homeEnergyController.GetHomeEnergyType() == LVEmsHomeEnergy.FunctionType.Econome)
+            {
+                if (harmonicController.GetHarmonicInput() == 2)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyE2;
+                }
+                if (harmonicController.GetHarmonicInput() == 6)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyI2;
+                }
+                if (harmonicController.GetHarmonicInput() == 7)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyI3;
+                }
+            }
+            if (homeEnergyController.GetHomeEnergyType() == LVEmsHomeEnergy.FunctionType.Habitat)
+            {
+                if (harmonicController.GetHarmonicInput() == 6)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyI2;
+                }
+                if (harmonicController.GetHarmonicInput() == 7)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyI3;
+                }
+            }
+            // Inputs 8, 3 and 4 (I4, E3, E4) are blocked whatever the home-energy type is,
+            // including types that match neither branch above.
+            if (harmonicController.GetHarmonicInput() == 8)
+            {
+                error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyI4;
+            }
+            if (harmonicController.GetHarmonicInput() == 3)
+            {
+                error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyE3;
+            }
+            if (harmonicController.GetHarmonicInput() == 4)
+            {
+                error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyE4;
+            }
+            return error;
+        }
+
+        /// <summary>
+        /// The generator and motor types block the same inputs: 9-11 (AI1-AI3), 7 (I3), 8 (I4) and
+        /// 4 (E4). Any other type blocks nothing.
+        /// </summary>
+        private LVEmsGlobal.ErrorType ValidateHarmonicInputForDfig()
+        {
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
+            if (dfigController.GetDfigType() == LVEmsDfig.FunctionType.Generator)
+            {
+                if (harmonicController.GetHarmonicInput() == 9)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigAI1;
+                }
+                if (harmonicController.GetHarmonicInput() == 10)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigAI2;
+                }
+                if (harmonicController.GetHarmonicInput() == 11)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigAI3;
+                }
+                if (harmonicController.GetHarmonicInput() == 7)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigI3;
+                }
+                if (harmonicController.GetHarmonicInput() == 8)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigI4;
+                }
+                if (harmonicController.GetHarmonicInput() == 4)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigE4;
+                }
+            }
+            else if (dfigController.GetDfigType() == LVEmsDfig.FunctionType.Motor)
+            {
+                if (harmonicController.GetHarmonicInput() == 9)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigAI1;
+                }
+                if (harmonicController.GetHarmonicInput() == 10)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigAI2;
+                }
+                if (harmonicController.GetHarmonicInput() == 11)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigAI3;
+                }
+                if (harmonicController.GetHarmonicInput() == 7)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigI3;
+                }
+                if (harmonicController.GetHarmonicInput() == 8)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigI4;
+                }
+                if (harmonicController.GetHarmonicInput() == 4)
+                {
+                    error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForDfigE4;
+                }
+            }
+            return error;
+        }
+    }
+}
