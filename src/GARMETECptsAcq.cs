@@ -54,10 +54,10 @@ namespace RaltaLia.GarmeTec.Acq
             switch (module)
             {
                 // update DAC EMS Module    1 = 4000 ms
-                case LVEmsCommon.LVEmsGlobal.Module.MODULE_TYPE_9063:
+                case LVEmsCommon.LVEmsGlobal.Module.MODULE_9063:
                     // The last argument is the timeout in milliseconds: 4000 for this module and
                     // 1000 for the power supply.
-                    this.acqWrapped = new RaltaLia.LVEmsDaiComm.AcqWrapped((int)LVEmsCommon.LVEmsGlobal.Module.MODULE_TYPE_9063, moduleIndex, 4000);
+                    this.acqWrapped = new RaltaLia.LVEmsDaiComm.AcqWrapped((int)LVEmsCommon.LVEmsGlobal.Module.MODULE_9063, moduleIndex, 4000);
 
                     acqWrapped.ReadDeviceId((Byte)4);
                     for (int i = 0; i < 3; i++)
@@ -107,8 +107,8 @@ namespace RaltaLia.GarmeTec.Acq
                     break;
 
                 // update Power Supply Module
-                case LVEmsCommon.LVEmsGlobal.Module.MODULE_TYPE_9062:
-                    this.acqWrapped = new RaltaLia.LVEmsDaiComm.AcqWrapped((int)LVEmsCommon.LVEmsGlobal.Module.MODULE_TYPE_9062, moduleIndex, 1000);
+                case LVEmsCommon.LVEmsGlobal.Module.LVDAC_8960:
+                    this.acqWrapped = new RaltaLia.LVEmsDaiComm.AcqWrapped((int)LVEmsCommon.LVEmsGlobal.Module.LVDAC_8960, moduleIndex, 1000);
 
                     acqWrapped.ReadDeviceId((Byte)9);
                     for (int i = 0; i < 3; i++)
@@ -127,10 +127,10 @@ namespace RaltaLia.GarmeTec.Acq
                     firmwareVersion = (Int32)acqWrapped.GetFirmwareVersion();
                     break;
 
-                case LVEmsCommon.LVEmsGlobal.Module.MODULE_TYPE_8960:
+                case LVEmsCommon.LVEmsGlobal.Module.Mod8540:
                     // The dynamometer opens no acqWrapped channel here. Only the dll8540 commands
                     // and ReadAcq(byte[]) apply to it, and the serial port is opened later by
-                    // CMD_INIT_COM_PORT.
+                    // Cmd8540Start.
                     dll8540 = new LV8540.LV8540();
                     break;
 
@@ -167,12 +167,12 @@ namespace RaltaLia.GarmeTec.Acq
             int acqRetVal = this.acqWrapped.ReadAcq(length, data, endPoint);
             retVal = (acqRetVal == 0);
             
-            if (module == LVEmsCommon.LVEmsGlobal.Module.MODULE_TYPE_9063)
+            if (module == LVEmsCommon.LVEmsGlobal.Module.MODULE_9063)
             {
                 if (retVal == true)
                 {
                     // On the 9063 a successful read restores the 2000 ms timeout, undoing any
-                    // longer timeout set by CMD_8960_FORCE_UPDATE. A failed read leaves the longer
+                    // longer timeout set by CMD_9063_BASIC_SETTINGS. A failed read leaves the longer
                     // timeout in place.
                     acqWrapped.SetTimeOut(2000);
                 }
@@ -183,7 +183,7 @@ namespace RaltaLia.GarmeTec.Acq
 
         /// <summary>
         /// Dynamometer path. It uses dll8540 only, so Connect must have been called with
-        /// MODULE_TYPE_8960. Speed and torque are packed into the first four bytes, so data needs
+        /// Mod8540. Speed and torque are packed into the first four bytes, so data needs
         /// at least length 4. It always reports success.
         /// </summary>
         public override bool ReadAcq(byte[] data)
@@ -219,8 +219,8 @@ namespace RaltaLia.GarmeTec.Acq
             // group. Moving a command to a different group sends it to a different channel.
             switch (cmd.name)
             {
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SEND_METER_FUNC_INPUT_0_TO_10_V:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SEND_METER_FUNC_INPUT_0_TO_5_V:
+                case LVEmsCommon.LVEmsGlobal.Commands.EMS_GBL_CLOSE_LVDAM:
+                case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540GetData:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_SEND_METER_FUNC_INPUT_10_TO_10_V:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_MON_A_TO_LED_BAR_HORIZONTAL:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_MON_B_TO_LED_BAR_VERTICAL:
@@ -236,7 +236,7 @@ namespace RaltaLia.GarmeTec.Acq
                 // NO Commands               
                     writeAcqRetVal = 0;
                     break;
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_FORCE_UPDATE:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_BASIC_SETTINGS:
                     writeAcqRetVal = this.acqWrapped.WriteAcq(cmd.command, cmd.command.GetLength(0), (byte)1, false);
                     // Byte 5 is the divisor below, so zero skips the recalculation and the
                     // previous timeout stays in force. The timeout also stays unchanged when the
@@ -258,52 +258,52 @@ namespace RaltaLia.GarmeTec.Acq
                         }
                     }                   
                 break;
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_DISABLE_POWER_SUPPLY:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_POWER_SUPPLY_0:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_POWER_SUPPLY_1:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_POWER_SUPPLY_2:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_POWER_SUPPLY_FINE:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_INPUT_RADIOBUTTONS:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_OUTPUT_RADIOBUTTON_BIT14:               
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_OUTPUT_RADIOBUTTON_BIT15:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_OUTPUT_RADIOBUTTON_BIT16:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_CHART_RECORDER_SCALE_FACTOR:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_NEW_POINT_COLOR:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_POINT_SHAPE:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_0_DEG_PHOTOTRANSISTOR_ON_DATA_CAPTURE_TO:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_180_DEG_PHOTOTRANSISTOR_ON_DATA_CAPTURE_TO:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SEND_DAC_1_SEND_DAC_2_DATA_TO:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_DIGITAL_INPUT_OUTPUT_LIMITS:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_ACQ_STATE:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_START_AUTOMATIC_CNTRL:
+                case LVEmsCommon.LVEmsGlobal.Commands.CmdInputRange:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_WATCHDOG:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_ENABLE_8960_DATA:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_ENABLE_8960_SWITCH:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_INIT:               
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_8960_LU:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_8960_TRANSFER_LUT:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_8960_TRANSFER_LOOKUP:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_CAL_MB:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_CAL_CD:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_8960_CCAL:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_START:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_RESET:
+                case LVEmsCommon.LVEmsGlobal.Commands.COM_OVERWRITE_LUT:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_SET_TQ_MODE:
                     writeAcqRetVal = this.acqWrapped.WriteAcq(cmd.command, cmd.command.GetLength(0), (byte)1, false);
                 break;
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_POWER_SUPPLY:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_POWER_SUPPLY_0:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_POWER_SUPPLY_1:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_POWER_SUPPLY_2:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_INPUT_BIT14:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_INPUT_BIT15:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_INPUT_BIT16:               
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_CHART_GET_NEW_DATA_POINT:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_DIO_LIMITS_PANEL:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_AO0_AO1_DATA:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_DIGITAL_INPUT_OUTPUT_LIMITS:                
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_SCOPE:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_TRIGGERED_ACQ:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_LENGHT_BEFORE_TRIGGER:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_HARMONICS:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_HARMONICS:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_PHASOR_REF:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_PHASOR_DATA:               
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_METERING:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_METERING_LENGHT_BEFORE_TRIGGER:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_SERIES_COMPENSATION:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_ENABLE_8960_SPEED:                
                     writeAcqRetVal = this.acqWrapped.WriteAcq(cmd.command, cmd.command.GetLength(0), (byte)2, false);
                 break;
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_AO0_AO1_DATA:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SEND_METER_DATA:                                
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_METER_DATA:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_METER_CONFGURATION:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_METER_RANGE:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_METER_BAR:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_METER_FUNC:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_METER_RANGE:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_METER_BAR:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_METER_FUNC:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_POWER_SUPPLY_UNUSED_5:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SEND_CHART_RECORDER_DATA:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_CHART_SET_NEW_DATA_POINT:
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_CHART_RECORDER_SCALE_FACTOR:
+                case LVEmsCommon.LVEmsGlobal.Commands.AnalogOutputSet:
+                case LVEmsCommon.LVEmsGlobal.Commands.SET_INIT_CONTROL:                                
+                case LVEmsCommon.LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL:
+                case LVEmsCommon.LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_CHOPPER:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_PMSM:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_GENERATOR_CNTRL:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_HOME_ENERGY:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_THYRISTOR:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_SVC:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_STAT_COM:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_SYNCHROSCOPE:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_DFIG:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_PWM_RECTIFIER:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_NEW_POINT_COLOR:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_POINT_SHAPE:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_GET_DAC_1_DAC_2:
@@ -317,50 +317,50 @@ namespace RaltaLia.GarmeTec.Acq
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_NSCALE:
                     writeAcqRetVal = this.acqWrapped.WriteAcq(cmd.command, cmd.command.GetLength(0), (byte)3, false);
                 break;
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_INIT_COM_PORT:
+                case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540Start:
                     // SetPortCom8540 must be called before this command, otherwise the default
                     // port value 0 is used.
                     dll8540.Initialize(portCom8540);
                     
                     writeAcqRetVal = 0;
                  break;                       
-                // This speed-mode command calls Set_TorqueMode, and the torque-mode command below
-                // calls Set_SpeedMode.
-                case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_8960_SPEED_MODE:
+                // The dynamo command calls Set_TorqueMode, and the motor command below calls
+                // Set_SpeedMode.
+                case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540SetDynamo:
                    dll8540.Set_TorqueMode();
                     
                     writeAcqRetVal = 0;
                  break; 
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_SET_8960_TORQUE_MODE:
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540SetMotor:
                    dll8540.Set_SpeedMode();
                     
                     writeAcqRetVal = 0;
                  break; 
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_START_TORQUE:                            
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540StartDynamo:                            
                    dll8540.Start_Torque();
                     
                     writeAcqRetVal = 0;
                  break;
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_START_SPEED_FORWARD:                 
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540StartMotorPower:                 
                    dll8540.Start_Speed_Forward();
                     
                     writeAcqRetVal = 0;
                  break;
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_START_SPEED_REVERSE:          
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540StartDynamoMotorPower:          
                    dll8540.Start_Speed_Reverse();
                     
                     writeAcqRetVal = 0;
                  break;                
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_STOP_TORQUE_MODE:
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540StopDynamo:
                    dll8540.Stop_TorqueMode();
                     
                     writeAcqRetVal = 0;
                  break;                
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_STOP_SPEED_MODE:
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540StopMotorPower:
                    dll8540.Stop_SpeedMode();                   
                     writeAcqRetVal = 0;
                  break;
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_SET_SPEED:
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540SetSpeed:
 
 
                     // The set-point is a big-endian 16-bit value in bytes 0-1. Example: bytes 3
@@ -369,7 +369,7 @@ namespace RaltaLia.GarmeTec.Acq
                     
                     writeAcqRetVal = 0;
                  break;
-               case LVEmsCommon.LVEmsGlobal.Commands.CMD_8960_SET_TORQUE_METRIC:
+               case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540SetTorque:
                                      
                      dll8540.Set_TorqueMetric((double)(cmd.command[0] * 256 + cmd.command[1]));
                     

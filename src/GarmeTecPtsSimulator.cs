@@ -238,7 +238,7 @@ namespace RaltaLia.GarmeTec.Acq
 
 			switch((uint)cmd.name)
 			{
-				case((uint)LVEmsGlobal.Commands.SetEncoderStream):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_BASIC_SETTINGS):
 					timerValue = cmd.command[0]*256+cmd.command[1]+1;
 					PLLNumberOfClocks = (cmd.command[2]*256+cmd.command[3]);
 					// Sampling rate comes from the timer count and the PLL clocks. Example: timer
@@ -258,10 +258,10 @@ namespace RaltaLia.GarmeTec.Acq
                     encoder = ((cmd.command[23] & 0x02) != 0);
                     trigLevel = cmd.command[24] * 256 + cmd.command[25];
 					break;
-				case((uint)LVEmsGlobal.Commands.SetRange):
+				case((uint)LVEmsGlobal.Commands.CmdInputRange):
 					range = cmd.command[1];
 					break;
-				case((uint)LVEmsGlobal.Commands.ConfigureInputs):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_START_AUTOMATIC_CNTRL):
 					timerValue = cmd.command[0]*256+cmd.command[1]+1;
 					PLLNumberOfClocks = (cmd.command[2]*256+cmd.command[3]);
 					samplingFreq = 72000000.0/
@@ -276,42 +276,42 @@ namespace RaltaLia.GarmeTec.Acq
 					range = cmd.command[22];
 					encoder = ((cmd.command[23] & 0x02) != 0);
 					break;
-				case((uint)LVEmsGlobal.Commands.Start):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_SCOPE):
 					// The cast applies before the multiply, so any capture shorter than one second
 					// sleeps 0 ms. Example: 1000 points at 2000 Hz gives (int)0.5 * 1000 = 0.
 					Thread.Sleep((int)(nbPoints/samplingFreq)*1000);
 					Generate9063Inputs();
 					break;
-				case((uint)LVEmsGlobal.Commands.HardwareTrigger):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_TRIGGERED_ACQ):
 					trigHard = true;
 					Generate9063Inputs();
 					break;
-				case((uint)LVEmsGlobal.Commands.StartEncoderCmd):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_HARMONICS):
 					Generate9063Inputs();
 					break;
-				case((uint)LVEmsGlobal.Commands.InitializeEncoder):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_HARMONICS):
 					Generate9063Inputs();
 					break;
-				case((uint)LVEmsGlobal.Commands.SetDAC):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_PHASOR_REF):
 					Generate9063Inputs();
 					break;
-				case((uint)LVEmsGlobal.Commands.WriteDAC):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_PHASOR_DATA):
 					Generate9063Inputs();
 					break;
-				case((uint)LVEmsGlobal.Commands.StopDAC):
-					Generate9063Inputs();
-					break;
-
-				case((uint)LVEmsGlobal.Commands.Selfoscillate):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_METERING):
 					Generate9063Inputs();
 					break;
 
-				case((uint)LVEmsGlobal.Commands.Calculate):
+				case((uint)LVEmsGlobal.Commands.CMD_9063_SERIES_COMPENSATION):
+					Generate9063Inputs();
+					break;
+
+				case((uint)LVEmsGlobal.Commands.SET_INIT_CONTROL):
 					functionNo = cmd.command[0];
 					started	= ((cmd.command[3]&0x01) != 0);
 					break;
-				case((uint)LVEmsGlobal.Commands.ConfigureSourceLoad):
-				case((uint)LVEmsGlobal.Commands.ParameterSetup):
+				case((uint)LVEmsGlobal.Commands.COM_INIT):
+				case((uint)LVEmsGlobal.Commands.CMD_ENABLE_8960_DATA):
 					sourceLoadType = cmd.command[1];
 					// Second parameter is variable
 					parameterType = cmd.command[2];
@@ -398,7 +398,7 @@ namespace RaltaLia.GarmeTec.Acq
 
 					Generate8960Inputs();
 					break;
-				case((uint)LVEmsGlobal.Commands.ConfigureSourceLoadSwitch):
+				case((uint)LVEmsGlobal.Commands.CMD_ENABLE_8960_SWITCH):
 					Generate8960Inputs();
 					break;
 			}
@@ -667,15 +667,15 @@ namespace RaltaLia.GarmeTec.Acq
 
 			switch(s.waveForm)
 			{
-				case(LVEmsSignal.WaveForm.sinus):
+				case(LVEmsSignal.WaveForm.PerSinusoidal):
 					// The amplitude is treated as RMS, so the peak is the RMS value times the
 					// waveform's crest factor: √2 for a sine, 1 for a square, √3 for a triangle.
 					max = s.amplitude*Math.Sqrt(2);
 					break;
-				case(LVEmsSignal.WaveForm.square):
+				case(LVEmsSignal.WaveForm.Square):
 					max = s.amplitude;
 					break;
-				case(LVEmsSignal.WaveForm.triangle):
+				case(LVEmsSignal.WaveForm.Triangular):
 					max = s.amplitude*Math.Sqrt(3);
 					break;
 				case(LVEmsSignal.WaveForm.sawToothUp):
@@ -693,21 +693,21 @@ namespace RaltaLia.GarmeTec.Acq
 			{
 				switch(s.waveForm)
 				{
-					case(LVEmsSignal.WaveForm.sinus):
+					case(LVEmsSignal.WaveForm.PerSinusoidal):
 						// The value is normalised to the channel span and offset by half, so that
 						// 0 V lands mid-scale. Example: a span of ±800 with a 0 V sample gives
 						// 0.5*4094 = 2047.
 						vInt[i] = (int)Math.Round(((max*Math.Cos(w*t+s.phase)+s.DC)/
 							(s.max-s.min)+.5)*scale);
 						break;
-					case(LVEmsSignal.WaveForm.square):
+					case(LVEmsSignal.WaveForm.Square):
 						if(Math.IEEERemainder(w*t+s.phase,2*Math.PI) > 0 &&
 							Math.IEEERemainder(w*t+s.phase,2*Math.PI) < Math.PI)
 							vInt[i] = (int)Math.Round(((max+s.DC)/(s.max-s.min)+.5)*scale);
 						else
 							vInt[i] = (int)Math.Round(((-max+s.DC)/(s.max-s.min)+.5)*scale);
 						break;
-					case(LVEmsSignal.WaveForm.triangle):
+					case(LVEmsSignal.WaveForm.Triangular):
 						q = Math.IEEERemainder(w*t+s.phase,2*Math.PI);
 						if((q > 0)&&(q < Math.PI))
 							vInt[i] = (int)Math.Round(((max*q/Math.PI*2-max+s.DC)/(s.max-s.min)+.5)*scale);

@@ -138,7 +138,7 @@ namespace RaltaLia.GarmeTec.Acq {
             else {
                 if (endPoint == (byte)LVEmsGlobal.EndPoints.Trig) {
                     // A hardware trigger reports whether the last capture crossed the trigger
-                    // level, and is reported only once; later reads answer 1 until HardTrggrOn
+                    // level, and is reported only once; later reads answer 1 until CMD_9063_AUTOMATIC_TRIGGERED_ACQ
                     // arms it again.
                     if (trigHard) {
                         data[0] = trigDetected ? (byte)(1) : (byte)(0);
@@ -173,7 +173,7 @@ namespace RaltaLia.GarmeTec.Acq {
             int sampleCount;
             int samplingPeriod;
             switch (cmd.name) {
-                case LVEmsGlobal.Commands.SetCaptSetup:
+                case LVEmsGlobal.Commands.CMD_9063_BASIC_SETTINGS:
                     // Counts are big-endian 16-bit values; the sample count is stored minus one.
                     // Example: bytes 0, 99, 0, 72 give 100 * 72 - 0.5 = 7199.5, so about 10001 Hz
                     // from the 72 MHz clock.
@@ -198,11 +198,11 @@ namespace RaltaLia.GarmeTec.Acq {
                     trigLevel = cmd.command[24] * 256 + cmd.command[25];
                     break;
 
-                case LVEmsGlobal.Commands.SetAIRange:
+                case LVEmsGlobal.Commands.CmdInputRange:
                     range = cmd.command[1];
                     break;
 
-                case LVEmsGlobal.Commands.SetDaqSetup:
+                case LVEmsGlobal.Commands.CMD_9063_START_AUTOMATIC_CNTRL:
                     sampleCount = cmd.command[0] * 256 + cmd.command[1] + 1;
                     samplingPeriod = cmd.command[2] * 256 + cmd.command[3];
 
@@ -219,45 +219,45 @@ namespace RaltaLia.GarmeTec.Acq {
                     encoder = ((cmd.command[23] & 0x02) != 0);
                     break;
 
-                case LVEmsGlobal.Commands.HardTrggrIR:
+                case LVEmsGlobal.Commands.CMD_9063_SCOPE:
                     // The cast applies before multiplying by 1000, so the wait is truncated to
                     // whole seconds: a 0.8 s capture does not wait at all.
                     Thread.Sleep((int)(nbPoints / samplingFreq) * 1000);
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.HardTrggrOn:
+                case LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_TRIGGERED_ACQ:
                     // Arms the trigger so the next Trig endpoint read returns the detection result
                     // of this capture.
                     trigHard = true;
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.GetCaptCIS:
+                case LVEmsGlobal.Commands.CMD_9063_HARMONICS:
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.GetCaptCS:
+                case LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_HARMONICS:
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.HardTrggrIS:
+                case LVEmsGlobal.Commands.CMD_9063_PHASOR_REF:
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.GetCaptIR:
+                case LVEmsGlobal.Commands.CMD_9063_PHASOR_DATA:
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.GetCaptIS:
+                case LVEmsGlobal.Commands.CMD_9063_METERING:
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.GetDaqSetupIS:
+                case LVEmsGlobal.Commands.CMD_9063_SERIES_COMPENSATION:
                     GetVirtual9063Inputs();
                     break;
 
-                case LVEmsGlobal.Commands.SetAOPhase:
+                case LVEmsGlobal.Commands.AnalogOutputSet:
                     // set AO value
                     LVEmsSignal s = new LVEmsSignal();
                     // Each analog output value is rebased by subtracting a fixed high-byte offset
@@ -318,7 +318,7 @@ namespace RaltaLia.GarmeTec.Acq {
                 // low range multiplies the level by 10 so it fills the narrower span.
                 if (inputs[j] == 0 || inputs[j] == 2 || inputs[j] == 4) {
                     tmpSignal = SimBridge.Read(inputs[j] / 2);
-                    if (inputRangeE[inputs[j] / 2] == LVEmsGlobal.InputRangeE.Low) {
+                    if (inputRangeE[inputs[j] / 2] == LVEmsGlobal.InputRangeE.MAX_150_V) {
                         tmpSignal.amplitude *= VIRTUAL_LOW_RANGE_AMP_MULTIPLIER;
                         tmpSignal.DC *= VIRTUAL_LOW_RANGE_AMP_MULTIPLIER;
                     }
@@ -330,7 +330,7 @@ namespace RaltaLia.GarmeTec.Acq {
                     tmpSignal = SimBridge.Read(((inputs[j] - 1) / 2) + 3);
                     tmpSignal.amplitude *= DEFAULT_I_VIRTUAL_AMP_MULTIPLIER;
                     tmpSignal.DC *= DEFAULT_I_VIRTUAL_AMP_MULTIPLIER;
-                    if (inputRangeI[(inputs[j] - 1) / 2] == LVEmsGlobal.InputRangeI.Low) {
+                    if (inputRangeI[(inputs[j] - 1) / 2] == LVEmsGlobal.InputRangeI.INPUT_I_LOW) {
                         tmpSignal.amplitude *= VIRTUAL_LOW_RANGE_AMP_MULTIPLIER;
                         tmpSignal.DC *= VIRTUAL_LOW_RANGE_AMP_MULTIPLIER;
                     }
@@ -543,7 +543,7 @@ namespace RaltaLia.GarmeTec.Acq {
                 case LVEmsSignal.WaveForm.Triangular:
                     maxVal = s.amplitude * Math.Sqrt(3);
                     break;
-                case LVEmsSignal.WaveForm.Sawtooth:
+                case LVEmsSignal.WaveForm.sawToothUp:
                     maxVal = s.amplitude * 2 * Math.Sqrt(3);
                     break;
                 default:
@@ -579,7 +579,7 @@ namespace RaltaLia.GarmeTec.Acq {
                             data[i] = (int)Math.Round(((((-1 * maxVal * val) / (Math.PI)) * 2 - maxVal + s.DC) / (s.max - s.min) + 0.5) * scale);
                         }
                         break;
-                    case LVEmsSignal.WaveForm.Sawtooth:
+                    case LVEmsSignal.WaveForm.sawToothUp:
                         data[i] = (int)Math.Round((((Math.IEEERemainder(maxVal * (w * time + s.phase) / Math.PI / 2, maxVal) + s.DC) / (s.max - s.min)) + 0.5) * scale);
                         break;
                 }

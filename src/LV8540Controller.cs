@@ -91,7 +91,7 @@ namespace RaltaLia.GarmeTec.Acq
     {
       speed = value;
       LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540SetSpeed, command = new byte[2], length = 0, module = LVEmsGlobal.Module.Mod8540 };
-      Utils.ConvertFloatInTwoBytes(speed, out cmd.command[0], out cmd.command[1]);
+      Utils.ConvertFloatInTwoBytes(speed, ref cmd.command[0], ref cmd.command[1]);
       data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.addNoChk);
     }
 
@@ -99,7 +99,7 @@ namespace RaltaLia.GarmeTec.Acq
     {
       torque = value;
       LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540SetTorque, command = new byte[2], length = 0, module = LVEmsGlobal.Module.Mod8540 };
-      Utils.ConvertFloatInTwoBytes(torque, out cmd.command[0], out cmd.command[1]);
+      Utils.ConvertFloatInTwoBytes(torque, ref cmd.command[0], ref cmd.command[1]);
       data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.addNoChk);
     }
 
@@ -131,7 +131,7 @@ namespace RaltaLia.GarmeTec.Acq
       // Expects a 4-byte reply; addOnlyOne keeps a second data request from queueing while one is
       // still waiting.
       LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540GetData, command = (byte[]) null, length = 4, module = LVEmsGlobal.Module.Mod8540 };
-      return data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.addOnlyOne);
+      return data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
     }
   }
 }

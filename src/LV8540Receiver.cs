@@ -84,7 +84,7 @@ namespace RaltaLia.GarmeTec.Acq
       {
         switch (poolAdding)
         {
-          case LVEmsGlobal.PoolAdding.addOnlyOne:
+          case LVEmsGlobal.PoolAdding.ADD_PERSISTANT:
             for (int index = 0; index < commands8540.Count; ++index)
             {
               // A command with the same name and equal bytes is not queued twice; a null payload
@@ -94,7 +94,7 @@ namespace RaltaLia.GarmeTec.Acq
             }
             commands8540.Add((object) cmd);
             break;
-          case LVEmsGlobal.PoolAdding.addOnlyOneAndChgCmd:
+          case LVEmsGlobal.PoolAdding.KeepLatestOnly:
             for (int index = 0; index < commands8540.Count; ++index)
             {
               if (((LVEmsCommand) commands8540[index]).name == cmd.name)
@@ -146,9 +146,9 @@ namespace RaltaLia.GarmeTec.Acq
 
     public void InitModule8540()
     {
-      if (connectionMode == ModuleConnectionMode.moduleModeSimulator)
+      if (connectionMode == ModuleConnectionMode.Simulated)
         acq8540 = (GarmeTecPtsServer) new GarmeTecPtsSimulator(module8540Index);
-      else if (connectionMode == ModuleConnectionMode.moduleModeVirtual)
+      else if (connectionMode == ModuleConnectionMode.Virtual)
         acq8540 = (GarmeTecPtsServer) new GarmeTecPtsVirtual(module8540Index);
       else
         acq8540 = (GarmeTecPtsServer) new GarmeTecPtsAcq(LVEmsGlobal.Module.Mod8540, module8540Index);

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Timers;
 using RaltaLia.Settings;
 using RaltaLia.GarmeTec.LVEmsCommon;
-using RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal;
+using static RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal;
 using static RaltaLia.GarmeTec.LVEmsCommon.LVEms8960;
 using RaltaLia.GarmeTec.LVEmsCommon.LVEmsCalibration;
 using RaltaLia.Instruments;
@@ -1364,7 +1364,7 @@ namespace RaltaLia.GarmeTec.Acq
 		{
 			LVEmsCommand cmd = Get8960CmdInit();
 
-			return data8960Receiver.AddCommand8960(cmd, PoolAdding.AddToPool);
+			return data8960Receiver.AddCommand8960(cmd, PoolAdding.addNoChk);
 		}
 		
 		public bool Set8960LanguageAndUnits()
@@ -1503,7 +1503,7 @@ namespace RaltaLia.GarmeTec.Acq
 		public LVEmsCommand Get8960CmdSwitch()
 		{
 			LVEmsCommand cmd = new LVEmsCommand();
-			cmd.name = Commands.COM_8960_GSC;
+			cmd.name = Commands.CMD_ENABLE_8960_SWITCH;
 			cmd.command = new byte[1];
 			cmd.command[0] = 0x0D;
 			cmd.length = 15;
@@ -1529,7 +1529,7 @@ namespace RaltaLia.GarmeTec.Acq
 			byte[] buffer = Build8960Cmd();
 			
 			LVEmsCommand cmd = new LVEmsCommand();
-			cmd.name = Commands.COM_HEARTBEAT;
+			cmd.name = Commands.CMD_ENABLE_8960_DATA;
 			cmd.command = buffer;
 			cmd.length = 15;
 			cmd.module = Module.LVDAC_8960;
@@ -2834,9 +2834,8 @@ namespace RaltaLia.GarmeTec.Acq
 			cmd.length = 0;
 			cmd.module = Module.LVDAC_8960;
 			
-			// The lookup is queued at the head of the pool so the device has the panel curve
-			// before any heartbeat that relies on it.
-			return data8960Receiver.AddCommand8960(cmd, PoolAdding.AtBegining);
+			// The lookup is appended to the pool, after the commands already waiting.
+			return data8960Receiver.AddCommand8960(cmd, PoolAdding.addNoChk);
 		}
 		
 		private bool SetLookup8960()
@@ -2866,14 +2865,14 @@ namespace RaltaLia.GarmeTec.Acq
 		{
 			LVEmsCommand cmd = Get8960CmdAskData();
 
-			return data8960Receiver.AddCommand8960(cmd, PoolAdding.AddToPool);
+			return data8960Receiver.AddCommand8960(cmd, PoolAdding.ADD_PERSISTANT);
 		}
 
 		private bool Ask8960Switch()
 		{
 			LVEmsCommand cmd = Get8960CmdSwitch();
 
-			return data8960Receiver.AddCommand8960(cmd, PoolAdding.AddToPool);
+			return data8960Receiver.AddCommand8960(cmd, PoolAdding.ADD_PERSISTANT);
 		}
 		
 		private bool Ask8960Speed()
@@ -2943,12 +2942,12 @@ namespace RaltaLia.GarmeTec.Acq
 			buffer[1] = (byte)(x & 0xFF);
 
 			LVEmsCommand cmd = new LVEmsCommand();
-			cmd.name = Commands.COM_GEN_SPEED;
+			cmd.name = Commands.CMD_ENABLE_8960_SPEED;
 			cmd.command = buffer;
 			cmd.length = 2;
 			cmd.module = Module.LVDAC_8960;
 
-			return data8960Receiver.AddCommand8960(cmd, PoolAdding.AddToPool);
+			return data8960Receiver.AddCommand8960(cmd, PoolAdding.ADD_PERSISTANT);
 		}
 
 	}

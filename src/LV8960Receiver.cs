@@ -192,7 +192,7 @@ namespace RaltaLia.GarmeTec.Acq
         }
 
         /// <summary>
-        /// Returns false after Ended is set, or when BYTE finds a queued command with the same name
+        /// Returns false after Ended is set, or when ADD_PERSISTANT finds a queued command with the same name
         /// and bytes; every other path returns true.
         /// </summary>
         public bool AddCommand8960(LVEmsCommand cmd, LVEmsGlobal.PoolAdding poolAdding)
@@ -203,9 +203,9 @@ namespace RaltaLia.GarmeTec.Acq
                 {
                     switch (poolAdding)
                     {
-                        case LVEmsGlobal.PoolAdding.BYTE:   // Replace byte
+                        case LVEmsGlobal.PoolAdding.ADD_PERSISTANT:   // Replace byte
                             {
-                                // BYTE mode skips exact duplicates, meaning the same name and
+                                // ADD_PERSISTANT mode skips exact duplicates, meaning the same name and
                                 // bytes equal by IsEqual; a command with the same name and
                                 // different bytes is still added.
                                 for (int i = 0; i < commands8960.Count; i++)
@@ -219,9 +219,9 @@ namespace RaltaLia.GarmeTec.Acq
                                 commands8960.Add(cmd);
                                 break;
                             }
-                        case LVEmsGlobal.PoolAdding.NAME:    // Replace name
+                        case LVEmsGlobal.PoolAdding.KeepLatestOnly:    // Replace name
                             {
-                                // NAME mode overwrites the bytes of the first queued command with
+                                // KeepLatestOnly mode overwrites the bytes of the first queued command with
                                 // this name, which keeps its place in the queue, and adds the
                                 // command only when no such name is queued.
                                 for (int i = 0; i < commands8960.Count; i++)
@@ -235,7 +235,7 @@ namespace RaltaLia.GarmeTec.Acq
                                 commands8960.Add(cmd);
                                 break;
                             }
-                        case LVEmsGlobal.PoolAdding.ALWAYS:    // Add anyway
+                        case LVEmsGlobal.PoolAdding.addNoChk:    // Add anyway
                             {
                                 commands8960.Add(cmd);
                                 break;
@@ -327,11 +327,11 @@ namespace RaltaLia.GarmeTec.Acq
 
             // Simulation and virtual modes need no module index; the hardware branch runs only
             // when an index has been assigned, meaning it is not -1.
-            if (connectionMode == ModuleConnectionMode.SIMULATION)
+            if (connectionMode == ModuleConnectionMode.Simulated)
             {
                 acq8960 = new GarmeTecPtsSimulator(module8960Index);
             }
-            else if (connectionMode == ModuleConnectionMode.VIRTUAL)
+            else if (connectionMode == ModuleConnectionMode.Virtual)
             {
                 acq8960 = new GarmeTecPtsVirtual(module8960Index);
             }
@@ -339,7 +339,7 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 try
                 {
-                    acq8960 = new GarmeTecPtsAcq(LVEmsGlobal.Module.MODULE8960, module8960Index);
+                    acq8960 = new GarmeTecPtsAcq(LVEmsGlobal.Module.LVDAC_8960, module8960Index);
                     tempId = ((GarmeTecPtsAcq)acq8960).GetDeviceId();
                     deviceId[0] = tempId[0];
                     deviceId[1] = tempId[1];
@@ -376,7 +376,7 @@ namespace RaltaLia.GarmeTec.Acq
         private void Process8960()
         {
             int commandNo = -1;
-            LVEmsGlobal.Module module = LVEmsGlobal.Module.MODULE8960;
+            LVEmsGlobal.Module module = LVEmsGlobal.Module.LVDAC_8960;
             // module8960Index is read again after each reply, since a reconnect may have to use
             // the current index.
             int moduleIndex = module8960Index;
@@ -400,7 +400,7 @@ namespace RaltaLia.GarmeTec.Acq
                 {
                     switch (module)
                     {
-                        case LVEmsGlobal.Module.MODULE8960:
+                        case LVEmsGlobal.Module.LVDAC_8960:
                             {
                                 flag = ProcessCommand8960(commandNo, ref waiting8960Bytes);
                                 moduleIndex = module8960Index;
@@ -444,7 +444,7 @@ namespace RaltaLia.GarmeTec.Acq
 
                                 switch (module)
                                 {
-                                    case LVEmsGlobal.Module.MODULE8960:
+                                    case LVEmsGlobal.Module.LVDAC_8960:
                                         {
                                             moduleIndex = module8960Index;
                                             if (acq8960 != null)
@@ -454,8 +454,8 @@ namespace RaltaLia.GarmeTec.Acq
                                                 flag = acq8960.WriteAcq(acqCommand8960);
                                             }
                                             // A failed write leaves the command at the head of the
-                                            // queue for a retry, unless it is CMD_CLEAR.
-                                            if (!flag && acqCommand8960.name != LVEmsGlobal.Commands.CMD_CLEAR)
+                                            // queue for a retry, unless it is EMS_GBL_CLOSE_LVDAM.
+                                            if (!flag && acqCommand8960.name != LVEmsGlobal.Commands.EMS_GBL_CLOSE_LVDAM)
                                             {
                                                 nb8960Deconnection++;
                                                 testErrorConnection = true;
@@ -472,9 +472,9 @@ namespace RaltaLia.GarmeTec.Acq
                                             break;
                                         }
                                 }
-                                // CMD_CLEAR empties the whole queue and suppresses the connection
+                                // EMS_GBL_CLOSE_LVDAM empties the whole queue and suppresses the connection
                                 // check, even when its own write failed.
-                                if (acqCommand8960.name == LVEmsGlobal.Commands.CMD_CLEAR)
+                                if (acqCommand8960.name == LVEmsGlobal.Commands.EMS_GBL_CLOSE_LVDAM)
                                 {
                                     testErrorConnection = false;
                                     commands8960.Clear();
@@ -650,7 +650,7 @@ namespace RaltaLia.GarmeTec.Acq
                         Thread.Sleep(2000);	// let the module be ready to receive command
                         waiting8960Bytes = 0;
                         commands8960.Clear();
-                        acq8960 = new GarmeTecPtsAcq(LVEmsGlobal.Module.MODULE8960, moduleIndex);
+                        acq8960 = new GarmeTecPtsAcq(LVEmsGlobal.Module.LVDAC_8960, moduleIndex);
                         // A firmware version of 0 is treated as no module present, and the check
                         // is run again; repeated failures recurse until the 10 second window runs
                         // out.
@@ -675,9 +675,9 @@ namespace RaltaLia.GarmeTec.Acq
             }
             catch { }
             
-            // Returns NO_ERROR even after a failed attempt or a swallowed exception, so
+            // Returns NoError even after a failed attempt or a swallowed exception, so
             // errorType8960 stays clear while the window is open.
-            return LVEmsGlobal.ErrorType.NO_ERROR;
+            return LVEmsGlobal.ErrorType.NoError;
         }
 
 
@@ -700,13 +700,13 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 switch (errorType8960)
                 {
-                    case LVEmsGlobal.ErrorType.NO_ERROR:
+                    case LVEmsGlobal.ErrorType.NoError:
                         errorType8960 = LVEmsGlobal.ErrorType.MODULE_8960_ERROR;
                         break;
                     // BOTH_ERROR_RETRY clears the error and restarts the window, then calls this
                     // method again, which leads to a new reconnect attempt.
                     case LVEmsGlobal.ErrorType.BOTH_ERROR_RETRY:
-                        errorType8960 = LVEmsGlobal.ErrorType.NO_ERROR;
+                        errorType8960 = LVEmsGlobal.ErrorType.NoError;
                         deconnectionTime = DateTime.Now.Ticks;
                         commands8960.Clear();
                         CheckConnection8960(moduleIndex, ref deconnectionTime);

@@ -170,14 +170,14 @@ namespace RaltaLia.GarmeTec.Acq
                             inputRangeMin[i] = -80;
                         }
                     }
-                    else if (inputRangeE[i] == LVEmsGlobal.InputRangeE.INPUT_E_HIGH)
+                    else if (inputRangeE[i] == LVEmsGlobal.InputRangeE.MAX_150_V)
                     {
                         inputMax[i] = acq9063.GetInputLowMax(i);
                         inputMin[i] = acq9063.GetInputLowMin(i);
                         inputRangeMax[i] = 80;
                         inputRangeMin[i] = -80;
                     }
-                    else if (inputRangeE[i] == LVEmsGlobal.InputRangeE.INPUT_E_OFF)
+                    else if (inputRangeE[i] == LVEmsGlobal.InputRangeE.MAX_600_V)
                     {
                         inputMax[i] = acq9063.GetInputHighMax(i);
                         inputMin[i] = acq9063.GetInputHighMin(i);
@@ -224,15 +224,15 @@ namespace RaltaLia.GarmeTec.Acq
 
         public LVEmsGlobal.InputRangeE GetInputRangeE(int index)
         {
-            // Only the span is checked: 800 reports INPUT_E_OFF and any other span reports
-            // INPUT_E_HIGH, so INPUT_E_LOW is never returned.
+            // Only the span is checked: 800 reports MAX_600_V and any other span reports
+            // MAX_150_V, so INPUT_E_LOW is never returned.
             if (inputRangeMax[index] == 800)
             {
-                return LVEmsGlobal.InputRangeE.INPUT_E_OFF;
+                return LVEmsGlobal.InputRangeE.MAX_600_V;
             }
             else
             {
-                return LVEmsGlobal.InputRangeE.INPUT_E_HIGH;
+                return LVEmsGlobal.InputRangeE.MAX_150_V;
             }
         }
         public LVEmsGlobal.InputRangeI GetInputRangeI(int index)

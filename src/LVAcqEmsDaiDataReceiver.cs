@@ -51,7 +51,7 @@ namespace RaltaLia.GarmeTec.Acq
 		private Thread						threadProcess9063;		
 		private LVEmsGlobal.ACNetwork		acNetwork;
 		private int							units = 0;
-		private LVEmsGlobal.ErrorType		errorType9063 = LVEmsGlobal.ErrorType.ERROR_NONE;
+		private LVEmsGlobal.ErrorType		errorType9063 = LVEmsGlobal.ErrorType.NoError;
 		private int							nb9063Deconnection = 0;
 		private long						init9063DeconnectionTime;
 
@@ -303,7 +303,7 @@ namespace RaltaLia.GarmeTec.Acq
 							commands9063.Add(cmd);
 							break;
 
-						case LVEmsGlobal.PoolAdding.ADD_OVERWRITE:
+						case LVEmsGlobal.PoolAdding.KeepLatestOnly:
 							for(int i = 0; i < commands9063.Count; i++)
 							{
 								if((((LVEmsCommand)(commands9063[i])).name == cmd.name))
@@ -318,7 +318,7 @@ namespace RaltaLia.GarmeTec.Acq
 						// Switching to automatic is never queued. Pending scope and
 						// triggered-acquisition commands are removed, and the switch is written
 						// directly only while a scope acquisition is waiting for its trigger.
-						case LVEmsGlobal.PoolAdding.ADD_IMMEDIAT:
+						case LVEmsGlobal.PoolAdding.addNoChk:
 							if(cmd.name == LVEmsGlobal.Commands.CMD_9063_SWITCH_TO_AUTOMATIC)
 							{
 								//remove pending acquisition commands
@@ -590,7 +590,7 @@ namespace RaltaLia.GarmeTec.Acq
 				//connect 9063 module
 				try
 				{
-					Acq9063 = new GarmeTecPtsAcq(LVEmsGlobal.Module.nameDAC, module9063Index);						
+					Acq9063 = new GarmeTecPtsAcq(LVEmsGlobal.Module.MODULE_9063, module9063Index);						
 					
 					tempDeviceId = ((GarmeTecPtsAcq)Acq9063).GetDeviceId();
 					deviceId[0] = tempDeviceId[0];
@@ -627,7 +627,7 @@ namespace RaltaLia.GarmeTec.Acq
 		private void Process9063()
 		{
 			int commandNo = -1;
-			LVEmsGlobal.Module module = LVEmsGlobal.Module.nameDAC;
+			LVEmsGlobal.Module module = LVEmsGlobal.Module.MODULE_9063;
 			//device Index
 			int module9063Index = this.module9063Index;
 			bool retval = true;
@@ -648,7 +648,7 @@ namespace RaltaLia.GarmeTec.Acq
 				{
 					switch(module)
 					{
-						case LVEmsGlobal.Module.nameDAC://asking previous command
+						case LVEmsGlobal.Module.MODULE_9063://asking previous command
 							retval = ProcessCommand9063(commandNo, ref waiting9063Bytes);
 
 							//to know if module has been opened or not - used for deconnection problem
@@ -688,7 +688,7 @@ namespace RaltaLia.GarmeTec.Acq
 
 								switch(module)
 								{
-									case LVEmsGlobal.Module.nameDAC:
+									case LVEmsGlobal.Module.MODULE_9063:
 										module9063Index = this.module9063Index;
 										
 										if(Acq9063 != null)
@@ -713,7 +713,7 @@ namespace RaltaLia.GarmeTec.Acq
 
 								// After a stop-control command, the queue is emptied and no
 								// reconnection is attempted, even if the write failed.
-								if(cmd.name == LVEmsGlobal.Commands.CMD_9063_STOP_AUTOMATIC_CNTRL)
+								if(cmd.name == LVEmsGlobal.Commands.EMS_GBL_CLOSE_LVDAM)
 								{
 									boReconnect = false;
 									commands9063.Clear();
@@ -937,7 +937,7 @@ namespace RaltaLia.GarmeTec.Acq
 			cmd.command = new byte[1];
 			cmd.command[0] = 0x10;
 			cmd.length = 0;
-			cmd.module = LVEmsGlobal.Module.nameDAC;
+			cmd.module = LVEmsGlobal.Module.MODULE_9063;
 				
 			if(Acq9063 != null)
 			{
@@ -958,7 +958,7 @@ namespace RaltaLia.GarmeTec.Acq
 					cmdTrigg.command = new byte[1];
 					cmdTrigg.command[0] = 1;
 					cmdTrigg.length = nbBytes;
-					cmdTrigg.module = LVEmsGlobal.Module.nameDAC;
+					cmdTrigg.module = LVEmsGlobal.Module.MODULE_9063;
 				
 					// Queued as persistent, so repeated polls before the trigger add only one
 					// request.
@@ -1234,7 +1234,7 @@ namespace RaltaLia.GarmeTec.Acq
 			cmd.command = new byte[1];
 			cmd.command[0] = 0x10;
 			cmd.length = 0;
-			cmd.module = LVEmsGlobal.Module.nameDAC;
+			cmd.module = LVEmsGlobal.Module.MODULE_9063;
 				
 			if(Acq9063 != null)
 			{
@@ -1255,7 +1255,7 @@ namespace RaltaLia.GarmeTec.Acq
 					cmdTrigg.command = new byte[1];
 					cmdTrigg.command[0] = 1;
 					cmdTrigg.length = nbBytes;
-					cmdTrigg.module = LVEmsGlobal.Module.nameDAC;
+					cmdTrigg.module = LVEmsGlobal.Module.MODULE_9063;
 				
 					AddCommand9063(cmdTrigg, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
 				}
@@ -2024,7 +2024,7 @@ namespace RaltaLia.GarmeTec.Acq
 				Thread.Sleep(500);
                 				
 				// try to connect		
-				result = Acq9063.Connect(LVEmsGlobal.Module.nameDAC, moduleIndex);
+				result = Acq9063.Connect(LVEmsGlobal.Module.MODULE_9063, moduleIndex);
 				
 				if(((GarmeTecPtsAcq)Acq9063).ValidateDeviceId())
 				{				
@@ -2115,7 +2115,7 @@ namespace RaltaLia.GarmeTec.Acq
 			}			
 			catch{}
 
-			return LVEmsGlobal.ErrorType.ERROR_NONE;
+			return LVEmsGlobal.ErrorType.NoError;
 		}
 
 		/// <summary>
@@ -2171,7 +2171,7 @@ namespace RaltaLia.GarmeTec.Acq
 				switch(errorType9063)
 				{
 					//system totaly disconnected
-					case LVEmsGlobal.ErrorType.ERROR_NONE:
+					case LVEmsGlobal.ErrorType.NoError:
 					case LVEmsGlobal.ErrorType.ERROR_DEVICE_9063_CANT_OPEN:
 						errorType9063 = LVEmsGlobal.ErrorType.ERROR_DEVICE_9063_RECONNECTING;
 						break;
@@ -2179,7 +2179,7 @@ namespace RaltaLia.GarmeTec.Acq
 					//system have been succesfully reconnected
 					//9063 module is back to initial stage so must select output controller, must select module, must select parameters
 					case LVEmsGlobal.ErrorType.ERROR_DEVICE_9063_RECONNECTED:
-						errorType9063 = LVEmsGlobal.ErrorType.ERROR_NONE;
+						errorType9063 = LVEmsGlobal.ErrorType.NoError;
 						deconnectionTime = DateTime.Now.Ticks;																	
 					
 						commands9063.Clear();										
@@ -2233,7 +2233,7 @@ namespace RaltaLia.GarmeTec.Acq
 			cmd.command = new byte[1];
 			cmd.command[0] = 0x0f;
 			cmd.length = 0;
-			cmd.module = LVEmsGlobal.Module.nameDAC;
+			cmd.module = LVEmsGlobal.Module.MODULE_9063;
 
 			AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);			
 		}

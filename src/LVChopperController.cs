@@ -75,11 +75,11 @@ namespace RaltaLia.GarmeTec.Acq
             // A length of 0 goes with a one-byte payload here; the open and close commands differ
             // only in name and in this byte (0 to open, 1 to close).
             command.length = 0;
-            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_ACQ;
+            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_9063;
 
             // The return value only says whether the command was queued, not whether the module
             // answered.
-            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.COMMAND_ADD_TO_TASKS_LOW);
+            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace RaltaLia.GarmeTec.Acq
             command.command = new byte[1];
             command.command[0] = 1;
             command.length = 0;
-            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_ACQ;
+            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.COMMAND_ADD_TO_TASKS_LOW);
+            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void SetChopperType(LVEmsCommon.LVEmsChopper.FunctionType type)
@@ -434,13 +434,13 @@ namespace RaltaLia.GarmeTec.Acq
         {
             LVEmsCommand command = new LVEmsCommand();
 
-            command.name = LVEmsCommon.LVEmsGlobal.Commands.COMMAND_ROTOSPEED_DATA;
+            command.name = LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_CHOPPER;
             command.command = new byte[0];
             // Asks for 13 bytes of reply while sending an empty payload.
             command.length = 13;
-            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_ACQ;
+            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.COMMAND_ADD_TO_TASKS_HIGH);
+            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
 
         /// <summary>
@@ -703,11 +703,11 @@ namespace RaltaLia.GarmeTec.Acq
             LVEmsCommand command = new LVEmsCommand();
 
             command.command = initCtrl;
-            command.name = LVEmsCommon.LVEmsGlobal.Commands.COMMAND_ROTOSPEED_CONTROL;
+            command.name = LVEmsCommon.LVEmsGlobal.Commands.SET_INIT_CONTROL;
             command.length = 0;
-            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_ACQ;
+            command.module = LVEmsCommon.LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.COMMAND_ADD_TO_TASKS_LOW);
+            return dataReceiver.AddCommand9063(command, LVEmsCommon.LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         /// <summary>

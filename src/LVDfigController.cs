@@ -59,14 +59,14 @@ namespace RaltaLia.GarmeTec.Acq
             dfigOpened = true;
 
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.DfigOpen;
+            cmd.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             cmd.command = new byte[1];
             // The first command byte repeats the command code the module expects for opening;
             // closing uses 0x13 in the same way.
             cmd.command[0] = 0x12;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.VSI;
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Push);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         /// <summary>
@@ -77,12 +77,12 @@ namespace RaltaLia.GarmeTec.Acq
             dfigOpened = false;
 
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.DfigClose;
+            cmd.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             cmd.command = new byte[1];
             cmd.command[0] = 0x13;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.VSI;
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Push);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         /// <summary>
@@ -294,13 +294,13 @@ namespace RaltaLia.GarmeTec.Acq
 
         private bool AskDfigData(){
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.DfigRefresh;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_DFIG;
             cmd.command = new byte[0];
             // The refresh request carries no payload and expects a 13-byte reply; it is appended
             // to the queue rather than pushed ahead of it.
             cmd.length = 13;
-            cmd.module = LVEmsGlobal.Module.VSI;
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Append);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
 
         /// <summary>
@@ -427,11 +427,11 @@ namespace RaltaLia.GarmeTec.Acq
             Utils.ConvertFloatInTwoBytes(tempFloat,ref initCtrl[29],ref initCtrl[30]);
            
             cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.SetCtlParam;
+            cmd.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
             cmd.command = initCtrl;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.VSI;
-            dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Push);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
             ///
             /// Initialize data acquisition
@@ -470,12 +470,12 @@ namespace RaltaLia.GarmeTec.Acq
             Utils.ConvertFloatInTwoBytes(tempFloat,ref initCtrlPkt2[4],ref initCtrlPkt2[5]);
             
             cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.SetCtlParam;
+            cmd.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
             cmd.command = initCtrlPkt2;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.VSI;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
             // Two packets are queued, but only the result of queuing the second is returned.
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Push);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         private byte GetQState(LVEmsDfig.QState qState)

@@ -1,6 +1,5 @@
 using System;
 
-using RaltaLia.GarmeTec.LVEmsDaiComm;
 using RaltaLia.GarmeTec.LVEmsCommon;
 
 using RaltaLia.Settings;
@@ -1152,7 +1151,10 @@ namespace RaltaLia.GarmeTec.Acq
     private LVSynchroscopeController synchroscopeController;
     private LVDfigController dfigController;
 
-    // Connection Mode
+    /// <summary>
+    /// Holds the combined mode across all modules. It is set by SetConnectionMode or
+    /// InitModules and only read through GetConnectionMode.
+    /// </summary>
     private ModuleConnectionMode connectionMode;
     #endregion
 

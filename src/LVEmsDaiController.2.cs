@@ -5,7 +5,6 @@ using RaltaLia.Acq;
 using RaltaLia.GarmeTec.LVEmsCommon;
 using RaltaLia.Settings;
 using IDataTableProxy = RaltaLia.Instruments.IDataTableProxy;
-using RaltaLia.MHW;
 
 
 namespace RaltaLia.GarmeTec.Acq
@@ -684,7 +683,7 @@ namespace RaltaLia.GarmeTec.Acq
                 {
 
                     error = ValidateMeteringInputForChopper();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
 
                         return error;
                 }
@@ -695,7 +694,7 @@ namespace RaltaLia.GarmeTec.Acq
                 {
 
                     error = ValidateMeteringInputForPmsm();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
                         return error;
                 }
             }
@@ -705,7 +704,7 @@ namespace RaltaLia.GarmeTec.Acq
                 {
 
                     error = ValidateMeteringInputForThyristor();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
                         return error;
                 }
 
@@ -717,7 +716,7 @@ namespace RaltaLia.GarmeTec.Acq
                 {
 
                     error = ValidateMeteringInputForPwmRectifier();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
                         return error;
                 }
 
@@ -728,7 +727,7 @@ namespace RaltaLia.GarmeTec.Acq
                 if (validation)
                 {
                     error = ValidateMeteringInputForSynchroscope();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
                         return error;
                 }
                 
@@ -740,7 +739,7 @@ namespace RaltaLia.GarmeTec.Acq
                 {
 
                     error = ValidateMeteringInputForHomeEnergy();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
                 }
 
@@ -751,7 +750,7 @@ namespace RaltaLia.GarmeTec.Acq
                 {
 
                     error = ValidateMeteringInputForStatCom();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
                         return error;
                 }
 
@@ -762,7 +761,7 @@ namespace RaltaLia.GarmeTec.Acq
                 if(validation)
                 {
                     error = ValidateMeteringInputForSvc();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
                         return error;
                 }
                 
@@ -776,7 +775,7 @@ namespace RaltaLia.GarmeTec.Acq
                 if(validation)
                 {
                     error = ValidateMeteringInputForGenerator();
-                    if (error != LVEmsGlobal.ErrorType.NONE)
+                    if (error != LVEmsGlobal.ErrorType.NoError)
                         return error;
                 }
 
@@ -806,7 +805,7 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 error = LVEmsGlobal.ErrorType.METERING_NUMBER_OF_SAMPLE_PER_INPUT_TOO_LOW;
             }
-            if (error == LVEmsGlobal.ErrorType.NONE)
+            if (error == LVEmsGlobal.ErrorType.NoError)
             {
                  // This always passes true. The bool parameter of this method selects validation
                  // only, so this method never stops metering acquisition.
@@ -922,55 +921,55 @@ namespace RaltaLia.GarmeTec.Acq
             if (chopperController.GetChopperPower())
             {
                 error = ValidateHarmonicInputForChopper();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
             if (pmsmController.GetPmsmPower())
             {
                 error = ValidateHarmonicInputForPmsm();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
 
             if (thyristorController.GetThyristorPower())
             {
                 error = ValidateHarmonicInputForThyristor();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
 
 			if (pwmRectifierController.GetPwmRectifierPower())
 			{
                 error = ValidateHarmonicInputForPwmRectifier();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
 
             if (synchroscopeController.GetSynchroscopePower())
             {
                 error = ValidateHarmonicInputForSynchroscope();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
 
             if (homeEnergyController.GetHomeEnergyPower())
             {
                 error = ValidateHarmonicInputForHomeEnergy();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
 
             if (statComController.GetStatComPower())
             {
                 error = ValidateHarmonicInputForStatCom();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
 
             if (svcController.GetSvcPower())
             {
                 error = ValidateHarmonicInputForSvc();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;
             }
 
@@ -979,7 +978,7 @@ namespace RaltaLia.GarmeTec.Acq
             if (generatorController.GeneratorCtrlOpened)
             {
                 error = ValidateHarmonicInputForGenerator();
-                if (error != LVEmsGlobal.ErrorType.NONE)
+                if (error != LVEmsGlobal.ErrorType.NoError)
                     return error;   
             }
             // This is reached only when every powered module passed. A call with value false is
@@ -1029,7 +1028,7 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 error = LVEmsGlobal.ErrorType.METERING_NUMBER_OF_SAMPLE_PER_INPUT_TOO_LOW;
             }
-            if (error == LVEmsGlobal.ErrorType.NONE)
+            if (error == LVEmsGlobal.ErrorType.NoError)
             {
                 seriesCompensationController.SetStartSCAcq(value);
             }

@@ -9,36 +9,8 @@ namespace RaltaLia.GarmeTec.Acq
     /// 9063, 8960 or 8540, or to a per-function controller. The class adds the combined connection
     /// mode and the metering-input conflict checks.
     /// </summary>
-    public class LVEmsDaiController : MarshalByRefObject, IEmsDaiController, IController, IBufferController
+    public partial class LVEmsDaiController : MarshalByRefObject, IEmsDaiController, IController, IBufferController
     {
-        #region Attributes
-        private  LVAcqEmsDaiDataReceiver dataReceiver;
-        private LV8960Receiver data8960Receiver;
-        private LV8540Receiver data8540Receiver;
-
-        private LVOutputController outputController;
-
-        private LVChopperController chopperController;
-        private LVHomeEnergyController homeEnergyController;
-        private LVThyristorController thyristorController;
-        private LVSvcController svcController;
-        private LV8960Controller _8960Controller;
-        private LV8540Controller _8540Controller;
-        private LVMeteringController meteringController;
-        private LVSeriesCompensationController seriesCompensationController;
-        private LVPwmRectifierController pwmRectifierController;
-        private LVStatComController statComController;
-        private LVPmsmController pmsmController;
-        private LVGeneratorController generatorController;
-        private LVSynchroscopeController synchroscopeController;
-        private LVDfigController dfigController;
-        /// <summary>
-        /// Holds the combined mode across all modules. It is set by SetConnectionMode or
-        /// InitModules and only read through GetConnectionMode.
-        /// </summary>
-        private ModuleConnectionMode connectionMode;
-
-        #endregion
 
         #region About LV_EMS_GENERATOR_CTRL
 
@@ -111,12 +83,12 @@ namespace RaltaLia.GarmeTec.Acq
         }
 
         /// <summary>
-        /// The returned value is always ErrNoError, whatever the synchroscope controller does with
+        /// The returned value is always NoError, whatever the synchroscope controller does with
         /// the request.
         /// </summary>
         public LVEmsGlobal.ErrorType SetSynchroscopePower(bool power)
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.ErrNoError;
+            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
             synchroscopeController.SetSynchroscopePower(power);
             return valid;
         }
@@ -270,9 +242,9 @@ namespace RaltaLia.GarmeTec.Acq
             closeLVMCommand.command[0] = 0;
             closeLVMCommand.length = 0;
 
-            closeLVMCommand.module = LVEmsGlobal.Module.GARMETEC_GLOBAL;
+            closeLVMCommand.module = LVEmsGlobal.Module.MODULE_9063;
             // The result is true only if both receivers accepted their command.
-            success = dataReceiver.AddCommand9063(closeLVMCommand, LVEmsGlobal.PoolAdding.Normal);
+            success = dataReceiver.AddCommand9063(closeLVMCommand, LVEmsGlobal.PoolAdding.addNoChk);
             // We flush the command queue
             dataReceiver.Ended = true;
 
@@ -285,12 +257,12 @@ namespace RaltaLia.GarmeTec.Acq
             closeLVMCommand.command[0] = 0;
             closeLVMCommand.length = 0;
 
-            closeLVMCommand.module = LVEmsGlobal.Module.LVHOA_EMS_8960;
+            closeLVMCommand.module = LVEmsGlobal.Module.LVDAC_8960;
             // Because of &&, the 8960 command is only queued when the 9063 command was accepted.
             // If the 9063 one failed, the 8960 module receives no close command.
-            success = success && data8960Receiver.AddCommand8960(closeLVMCommand, LVEmsGlobal.PoolAdding.Normal);
+            success = success && data8960Receiver.AddCommand8960(closeLVMCommand, LVEmsGlobal.PoolAdding.addNoChk);
             // We flush the command queue
-            dataReceiver.Ended = true;
+            data8960Receiver.Ended = true;
 
             return success;
         }
@@ -735,10 +707,15 @@ namespace RaltaLia.GarmeTec.Acq
         #region IBufferController Members        
 
         /// <summary>
-        /// Has no effect; buffers added through AddBuffer stay registered with the receivers.
+        /// Unregisters the buffer from the three receivers that AddBuffer registered it with.
         /// </summary>
         public void RemoveBuffer(LVAcqDataBuffer buffer)
         {
+            this.dataReceiver.RemoveBuffer(buffer);
+
+            this.data8960Receiver.RemoveBuffer(buffer);
+
+            this.data8540Receiver.RemoveBuffer(buffer);
         }
 
         #endregion
@@ -801,12 +778,12 @@ namespace RaltaLia.GarmeTec.Acq
         /// <summary>
         /// Every validator in this region follows the same pattern. Checks run in sequence and each
         /// match overwrites valid, so when several inputs conflict, the last matching check in
-        /// source order decides the error that is reported. ErrNoError is returned only when
+        /// source order decides the error that is reported. NoError is returned only when
         /// nothing matched. Reordering the checks changes which error the user sees.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForChopper()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.ErrNoError;
+            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
             // The 16-element allocation is replaced straight away by the array from
             // GetInputEnabled. Indexing assumes that array has at least as many entries as the
             // highest index used here (up to 11).
@@ -854,11 +831,11 @@ namespace RaltaLia.GarmeTec.Acq
 
         /// <summary>
         /// Each function type checks its own set of metering inputs. For Generic, the checks apply
-        /// only in PmsmRI control mode; other Generic modes and other types return ErrNoError.
+        /// only in PmsmRI control mode; other Generic modes and other types return NoError.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForPmsm()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.ErrNoError;
+            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 
@@ -928,7 +905,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForThyristor()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.ErrNoError;
+            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 
@@ -1003,7 +980,7 @@ namespace RaltaLia.GarmeTec.Acq
 
         private LVEmsGlobal.ErrorType ValidateMeteringInputForSvc()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.ErrNoError;
+            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 
@@ -1028,11 +1005,11 @@ namespace RaltaLia.GarmeTec.Acq
 
         /// <summary>
         /// Magnetic pole and permanent magnet types also check input 2. Variable and Droop check
-        /// only inputs 4 to 7. Any other type returns ErrNoError.
+        /// only inputs 4 to 7. Any other type returns NoError.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForGenerator()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.ErrNoError;
+            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 

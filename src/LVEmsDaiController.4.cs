@@ -132,7 +132,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             meteringInput = meteringController.GetInputEnabled();
             // Only I1 and P are rejected. If both are enabled, P wins because it is checked last.
-            if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.Synchroscope)
+            if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.SYNCHRONIZATION)
             {
                 if (meteringInput[(int)LVEmsMetering.PortIndex.I1])
                     ret = LVEmsGlobal.ErrorType.Synchroscope_ValidateMeteringInput_1;
@@ -258,7 +258,7 @@ namespace RaltaLia.GarmeTec.Acq
             // chosen on any channel triggers the error, and choosing it on several channels gives
             // the same code.
             scopeChInput = scopeController.GetScopeChInput();
-            if (chopperController.GetChopperType() == LVEmsChopper.FunctionType.DcChopperProportional || chopperController.GetChopperType() == LVEmsChopper.FunctionType.DcChopperDynamic)
+            if (chopperController.GetChopperType() == LVEmsChopper.FunctionType.PhaseShifted || chopperController.GetChopperType() == LVEmsChopper.FunctionType.VoltageFred)
             {
                 // The Timer signal is rejected only when the reference input comes from a timer
                 // port. With any other reference, Timer may be shown.
@@ -276,24 +276,24 @@ namespace RaltaLia.GarmeTec.Acq
                 {
                     // With no feedback, IdcMain and M3i are rejected. Feedback values not listed
                     // here add no error.
-                    case LVEmsChopper.FeedbackEnum.None:
+                    case LVEmsChopper.FeedbackEnum.Vdc1:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.IdcMain || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M3i)
                             ret = LVEmsGlobal.ErrorType.Chopper_ValidateScopeInput_1;
                         break;
-                    case LVEmsChopper.FeedbackEnum.Port1:
+                    case LVEmsChopper.FeedbackEnum.Vdc2:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M3i)
                             ret = LVEmsGlobal.ErrorType.Chopper_ValidateScopeInput_2;
                         break;
-                    case LVEmsChopper.FeedbackEnum.Port3:
+                    case LVEmsChopper.FeedbackEnum.Vac:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.TrqPos)
                             ret = LVEmsGlobal.ErrorType.Chopper_ValidateScopeInput_3;
                         break;
                     // NoPort3 rejects the union of the None and Port1 signals: IdcMain, Idc and
                     // M3i.
-                    case LVEmsChopper.FeedbackEnum.NoPort3:
+                    case LVEmsChopper.FeedbackEnum.Battery:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.IdcMain || 
                             scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc || 
@@ -329,7 +329,7 @@ namespace RaltaLia.GarmeTec.Acq
             scopeChInput = scopeController.GetScopeChInput();
             // FEM motoring checks only Timer, TrqPos and M2mec. M2mec is checked last, so it is
             // reported when more than one is shown.
-            if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.FemMotoring)
+            if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.Alternator)
             { 
                 for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Timer)
@@ -341,7 +341,7 @@ namespace RaltaLia.GarmeTec.Acq
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M2mec)
                     ret = LVEmsGlobal.ErrorType.Pmsm_ValidateScopeInput_12;
             }
-            else if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.PmsmMotoring)
+            else if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.Generic)
             {
                 // In voltage control mode, only the external trigger is checked, and any scope
                 // channel selection passes. All other control modes use the fuller list below.
@@ -387,7 +387,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
             }
-            else if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.PmsmGenerating)
+            else if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.PtiAlternator)
             {
                 // The generating branch applies the same list as current-mode motoring, with the
                 // same precedence: M3i is reported as _6 and the later checks override earlier
@@ -415,7 +415,7 @@ namespace RaltaLia.GarmeTec.Acq
                     ret = LVEmsGlobal.ErrorType.Pmsm_ValidateScopeInput_15;
 
                 // Here Timer2 depends on the MPP tracker being on, rather than on a command input.
-                if (pmsmController.GetPmsmMPPTracker() == LVEmsPmsm.MPPTrackerEnum.On)
+                if (pmsmController.GetPmsmMPPTracker() == LVEmsPmsm.MPPTrackerEnum.Track)
                 {
                     for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                     if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Timer2)
@@ -486,26 +486,26 @@ namespace RaltaLia.GarmeTec.Acq
                 switch (thyristorController.GetThyristorFeedback())
                 {
                     // None and External reject the same signals, I1 and Idc2, with the same code.
-                    case LVEmsThyristor.FeedbackEnum.None:
+                    case LVEmsThyristor.FeedbackEnum.Vdc1:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.I1 || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc2)
                             ret = LVEmsGlobal.ErrorType.Thyristor_ValidateScopeInput_3;
                         break;
                     // Port1 feedback rejects Idc, so for this type an Idc channel is reported as
                     // _4 only through this case.
-                    case LVEmsThyristor.FeedbackEnum.Port1:
+                    case LVEmsThyristor.FeedbackEnum.Vdc2:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M3i)
                             ret = LVEmsGlobal.ErrorType.Thyristor_ValidateScopeInput_4;
                         break;
-                    case LVEmsThyristor.FeedbackEnum.Port3:
+                    case LVEmsThyristor.FeedbackEnum.Vac:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.TrqPos)
                             ret = LVEmsGlobal.ErrorType.Thyristor_ValidateScopeInput_5;
                         break;
                     // NoPort3 rejects the union of the None and Port1 signals: I1, Idc, Idc2 and
                     // M3i.
-                    case LVEmsThyristor.FeedbackEnum.NoPort3:
+                    case LVEmsThyristor.FeedbackEnum.BatteryVoltage:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.I1 ||
                             scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc ||
@@ -513,7 +513,7 @@ namespace RaltaLia.GarmeTec.Acq
                             scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M3i)
                             ret = LVEmsGlobal.ErrorType.Thyristor_ValidateScopeInput_6;
                         break;
-                    case LVEmsThyristor.FeedbackEnum.External:
+                    case LVEmsThyristor.FeedbackEnum.Voltage:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.I1 || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc2)
                             ret = LVEmsGlobal.ErrorType.Thyristor_ValidateScopeInput_3;
@@ -574,7 +574,7 @@ namespace RaltaLia.GarmeTec.Acq
             scopeChInput = scopeController.GetScopeChInput();
             // Series and shunt excitation also reject V1 and Vdc. Loaded and parallel excitation
             // allow them and start from the I1 check.
-            if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.DcGeneratorSeriesExcitation)
+            if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.MagneticPole)
             {
                 for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.V1 || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Vdc)
@@ -592,7 +592,7 @@ namespace RaltaLia.GarmeTec.Acq
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M3i)
                     ret = LVEmsGlobal.ErrorType.Generator_ValidateScopeInput_5;
             }
-            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.DcGeneratorLoaded)
+            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.Variable)
             {
                 for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.I1 || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc2)
@@ -607,7 +607,7 @@ namespace RaltaLia.GarmeTec.Acq
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M3i)
                     ret = LVEmsGlobal.ErrorType.Generator_ValidateScopeInput_5;
             }
-            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.DcGeneratorParallelExcitation)
+            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.Droop)
             {
                 for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.I1 || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc2)
@@ -622,7 +622,7 @@ namespace RaltaLia.GarmeTec.Acq
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.M3i)
                     ret = LVEmsGlobal.ErrorType.Generator_ValidateScopeInput_5;
             }
-            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.DcGeneratorShuntExcitation)
+            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.PermanentMagnetGenerator)
             {
                 for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.V1 || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Vdc)

@@ -1,7 +1,6 @@
 using System;
 using RaltaLia.Acq;
 using RaltaLia.GarmeTec.Acq;
-using RaltaLia.GarmeTec.LVEmsBridge;
 using RaltaLia.GarmeTec.LVEmsCommon;
 
 
@@ -23,14 +22,14 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForPwmRectifier()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             int[] scopeInput = new int[8];
             // The array from GetScopeChInput replaces the one allocated just above. Every loop
             // reads indexes 0 to 7, so the returned array must have at least 8 entries or an
             // IndexOutOfRangeException is thrown.
             scopeInput = scopeController.GetScopeChInput();
 
-            if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.PWM_Rectifier)
+            if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.InductivePWMRectifier)
             {
                 for (int i = 0; i < 8; i++)
                 {
@@ -106,7 +105,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
             }
-            else if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.PWM_Feedback)
+            else if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.CapacitivePWMRectifier)
             {
                 // The feedback variant checks exactly the same inputs in the same order as
                 // PWM_Rectifier. A change to one branch's rules has to be mirrored here to keep
@@ -188,11 +187,11 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForSynchroscope()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             int[] scopeInput = new int[8];
             scopeInput = scopeController.GetScopeChInput();
 
-            if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.Synchroscope)
+            if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.SYNCHRONIZATION)
             {
                 for (int i = 0; i < 8; i++)
                 {
@@ -223,14 +222,14 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForHomeEnergy()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             int[] scopeInput = new int[8];
             // The type is read once and used by both conditional blocks below, so each block sees
             // the same value.
             LVEmsHomeEnergy.FunctionType homeEnergyType = homeEnergyController.GetHomeEnergyType();
             scopeInput = scopeController.GetScopeChInput();
 
-            if (homeEnergyType == LVEmsHomeEnergy.FunctionType.SmartPower)
+            if (homeEnergyType == LVEmsHomeEnergy.FunctionType.DC)
             {
                 for (int i = 0; i < 8; i++)
                 {
@@ -280,7 +279,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             // For HomeEnergy, the A2 and B2 checks come after the CH3 and CH4 checks. That
             // ordering makes Current_Input3 report CHB2 rather than CH3 for this type.
-            if (homeEnergyType == LVEmsHomeEnergy.FunctionType.HomeEnergy)
+            if (homeEnergyType == LVEmsHomeEnergy.FunctionType.AC)
             {
                 for (int i = 0; i < 8; i++)
                 {
@@ -319,11 +318,11 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForStatCom()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             int[] scopeInput = new int[8];
             scopeInput = scopeController.GetScopeChInput();
 
-            if (statComController.GetStatComType() == LVEmsStatCom.FunctionType.Statcom)
+            if (statComController.GetStatComType() == LVEmsStatCom.FunctionType.STATCOM)
             {
                 for (int i = 0; i < 8; i++)
                 {
@@ -402,7 +401,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForDfig()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             int[] scopeInput = new int[8];
             // The trigger source is read before the branches so that it can be tested after all
             // channel loops.
@@ -536,30 +535,30 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForChopper()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
 
             // GetChopperType is called twice, so both calls must return the same value while
             // validating.
-            if (chopperController.GetChopperType() == LVEmsChopper.FunctionType.DC_Chopper_Without_Feedback || chopperController.GetChopperType() == LVEmsChopper.FunctionType.DC_Chopper_Voltage_Regulator)
+            if (chopperController.GetChopperType() == LVEmsChopper.FunctionType.PhaseShifted || chopperController.GetChopperType() == LVEmsChopper.FunctionType.VoltageFred)
             {
                 // Feedback values without a case leave ret as Success.
                 switch (chopperController.GetChopperFeedback())
                 {
-                    case LVEmsChopper.FeedbackEnum.Phasor_Input_1:
+                    case LVEmsChopper.FeedbackEnum.Vdc1:
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input3) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.VddVoltageSense)
                         {
                             ret = LVEmsGlobal.ErrorType.E_YLCLCSPH1_INPUT_ALREADY_ASSIGN;
                         }
                         break;
 
-                    case LVEmsChopper.FeedbackEnum.Phasor_Input_2:
+                    case LVEmsChopper.FeedbackEnum.Vdc2:
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input7) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense3)
                         {
                             ret = LVEmsGlobal.ErrorType.E_YLCLCSPH2_INPUT_ALREADY_ASSIGN;
                         }
                         break;
 
-                    case LVEmsChopper.FeedbackEnum.Current_Sense_1:
+                    case LVEmsChopper.FeedbackEnum.Battery:
                         // Current sense feedback uses both phasor input 3 and input 7, so either
                         // one being on, or either matching reference, raises the combined error.
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input3) == OnOffEnumFullText.On || phasorController.GetPhasorInput(LVEmsPhasor.Input7) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.VddVoltageSense || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense3)
@@ -580,7 +579,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForPmsm()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
 
             if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.Load)
             {
@@ -629,7 +628,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForThyristor()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
 
             if (thyristorController.GetThyristorType() == LVEmsThyristor.FunctionType.A17ThyristorTesting)
             {
@@ -671,21 +670,21 @@ namespace RaltaLia.GarmeTec.Acq
                     case LVEmsThyristor.FeedbackEnum.No_Speed_Feedback:
                         break;
 
-                    case LVEmsThyristor.FeedbackEnum.IfMotorArmatureCurrent:
+                    case LVEmsThyristor.FeedbackEnum.Vdc1:
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input2) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense2)
                         {
                             ret = LVEmsGlobal.ErrorType.E_YLTHPSH2_FEEDBACK_INPUT_ALREADY_ASSIGN;
                         }
                         break;
                     
-                    case LVEmsThyristor.FeedbackEnum.VttMotorBackEmf:
+                    case LVEmsThyristor.FeedbackEnum.Vdc2:
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input7) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense3)
                         {
                             ret = LVEmsGlobal.ErrorType.E_YLTHPSH4_PHSR_INPUT_AN_DEFINED;
                         }
                         break;
                     
-                    case LVEmsThyristor.FeedbackEnum.TachometerTransmitter:
+                    case LVEmsThyristor.FeedbackEnum.BatteryVoltage:
                         // Tachometer feedback needs inputs 2 and 7 together; either one in use
                         // triggers the combined error.
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input2) == OnOffEnumFullText.On || phasorController.GetPhasorInput(LVEmsPhasor.Input7) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense2 || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense3)
@@ -694,7 +693,7 @@ namespace RaltaLia.GarmeTec.Acq
                         }
                         break;
 
-                    case LVEmsThyristor.FeedbackEnum.MotorArmatureVoltage:
+                    case LVEmsThyristor.FeedbackEnum.Voltage:
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input2) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense2)
                         {
                             ret = LVEmsGlobal.ErrorType.E_YLTHPSH2_FEEDBACK_INPUT_ALREADY_ASSIGN;
@@ -713,7 +712,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForSvc()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
 
             if (svcController.GetSvcType() == LVEmsSvc.FunctionType.Svc)
             {
@@ -757,9 +756,9 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForGenerator()
         {
-            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.Success;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
 
-            if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.DCGenerator)
+            if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.MagneticPole)
             {
                 if (phasorController.GetPhasorInput(LVEmsPhasor.Input6) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.VdcVoltageSense2)
                 {
@@ -790,7 +789,7 @@ namespace RaltaLia.GarmeTec.Acq
                     ret = LVEmsGlobal.ErrorType.E_YLGENSPH3_PHSR_INPUT_AN_DEFINED;
                 }
             }
-            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.AlternatingCurrentGenerator)
+            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.Variable)
             {
                 if (phasorController.GetPhasorInput(LVEmsPhasor.Input6) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.VdcVoltageSense2)
                 {
@@ -812,7 +811,7 @@ namespace RaltaLia.GarmeTec.Acq
                     ret = LVEmsGlobal.ErrorType.E_YLGENSPH3_PHSR_INPUT_AN_DEFINED;
                 }
             }
-            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.AC_GeneratorDC_Technique)
+            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.Droop)
             {
                 if (phasorController.GetPhasorInput(LVEmsPhasor.Input6) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.VdcVoltageSense2)
                 {
@@ -834,7 +833,7 @@ namespace RaltaLia.GarmeTec.Acq
                     ret = LVEmsGlobal.ErrorType.E_YLGENSPH3_PHSR_INPUT_AN_DEFINED;
                 }
             }
-            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.DInC_GeneratorDC_Technique)
+            else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.PermanentMagnetGenerator)
             {
                 if (phasorController.GetPhasorInput(LVEmsPhasor.Input6) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.VdcVoltageSense2)
                 {

@@ -7,102 +7,102 @@ namespace RaltaLia.GarmeTec.Acq {
         /// outranks a P code.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidatePhasorInputForPwmRectifier() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
             // PWM_RECTIFIER and ACTIVE_FILTER run the same checks. A change to one branch must be
             // copied to the other, or the two modes will report different clashes for the same
             // setup.
-            if (this.pwmRectifierController.GetPwmRectifierType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPwmRectifier.FunctionType.PWM_RECTIFIER) {
+            if (this.pwmRectifierController.GetPwmRectifierType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPwmRectifier.FunctionType.InductivePWMRectifier) {
                 // Each check is true when a phasor input is switched ON or is picked as the phasor
                 // reference. The input index and the reference value follow different numbers:
                 // input 4 pairs with reference 1, input 5 with 3, input 6 with 5, and input 7 with
                 // 7.
-                if (this.phasorController.GetPhasorInput(4) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 1) {
+                if (this.phasorController.GetPhasorInput(4) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 1) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P1;
                 }
-                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 3) {
+                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 3) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P2;
                 }
-                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 5) {
+                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 5) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P3;
                 }
-                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 7) {
+                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P4;
                 }
                 // Inputs 0 to 3 pair with the even reference values 0, 2, 4 and 6. A reference of
                 // 0 always trips this check, even when every input is off.
-                if (this.phasorController.GetPhasorInput(0) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 0) {
+                if (this.phasorController.GetPhasorInput(0) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 0) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP1;
                 }
-                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 2) {
+                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 2) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP2;
                 }
-                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 4) {
+                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP3;
                 }
-                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 6) {
+                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 6) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP4;
                 }
-            } else if (this.pwmRectifierController.GetPwmRectifierType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPwmRectifier.FunctionType.ACTIVE_FILTER) {
-                if (this.phasorController.GetPhasorInput(4) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 1) {
+            } else if (this.pwmRectifierController.GetPwmRectifierType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPwmRectifier.FunctionType.CapacitivePWMRectifier) {
+                if (this.phasorController.GetPhasorInput(4) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 1) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P1;
                 }
-                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 3) {
+                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 3) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P2;
                 }
-                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 5) {
+                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 5) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P3;
                 }
-                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 7) {
+                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_P4;
                 }
-                if (this.phasorController.GetPhasorInput(0) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 0) {
+                if (this.phasorController.GetPhasorInput(0) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 0) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP1;
                 }
-                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 2) {
+                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 2) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP2;
                 }
-                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 4) {
+                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP3;
                 }
-                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 6) {
+                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 6) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PWM_RECT_ERR_PP4;
                 }
             }
-            // NO_ERROR only comes back when the rectifier type matches neither branch or no check
+            // NoError only comes back when the rectifier type matches neither branch or no check
             // matched.
             return result;
         }
         /// <summary>
         /// Uses the same input and reference pairing as the PWM rectifier check, with the STAT_COM
-        /// codes. It only checks the STATCOM type; any other type returns NO_ERROR.
+        /// codes. It only checks the STATCOM type; any other type returns NoError.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidatePhasorInputForStatCom() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
             if (this.statComController.GetStatComType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsStatCom.FunctionType.STATCOM) {
-                if (this.phasorController.GetPhasorInput(4) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 1) {
+                if (this.phasorController.GetPhasorInput(4) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 1) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_P1;
                 }
-                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 3) {
+                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 3) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_P2;
                 }
-                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 5) {
+                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 5) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_P3;
                 }
-                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 7) {
+                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_P4;
                 }
                 // A phasor reference of 0 always sets STAT_COM_ERR_PP1 here, unless a later PP
                 // check overwrites it.
-                if (this.phasorController.GetPhasorInput(0) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 0) {
+                if (this.phasorController.GetPhasorInput(0) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 0) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_PP1;
                 }
-                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 2) {
+                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 2) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_PP2;
                 }
-                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 4) {
+                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_PP3;
                 }
-                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 6) {
+                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 6) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.STAT_COM_ERR_PP4;
                 }
             }
@@ -113,12 +113,12 @@ namespace RaltaLia.GarmeTec.Acq {
         /// the generator synchronizer. If both match, SYNC_ERR_PP4 wins because it is checked last.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidatePhasorInputForSynchroscope() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
-            if (this.synchroscopeController.GetSynchroscopeType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsSynchroscope.FunctionType.GENERATOR_SYNCHRONIZER) {
-                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 4) {
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
+            if (this.synchroscopeController.GetSynchroscopeType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsSynchroscope.FunctionType.SYNCHRONIZATION) {
+                if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.SYNC_ERR_PP3;
                 }
-                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 6) {
+                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 6) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.SYNC_ERR_PP4;
                 }
             }
@@ -130,41 +130,41 @@ namespace RaltaLia.GarmeTec.Acq {
         /// any type-specific code set above.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidatePhasorInputForHomeEnergy() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
-            if (this.homeEnergyController.GetHomeEnergyType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsHomeEnergy.FunctionType.POWER_CONTROLLER) {
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
+            if (this.homeEnergyController.GetHomeEnergyType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsHomeEnergy.FunctionType.DC) {
                 // POWER_CONTROLLER also claims input 1 / reference 2. That is the only place where
                 // a P2 code comes from a line-to-line input index.
-                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 2) {
+                if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 2) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_P2;
                 }
-                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 3) {
+                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 3) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_P3;
                 }
-                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 5) {
+                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 5) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_P4;
                 }
             }
             // This is a separate if, not an else-if. It can only match when the type is not
             // POWER_CONTROLLER, so the two blocks never both set a result.
-            if (this.homeEnergyController.GetHomeEnergyType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsHomeEnergy.FunctionType.ENERGY_CONTROLLER) {
-                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 3) {
+            if (this.homeEnergyController.GetHomeEnergyType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsHomeEnergy.FunctionType.AC) {
+                if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 3) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_P3;
                 }
-                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 5) {
+                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 5) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_P4;
                 }
             }
             // Input 7 / reference 7 gives the frequency error, not a P4 code, whatever the
             // home-energy type.
-            if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 7) {
+            if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 7) {
                 result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_FREQ;
             }
-            if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 4) {
+            if (this.phasorController.GetPhasorInput(2) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 4) {
                 result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_PP3;
             }
             // This is the last check, so HOMEENERGY_ERR_PP4 has priority over every other
             // home-energy code.
-            if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 6) {
+            if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 6) {
                 result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_PP4;
             }
             return result;
@@ -175,25 +175,25 @@ namespace RaltaLia.GarmeTec.Acq {
         /// as a P4 case.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidatePhasorInputForDfig() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
             if (this.dfigController.GetDfigType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsDfig.FunctionType.DFIG_DCBUS) {
-                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 5) {
+                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 5) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.DFIG_ERR_P4;
                 }
-                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 7) {
+                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.DFIG_ERR_PP3;
                 }
-                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 6) {
+                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 6) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.DFIG_ERR_PP4;
                 }
             } else if (this.dfigController.GetDfigType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsDfig.FunctionType.DFIG_PWMRECT) {
-                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 5) {
+                if (this.phasorController.GetPhasorInput(6) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 5) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.DFIG_ERR_P4;
                 }
-                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 7) {
+                if (this.phasorController.GetPhasorInput(7) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.DFIG_ERR_PP3;
                 }
-                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.ON || this.phasorController.GetPhasorRef() == 6) {
+                if (this.phasorController.GetPhasorInput(3) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 6) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.DFIG_ERR_PP4;
                 }
             }
@@ -201,11 +201,11 @@ namespace RaltaLia.GarmeTec.Acq {
         }
         /// <summary>
         /// Returns the clash between the harmonic analyzer input number and the chopper. Only the
-        /// BUCK_BOOST and CUK types are checked; any other type returns NO_ERROR.
+        /// BUCK_BOOST and CUK types are checked; any other type returns NoError.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidateHarmonicInputForChopper() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
-            if (this.chopperController.GetChopperType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FunctionType.BUCK_BOOST || this.chopperController.GetChopperType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FunctionType.CUK) {
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
+            if (this.chopperController.GetChopperType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FunctionType.PhaseShifted || this.chopperController.GetChopperType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FunctionType.VoltageFred) {
                 // Harmonic input 9 clashes only when the chopper reference comes from FREQ_100 or
                 // POT. The feedback switch below runs after it and can replace
                 // CHOPPER_BUCKBOOST_ERR_H1.
@@ -217,22 +217,22 @@ namespace RaltaLia.GarmeTec.Acq {
                 // Each feedback source takes one harmonic input. I1 clashes with both 4 and 8, the
                 // same inputs that V1 and V2 use. Feedback values not listed here add no error.
                 switch (this.chopperController.GetChopperFeedback()) {
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.V1:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.Vdc1:
                     if (this.harmonicController.GetHarmonicInput() == 4) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.CHOPPER_ERR_HAR1;
                     }
                     break;
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.V2:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.Vdc2:
                     if (this.harmonicController.GetHarmonicInput() == 8) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.CHOPPER_ERR_HAR2;
                     }
                     break;
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.I2:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.Vac:
                     if (this.harmonicController.GetHarmonicInput() == 10) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.CHOPPER_ERR_HAR3;
                     }
                     break;
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.I1:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.Battery:
                     if (this.harmonicController.GetHarmonicInput() == 4 || this.harmonicController.GetHarmonicInput() == 8) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.CHOPPER_ERR_HAR4;
                     }
@@ -248,8 +248,8 @@ namespace RaltaLia.GarmeTec.Acq {
         /// uses.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidateHarmonicInputForPmsm() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
-            if (this.pmsmController.GetPmsmType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.FunctionType.PMSM_DTC) {
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
+            if (this.pmsmController.GetPmsmType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.FunctionType.Alternator) {
                 if (this.harmonicController.GetHarmonicInput() == 9) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_DTC_DRIVE_ERR_H1;
                 }
@@ -259,10 +259,10 @@ namespace RaltaLia.GarmeTec.Acq {
                 if (this.harmonicController.GetHarmonicInput() == 11) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_DTC_DRIVE_ERR_H3;
                 }
-            } else if (this.pmsmController.GetPmsmType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.FunctionType.PMSM_AFOC) {
+            } else if (this.pmsmController.GetPmsmType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.FunctionType.Generic) {
                 // SL_AFOC reuses the DTC codes for inputs 9 to 11 and adds the AFOC codes for
                 // inputs 7, 8 and 4.
-                if (this.pmsmController.GetPmsmControlMode() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.ControlModeEnum.SL_AFOC) {
+                if (this.pmsmController.GetPmsmControlMode() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.ControlModeEnum.PmsmRI) {
                     if (this.harmonicController.GetHarmonicInput() == 9) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_DTC_DRIVE_ERR_H1;
                     }
@@ -282,11 +282,11 @@ namespace RaltaLia.GarmeTec.Acq {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_AFOC_DRIVE_ERR_H6;
                     }
                     // Input 12 is in use only when the command input is not CTRLMODE_1_USER_INPUT.
-                    if (this.pmsmController.GetPmsmCommandInput() != RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.CommandInputEnum.CTRLMODE_1_USER_INPUT && this.harmonicController.GetHarmonicInput() == 12) {
+                    if (this.pmsmController.GetPmsmCommandInput() != RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.CommandInputEnum.None && this.harmonicController.GetHarmonicInput() == 12) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_AFOC_DRIVE_ERR_H7;
                     }
                 }
-            } else if (this.pmsmController.GetPmsmType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.FunctionType.PV_EMULATOR) {
+            } else if (this.pmsmController.GetPmsmType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.FunctionType.PtiAlternator) {
                 if (this.harmonicController.GetHarmonicInput() == 9) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_DTC_DRIVE_ERR_H1;
                 }
@@ -305,7 +305,7 @@ namespace RaltaLia.GarmeTec.Acq {
                 if (this.harmonicController.GetHarmonicInput() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_AFOC_DRIVE_ERR_H6;
                 }
-                if (this.pmsmController.GetPmsmMPPTracker() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.MPPTrackerEnum.INTERNAL && this.harmonicController.GetHarmonicInput() == 12) {
+                if (this.pmsmController.GetPmsmMPPTracker() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.MPPTrackerEnum.Track && this.harmonicController.GetHarmonicInput() == 12) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_AFOC_DRIVE_ERR_H7;
                 }
             }
@@ -318,7 +318,7 @@ namespace RaltaLia.GarmeTec.Acq {
         /// switch also matches 4, which it never does.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidateHarmonicInputForThyristor() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
             if (this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.THREE_PHASE_AC_AC) {
                 if (this.harmonicController.GetHarmonicInput() == 8) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.THYR_ERR_HAR22;
@@ -346,27 +346,27 @@ namespace RaltaLia.GarmeTec.Acq {
             // and IREFO claims inputs 3 and 8.
             if (this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.PARALLEL_W) {
                 switch (this.thyristorController.GetThyristorFeedback()) {
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.VREFO:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.Vdc1:
                     if (this.harmonicController.GetHarmonicInput() == 3) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.THYR_ERR_HAR21;
                     }
                     break;
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.VREFO2:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.Vdc2:
                     if (this.harmonicController.GetHarmonicInput() == 8) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.THYR_ERR_HAR22;
                     }
                     break;
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.IMEAS:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.Vac:
                     if (this.harmonicController.GetHarmonicInput() == 10) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.THYR_ERR_HAR23;
                     }
                     break;
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.IREFO:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.BatteryVoltage:
                     if (this.harmonicController.GetHarmonicInput() == 3 || this.harmonicController.GetHarmonicInput() == 8) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.THYR_ERR_HAR24;
                     }
                     break;
-                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.ANALOG:
+                case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.Voltage:
                     if (this.harmonicController.GetHarmonicInput() == 3) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.THYR_ERR_HAR21;
                     }
@@ -380,7 +380,7 @@ namespace RaltaLia.GarmeTec.Acq {
         /// type is checked; input 4 clashes in every control mode of that type.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidateHarmonicInputForSvc() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
             if (this.svcController.GetSvcType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsSvc.FunctionType.SVC_STATCOM) {
                 if (this.harmonicController.GetHarmonicInput() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.SVC_ERR_H1;
@@ -407,8 +407,8 @@ namespace RaltaLia.GarmeTec.Acq {
         /// and 4 gives H5.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidateHarmonicInputForGenerator() {
-            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NO_ERROR;
-            if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.SM_Governor) {
+            RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
+            if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.MagneticPole) {
                 if (this.harmonicController.GetHarmonicInput() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.GENERATOR_GOVERDOR_ERR_H1;
                 }
@@ -424,7 +424,7 @@ namespace RaltaLia.GarmeTec.Acq {
                 if (this.harmonicController.GetHarmonicInput() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.GENERATOR_GOVERDOR_ERR_H5;
                 }
-            } else if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.SM_SLIPVELOCITY) {
+            } else if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.Variable) {
                 if (this.harmonicController.GetHarmonicInput() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.GENERATOR_GOVERDOR_ERR_H1;
                 }
@@ -437,7 +437,7 @@ namespace RaltaLia.GarmeTec.Acq {
                 if (this.harmonicController.GetHarmonicInput() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.GENERATOR_GOVERDOR_ERR_H5;
                 }
-            } else if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.SM_TORQUE) {
+            } else if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.Droop) {
                 if (this.harmonicController.GetHarmonicInput() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.GENERATOR_GOVERDOR_ERR_H1;
                 }
@@ -450,7 +450,7 @@ namespace RaltaLia.GarmeTec.Acq {
                 if (this.harmonicController.GetHarmonicInput() == 4) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.GENERATOR_GOVERDOR_ERR_H5;
                 }
-            } else if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.WIND_TURBINE) {
+            } else if (this.generatorController.GetGeneratorCtrlType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsGeneratorCtrl.FunctionType.PermanentMagnetGenerator) {
                 if (this.harmonicController.GetHarmonicInput() == 7) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.GENERATOR_GOVERDOR_ERR_H1;
                 }

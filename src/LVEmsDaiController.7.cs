@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 
-using RaltaLia.GarmeTec.Classes;
 
 using RaltaLia.Acq;
 using LVAcqEmsDaiDataReceiver = RaltaLia.GarmeTec.Acq.LVAcqEmsDaiDataReceiver;
@@ -13,20 +12,12 @@ using LVPwmRectifierController = RaltaLia.GarmeTec.Acq.LVPwmRectifierController;
 using LVDfigController = RaltaLia.GarmeTec.Acq.LVDfigController;
 
 using RaltaLia.GarmeTec.LVEmsCommon;
-using Common.Forms;
 using RaltaLia.Settings;
-using LVChannelMetaData = RaltaLia.GarmeTec.LVEmsCommon.LVEmsUtils.LVChannelMetaData;
-using LVEmsGroupList = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.LVEmsGroupList;
 
 namespace RaltaLia.GarmeTec.Acq
 {
     public partial class LVEmsDaiController : MarshalByRefObject, RaltaLia.GarmeTec.LVEmsCommon.IEmsDaiController, IController, IBufferController
     {
-        private LVHomeEnergyController homeEnergyController;
-        private LVHarmonicController harmonicController;
-		private LVPwmRectifierController pwmRectifierController;
-        private LVSynchroscopeController synchroscopeController;
-        private LVDfigController dfigController;
 
         /// <summary>
         /// Returns the conflict for the selected harmonic input, or None. Each branch assigns, so a
@@ -35,10 +26,10 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateHarmonicInputForPwmRectifier()
         {
-            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
             // In both three-phase and single-phase modes, the rectifier blocks every input from 1
             // to 8. Inputs 1-4 map to E1-E4 and 5-8 map to I1-I4.
-            if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.ThreePhases)
+            if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.InductivePWMRectifier)
             {
                 if (harmonicController.GetHarmonicInput() == 5)
                 {
@@ -73,7 +64,7 @@ namespace RaltaLia.GarmeTec.Acq
                     error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForPwmRectifierE4;
                 }
             }
-            else if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.SinglePhase)
+            else if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.CapacitivePWMRectifier)
             {
                 if (harmonicController.GetHarmonicInput() == 5)
                 {
@@ -112,14 +103,13 @@ namespace RaltaLia.GarmeTec.Acq
         }
 
         /// <summary>
-        /// The STATCOM check reads the PWM rectifier controller's type, not a controller of its
-        /// own. Only the three-phase type blocks inputs, and it blocks the same 1-8 range as the
-        /// rectifier.
+        /// The STATCOM check reads the STATCOM controller's type. Only the STATCOM type blocks
+        /// inputs, and it blocks the same 1-8 range as the rectifier.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateHarmonicInputForStatCom()
         {
-            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
-            if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.ThreePhases)
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
+            if (statComController.GetStatComType() == LVEmsStatCom.FunctionType.STATCOM)
             {
                 if (harmonicController.GetHarmonicInput() == 5)
                 {
@@ -163,8 +153,8 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateHarmonicInputForSynchroscope()
         {
-            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
-            if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.iPC2)
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
+            if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.SYNCHRONIZATION)
             {
                 if (harmonicController.GetHarmonicInput() == 3)
                 {
@@ -184,8 +174,8 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateHarmonicInputForHomeEnergy()
         {
-            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
-            if (homeEnergyController.GetHomeEnergyType() == LVEmsHomeEnergy.FunctionType.Econome)
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
+            if (homeEnergyController.GetHomeEnergyType() == LVEmsHomeEnergy.FunctionType.DC)
             {
                 if (harmonicController.GetHarmonicInput() == 2)
                 {
@@ -200,7 +190,7 @@ namespace RaltaLia.GarmeTec.Acq
                     error = LVEmsGlobal.ErrorType.HarmonicInputForbiddenForHomeEnergyI3;
                 }
             }
-            if (homeEnergyController.GetHomeEnergyType() == LVEmsHomeEnergy.FunctionType.Habitat)
+            if (homeEnergyController.GetHomeEnergyType() == LVEmsHomeEnergy.FunctionType.AC)
             {
                 if (harmonicController.GetHarmonicInput() == 6)
                 {
@@ -234,7 +224,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateHarmonicInputForDfig()
         {
-            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.None;
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
             if (dfigController.GetDfigType() == LVEmsDfig.FunctionType.Generator)
             {
                 if (harmonicController.GetHarmonicInput() == 9)

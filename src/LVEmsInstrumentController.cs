@@ -268,14 +268,14 @@ namespace RaltaLia.GarmeTec.Acq
       command[28] = (byte) trigSource;
       command[29] = (byte) (peakCount >> 8);
       command[30] = (byte) peakCount;
-      return new LVEmsCommand() { name = LVEmsGlobal.Commands.CmdAcqStart, command = command, length = 0, module = LVEmsGlobal.Module.ModAcquisition };
+      return new LVEmsCommand() { name = LVEmsGlobal.Commands.CMD_9063_BASIC_SETTINGS, command = command, length = 0, module = LVEmsGlobal.Module.MODULE_9063 };
     }
 
     public bool[] InputRangeELow()
     {
       bool[] lowRanges = new bool[4];
       for (int index = 0; index < 4; ++index)
-        lowRanges[index] = dataReceiver.GetInputRangeE(index) == LVEmsGlobal.InputRangeE.LowRangeE;
+        lowRanges[index] = dataReceiver.GetInputRangeE(index) == LVEmsGlobal.InputRangeE.MAX_150_V;
       return lowRanges;
     }
 
@@ -283,7 +283,7 @@ namespace RaltaLia.GarmeTec.Acq
     {
       bool[] lowRanges = new bool[4];
       for (int index = 0; index < 4; ++index)
-        lowRanges[index] = dataReceiver.GetInputRangeI(index) == LVEmsGlobal.InputRangeI.LowRangeI;
+        lowRanges[index] = dataReceiver.GetInputRangeI(index) == LVEmsGlobal.InputRangeI.INPUT_I_LOW;
       return lowRanges;
     }
 
@@ -301,7 +301,7 @@ namespace RaltaLia.GarmeTec.Acq
         if (inputRangeILow[index])
           relays[1] += (byte) (1 << 4 + index);
       }
-      return new LVEmsCommand() { name = LVEmsGlobal.Commands.CmdInputRange, command = relays, length = 0, module = LVEmsGlobal.Module.ModAcquisition };
+      return new LVEmsCommand() { name = LVEmsGlobal.Commands.CmdInputRange, command = relays, length = 0, module = LVEmsGlobal.Module.MODULE_9063 };
     }
 
     public LVEmsCommand BuildEncoderPPRTable(LVEmsGlobal.EncoderEnum value)
@@ -324,7 +324,7 @@ namespace RaltaLia.GarmeTec.Acq
           encoderCommand[1] = (byte) 3;
           break;
       }
-      return new LVEmsCommand() { name = LVEmsGlobal.Commands.CmdInputRange, command = encoderCommand, length = 0, module = LVEmsGlobal.Module.ModAcquisition };
+      return new LVEmsCommand() { name = LVEmsGlobal.Commands.CmdInputRange, command = encoderCommand, length = 0, module = LVEmsGlobal.Module.MODULE_9063 };
     }
 
     /// <summary>

@@ -31,13 +31,13 @@ namespace RaltaLia.GarmeTec.Acq
             dataReceiver.SetGeneratorCtrlController(this);
             generatorCtrlOpened = true;
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.GeneratorCtrlOpen;
+            cmd.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             cmd.command = new byte[1];
             // Fixed command byte for opening; closing uses 15.
             cmd.command[0] = 14;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Ems;
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.WaitPacketRemoveFirstPacket);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public bool CloseGeneratorCtrl()
@@ -45,12 +45,12 @@ namespace RaltaLia.GarmeTec.Acq
             // Marked closed before the close command is queued, whatever the queuing returns.
             generatorCtrlOpened = false;
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.GeneratorCtrlClose;
+            cmd.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             cmd.command = new byte[1];
             cmd.command[0] = 15;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Ems;
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.WaitPacketRemoveFirstPacket);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void SetGeneratorCtrlType(LVEmsGeneratorCtrl.FunctionType type)
@@ -135,12 +135,12 @@ namespace RaltaLia.GarmeTec.Acq
         private bool AskGeneratorCtrlData(LVEmsGlobal.PoolAdding poolAdding)
         {
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.AskGeneratorCtrlData;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_GENERATOR_CNTRL;
             cmd.command = new byte[0];
             // Nothing is sent with this request; 13 is the reply length, matching the bytes
             // ConvertData reads.
             cmd.length = 13;
-            cmd.module = LVEmsGlobal.Module.Ems;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
             return dataReceiver.AddCommand9063(cmd, poolAdding);
         }
 
@@ -225,13 +225,13 @@ namespace RaltaLia.GarmeTec.Acq
             Utils.ConvertFloatInTwoBytes(tempFloat, ref initCtrl[30], ref initCtrl[31]);
 
             // The first packet is queued before the second is filled; both go out with the same
-            // InitControl name.
+            // SET_INIT_CONTROL name.
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.InitControl;
+            cmd.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
             cmd.command = initCtrl;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Ems;
-            dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.WaitPacketRemoveFirstPacket);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
             initCtrlPkt2[0] = (byte)((int)generatorCtrlType + 30);
             initCtrlPkt2[1] = (byte)(0x10);
@@ -245,12 +245,12 @@ namespace RaltaLia.GarmeTec.Acq
             Utils.ConvertFloatInTwoBytes(tempFloat, ref initCtrlPkt2[6], ref initCtrlPkt2[7]);
 
             cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.InitControl;
+            cmd.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
             cmd.command = initCtrlPkt2;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Ems;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
             // Only the second packet's queuing result is returned.
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.WaitPacketRemoveFirstPacket);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
     }
 }

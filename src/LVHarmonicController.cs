@@ -51,7 +51,7 @@ namespace RaltaLia.GarmeTec.Acq
                     if (FundamentalFrequencyType != 2)
                     {
                         LVEmsCommand cmd = BuildRelayTable(this.InputRangeELow(), this.InputRangeILow());
-                        this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST);
+                        this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
                         // The relay table is always queued. The acquisition table and data request
                         // are queued only if something is enabled: either the encoder, or at least
@@ -59,7 +59,7 @@ namespace RaltaLia.GarmeTec.Acq
                         if ((this.Encoder == true) || ((this.NbInput != 0) && (this.NbSampleTotal != 0)))
                         {
                             cmd = BuildAcqTable();
-                            if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST))
+                            if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT))
                             {
                                 AskHarmonicData();
                             }
@@ -73,12 +73,12 @@ namespace RaltaLia.GarmeTec.Acq
                         SampleFreq = 8192;
 
                         LVEmsCommand cmd = BuildRelayTable(this.InputRangeELow(), this.InputRangeILow());
-                        this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST);
+                        this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
                         if ((this.Encoder == true) || ((this.NbInput != 0) && (this.NbSampleTotal != 0)))
                         {
                             cmd = BuildAcqTable();
-                            if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST))
+                            if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT))
                             {
                                 AskHarmonicDataAutomatic();
                                 // This blocks further starts until FinishAutomaticAcq sets the
@@ -103,12 +103,12 @@ namespace RaltaLia.GarmeTec.Acq
             {
 
                 LVEmsCommand cmd = BuildRelayTable(this.InputRangeELow(), this.InputRangeILow());
-                this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST);
+                this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
                 if ((this.Encoder == true) || ((this.NbInput != 0) && (this.NbSampleTotal != 0)))
                 {
                     cmd = BuildAcqTable();
-                    if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST))
+                    if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT))
                     {
                         AskHarmonicData();
                     }
@@ -150,8 +150,8 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 this.fundamentalFreq = freq;
             }
-            else if ((this.dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.SIXTYHERTZSINGLEPHASE) ||
-                (this.dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.SIXTYHERTZTHREEPHASE))
+            else if ((this.dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.Volt120Hz60) ||
+                (this.dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.Volt120Hz60_BusSide))
             {
                 this.fundamentalFreq = 60;
             }
@@ -344,28 +344,28 @@ namespace RaltaLia.GarmeTec.Acq
 		{
             LVEmsCommand cmd = new LVEmsCommand();
 
-            cmd.name = LVEmsGlobal.Commands.SEND_DATA_HARMONIC;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_HARMONICS;
             cmd.command = new byte[1];
             cmd.command[0] = 0x01;
 
             // The length is in bytes, two per sample. The request goes on the current list so it
             // follows the tables queued just before.
             cmd.length = this.NbSampleTotal * 2;
-            cmd.module = LVEmsGlobal.Module.INSTRUMENT;
-            return this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.CURRENT_LIST);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
 		}
 
         private bool AskHarmonicDataAutomatic()
         {
             LVEmsCommand cmd = new LVEmsCommand();
 
-            cmd.name = LVEmsGlobal.Commands.SEND_DATA_HARMONIC_AUTOMATIC;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_HARMONICS;
             cmd.command = new byte[1];
             cmd.command[0] = 0x01;
 
             cmd.length = this.NbSampleTotal * 2;
-            cmd.module = LVEmsGlobal.Module.INSTRUMENT;
-            return this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.CURRENT_LIST);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
 
 		private float[] GetHarmonics(float[] harmonicBuffer)

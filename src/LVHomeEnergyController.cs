@@ -70,13 +70,13 @@ namespace RaltaLia.GarmeTec.Acq
             dataReceiver.SetHomeEnergyController(this);
             homeEnergyOpened = true;
             LVEmsCommand emsCommand = new LVEmsCommand();
-            emsCommand.name = LVEmsGlobal.Commands.HomeEnergyOpen;
+            emsCommand.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             emsCommand.command = new byte[] { 0x06 };
             emsCommand.length = 0;
-            emsCommand.module = LVEmsGlobal.Module.Diagnostic;
+            emsCommand.module = LVEmsGlobal.Module.MODULE_9063;
 
-            // Open uses Mandatory pooling, while periodic reads use Desirable.
-            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.Mandatory);
+            // Open uses addNoChk pooling, while periodic reads use ADD_PERSISTANT.
+            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         /// <summary>
@@ -86,12 +86,12 @@ namespace RaltaLia.GarmeTec.Acq
         {
             homeEnergyOpened = false;
             LVEmsCommand emsCommand = new LVEmsCommand();
-            emsCommand.name = LVEmsGlobal.Commands.HomeEnergyClose;
+            emsCommand.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             emsCommand.command = new byte[] { 0x07 };
             emsCommand.length = 0;
-            emsCommand.module = LVEmsGlobal.Module.Diagnostic;
+            emsCommand.module = LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.Mandatory);
+            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void SetHomeEnergyType(LVEmsHomeEnergy.FunctionType type)
@@ -261,14 +261,14 @@ namespace RaltaLia.GarmeTec.Acq
         private bool AskHomeEnergyData()
         {
             LVEmsCommand emsCommand = new LVEmsCommand();
-            emsCommand.name = LVEmsGlobal.Commands.HomeEnergyAskData;
+            emsCommand.name = LVEmsGlobal.Commands.CMD_9063_HOME_ENERGY;
             emsCommand.command = new byte[0];
             // Expects a 13-byte answer, which ConvertData splits into one offset byte and six
             // 16-bit words.
             emsCommand.length = 13;
-            emsCommand.module = LVEmsGlobal.Module.Diagnostic;
+            emsCommand.module = LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.Desirable);
+            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
 
         /// <summary>
@@ -466,12 +466,12 @@ namespace RaltaLia.GarmeTec.Acq
             }
 
             LVEmsCommand emsCommand = new LVEmsCommand();
-            emsCommand.name = LVEmsGlobal.Commands.HomeEnergyInit; // name
+            emsCommand.name = LVEmsGlobal.Commands.SET_INIT_CONTROL; // name
             emsCommand.command = initCtrl; // the ef command received
             emsCommand.length = 0; // answer fragment length to verify
-            emsCommand.module = LVEmsGlobal.Module.Diagnostic;
+            emsCommand.module = LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.Mandatory);
+            return dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         private int SaturateSine(int x)
@@ -498,18 +498,18 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 switch (dataReceiver.ACNetwork)
                 {
-                    case LVEmsGlobal.ACNetwork.Europe230:
-                    case LVEmsGlobal.ACNetwork.USA240:
+                    case LVEmsGlobal.ACNetwork.Volt240Hz50:
+                    case LVEmsGlobal.ACNetwork.Volt120Hz60_BusSide:
                         inductanceTotal = 16e-3f;
                         tensionVg = 312; //V
                         xmin = 20; //A
                         break;
-                    case LVEmsGlobal.ACNetwork.USAAutoTransformer208:
+                    case LVEmsGlobal.ACNetwork.Volt240Hz50_BusSide:
                         inductanceTotal = 16e-3f;
                         tensionVg = 340; //V
                         xmin = 20;
                         break;
-                    case LVEmsGlobal.ACNetwork.USA120:
+                    case LVEmsGlobal.ACNetwork.Volt120Hz60:
                         inductanceTotal = 8e-3f;
                         tensionVg = 170; //V
                         xmin = 5.5;
@@ -520,7 +520,7 @@ namespace RaltaLia.GarmeTec.Acq
             }
 
             // Only the USA120 and USA240 networks use 60 Hz. Every other network uses 50 Hz.
-            if (dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.USA120 || dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.USA240)
+            if (dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.Volt120Hz60 || dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.Volt120Hz60_BusSide)
             {
                 omega = 60.0 * 2 * Math.PI;
             }

@@ -47,12 +47,12 @@ namespace RaltaLia.GarmeTec.Acq
                     this.SampleFreq = (this.BaseFreq * this.NbSamplePerInput) / this.nbCycles;
 
                     LVEmsCommand cmd = BuildRelayTable(this.InputRangeELow(), this.InputRangeILow());
-                    this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST);
+                    this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
                     if ((this.Encoder == true) || ((this.NbInput != 0) && (this.NbSampleTotal != 0)))
                     {
                         cmd = BuildAcqTable();
-                        if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.NEW_LIST))
+                        if (this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT))
                         {
                             AskMeteringData();
                         }
@@ -140,7 +140,7 @@ namespace RaltaLia.GarmeTec.Acq
 		private bool AskMeteringData()
 		{
 			LVEmsCommand cmd = new LVEmsCommand();
-			cmd.name = LVEmsGlobal.Commands.SEND_DATA_METERING;
+			cmd.name = LVEmsGlobal.Commands.CMD_9063_METERING;
 			cmd.command = new byte[1];
 			cmd.command[0] = 0x01;
 			
@@ -154,8 +154,8 @@ namespace RaltaLia.GarmeTec.Acq
 				cmd.length = this.NbSampleTotal * 2;
 			}
 
-			cmd.module = LVEmsGlobal.Module.INSTRUMENT;
-			return this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.CURRENT_LIST);
+			cmd.module = LVEmsGlobal.Module.MODULE_9063;
+			return this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
 		}
 
 		private bool[] GetInputState()

@@ -154,13 +154,13 @@ namespace RaltaLia.GarmeTec.Acq
         public void UpdateRange()
         {
             LVEmsCommand emsCommand = this.BuildRelayTable(this.InputRangeELow(), this.InputRangeILow());
-            dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.Desirable);
+            dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void UpdateEncoderPPR(LVEmsGlobal.EncoderEnum value)
         {
             LVEmsCommand emsCommand = this.BuildEncoderPPRTable(value);
-            dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.Desirable);
+            dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace RaltaLia.GarmeTec.Acq
         {
             //name:AnalogOutputSet
             LVEmsCommand emsCommand = this.BuildAnalogOutputTable();
-            dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.Desirable);
+            dataReceiver.AddCommand9063(emsCommand, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         #region Graphical commands
@@ -218,7 +218,7 @@ namespace RaltaLia.GarmeTec.Acq
             emsCommand.name = LVEmsGlobal.Commands.AnalogOutputSet;
             emsCommand.command = analogOutputData;
             emsCommand.length = 0;
-            emsCommand.module = LVEmsGlobal.Module.Diagnostic;
+            emsCommand.module = LVEmsGlobal.Module.MODULE_9063;
             return emsCommand;
         }
 

@@ -76,14 +76,14 @@ namespace RaltaLia.GarmeTec.Acq
                 // The relay table is queued before the acquisition table so the input ranges are
                 // set before sampling starts.
                 LVEmsCommand cmd = BuildRelayTable(InputRangeELow(), InputRangeILow());
-                dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Priority);
+                dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
                 // The acquisition table and data request are only queued when there is something
                 // to sample or an encoder is used; otherwise only the relay table is sent.
                 if (Encoder || (NbInput != 0 && NbSampleTotal != 0))
                 {
                     cmd = BuildAcqTable();
-                    if (dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Priority) == true)
+                    if (dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT) == true)
                     {
                         // Data is requested only if the acquisition table was accepted by the
                         // receiver queue.
@@ -248,36 +248,36 @@ namespace RaltaLia.GarmeTec.Acq
             cmdData[23] = 0x00;
 
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.SetInit;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_START_AUTOMATIC_CNTRL;
             cmd.command = cmdData;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Master;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Priority);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         private bool AskPhasorRef()
         {
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.AskStatus;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_PHASOR_REF;
             cmd.command = new byte[1];
             cmd.command[0] = 0x01;
             cmd.length = 4096;
-            cmd.module = LVEmsGlobal.Module.Master;
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Normal);
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
 
         private bool AskPhasorData()
         {
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.AskStatusContinuous;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_PHASOR_DATA;
             cmd.command = new byte[1];
             cmd.command[0] = 0x01;
             // Two bytes per sample are requested for the whole acquisition.
             cmd.length = NbSampleTotal * 2;
-            cmd.module = LVEmsGlobal.Module.Master;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Normal);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
         #endregion
     }

@@ -92,26 +92,26 @@ namespace RaltaLia.GarmeTec.Acq
             dataReceiver.SetPmsmController(this);
             pmsmOpened = true;
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.SetPmsmSelectModule;
+            cmd.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             cmd.command = new byte[1];
             cmd.command[0] = 0x08;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Master;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
             
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Normal);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public bool ClosePmsm()
         {
             pmsmOpened = false;
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.SetPmsmUnselectModule;
+            cmd.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             cmd.command = new byte[1];
             cmd.command[0] = 0x09;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Master;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Normal);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         #region "Public functions"
@@ -335,12 +335,12 @@ namespace RaltaLia.GarmeTec.Acq
         private bool AskPmsmData()
         {
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.PmsmAskStatus;
+            cmd.name = LVEmsGlobal.Commands.CMD_9063_PMSM;
             cmd.command = new byte[0];
             cmd.length = 13;
-            cmd.module = LVEmsGlobal.Module.Master;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
 
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Priority);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
 
         public void ConvertData(byte[] data, float[] realData)
@@ -654,12 +654,12 @@ namespace RaltaLia.GarmeTec.Acq
             Utils.ConvertFloatInTwoBytes(ttmp, ref initCtrl[27], ref initCtrl[28]);
 
             LVEmsCommand cmd = new LVEmsCommand();
-            cmd.name = LVEmsGlobal.Commands.PmsmSetInit;
+            cmd.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
             cmd.command = initCtrl;
             cmd.length = 0;
-            cmd.module = LVEmsGlobal.Module.Master;
+            cmd.module = LVEmsGlobal.Module.MODULE_9063;
             
-            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.Normal);
+            return dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         private int SaturateSine(int x)

@@ -40,23 +40,23 @@ namespace RaltaLia.GarmeTec.Acq
             this.dataReceiver.SetStatComController(this);
             statComOpened = true;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.STATCOM_OPEN_INSTR;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             command.command = new byte[1];
             command.command[0] = 0x0C;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }
         public bool CloseStatCom()
         {
             this.statComOpened = false;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.STATCOM_CLOSE_INSTR;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             command.command = new byte[1];
             command.command[0] = 0x0D;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void SetStatComType(LVEmsStatCom.FunctionType type)
@@ -147,16 +147,16 @@ namespace RaltaLia.GarmeTec.Acq
             this.AskStatComData();
         }
         /// <summary>
-        /// Data requests are queued with PoolAdding.FIRST, while all settings commands use NORMAL.
+        /// Data requests are queued with PoolAdding.ADD_PERSISTANT, while all settings commands use addNoChk.
         /// </summary>
         private bool AskStatComData()
         {
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.STATCOM_GET_LATEST_DATA;
+            command.name = LVEmsGlobal.Commands.CMD_9063_STAT_COM;
             command.command = new byte[0];
             command.length = 13;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.FIRST);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
 
         }
         /// <summary>
@@ -249,8 +249,8 @@ namespace RaltaLia.GarmeTec.Acq
             // The command refers to the initCtrl array itself rather than a snapshot of it.
             command.command = this.initCtrl;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return (dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL));
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return (dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk));
         }
     }
 }

@@ -34,23 +34,23 @@ namespace RaltaLia.GarmeTec.Acq
             this.dataReceiver.SetSvcController(this);
             svcOpened = true;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.OPEN_SVC;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             command.command = new byte[1];
             command.command[0] = 0x0A;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }
         public bool CloseSvc()
         {
             this.svcOpened = false;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.CLOSE_SVC;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             command.command = new byte[1];
             command.command[0] = 0x0B;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void SetSvcType(LVEmsSvc.FunctionType type)
@@ -122,16 +122,16 @@ namespace RaltaLia.GarmeTec.Acq
             this.AskSvcData(poolAdding);
         }
         /// <summary>
-        /// The request is always queued with PoolAdding.FIRST.
+        /// The request is always queued with PoolAdding.ADD_PERSISTANT.
         /// </summary>
         private bool AskSvcData(LVEmsGlobal.PoolAdding poolAdding)
         {
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.GET_LATEST_DATA_SVC;
+            command.name = LVEmsGlobal.Commands.CMD_9063_SVC;
             command.command = new byte[0];
             command.length = 13;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.FIRST);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
 
         }
         /// <summary>
@@ -215,12 +215,12 @@ namespace RaltaLia.GarmeTec.Acq
             Utils.ConvertFloatInTwoBytes(to2bytes, ref initCtrl[23], ref initCtrl[24]);
 
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.SET_INIT_CONTROL_SVC;
+            command.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
             // The command refers to the initCtrl array itself rather than a snapshot of it.
             command.command = initCtrl;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return (dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL));
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return (dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk));
         }
     }
 }

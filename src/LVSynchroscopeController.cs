@@ -26,23 +26,23 @@ namespace RaltaLia.GarmeTec.Acq
             this.dataReceiver.SetSynchroscopeController(this);
             synchroscopeOpened = true;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.OPEN_SYNCHROSCOPE;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             command.command = new byte[1];
             command.command[0] = 0x10;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }
         public bool CloseSynchroscope()
         {
             this.synchroscopeOpened = false;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.CLOSE_SYNCHROSCOPE;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             command.command = new byte[1];
             command.command[0] = 0x11;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void SetSynchroscopeType(LVEmsSynchroscope.FunctionType type)
@@ -69,17 +69,16 @@ namespace RaltaLia.GarmeTec.Acq
             this.AskSynchroscopeData();
         }
         /// <summary>
-        /// The request is queued with PoolAdding.FIRST, ahead of the NORMAL priority used by
-        /// settings.
+        /// The request is queued with PoolAdding.ADD_PERSISTANT, settings with addNoChk.
         /// </summary>
         private bool AskSynchroscopeData()
         {
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.GET_LATEST_DATA_SYNCHROSCOPE;
+            command.name = LVEmsGlobal.Commands.CMD_9063_SYNCHROSCOPE;
             command.command = new byte[0];
             command.length = 13;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.FIRST);
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
 
         }
         /// <summary>
@@ -110,8 +109,8 @@ namespace RaltaLia.GarmeTec.Acq
             command.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
             command.command = this.initCtrl;
             command.length = 0;
-            command.module = LVEmsGlobal.Module.LV8540;
-            return (dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.NORMAL));
+            command.module = LVEmsGlobal.Module.MODULE_9063;
+            return (dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk));
         }
     }
 }

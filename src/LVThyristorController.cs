@@ -76,25 +76,25 @@ namespace RaltaLia.GarmeTec.Acq
             dataReceiver.SetThyristorController(this);
             thyristorOpened = true;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.OpenThyristorsCmd;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CONTROL;
             command.command = new byte[1];
             command.command[0] = 2;
             command.length = 0;
             command.module = LVEmsGlobal.Module.MODULE_9063;
-            // MakeItFirst puts the open command ahead of commands already waiting.
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.MakeItFirst);
+            // addNoChk appends the open command after the commands already waiting.
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }    
 
         public bool CloseThyristors()
         {
             thyristorOpened = false;
             LVEmsCommand command = new LVEmsCommand();
-            command.name = LVEmsGlobal.Commands.CloseThyristorsCmd;
+            command.name = LVEmsGlobal.Commands.COMMAND_ALL_MODULE_CLOSE;
             command.command = new byte[1];
             command.command[0] = 3;
             command.length = 0;
             command.module = LVEmsGlobal.Module.MODULE_9063;
-            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.MakeItFirst);
+            return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.addNoChk);
         }
 
         public void SetThyristorType(LVEmsThyristor.FunctionType type)
@@ -398,14 +398,14 @@ namespace RaltaLia.GarmeTec.Acq
         private bool AskThyristorData()
         {
               LVEmsCommand command = new LVEmsCommand();
-              command.name = LVEmsGlobal.Commands.GetThyristorData;
+              command.name = LVEmsGlobal.Commands.CMD_9063_THYRISTOR;
               command.command = new byte[0];
-              // Asks for a 13-byte reply. Update, unlike MakeItFirst, is the pool mode used for
+              // Asks for a 13-byte reply. ADD_PERSISTANT, unlike addNoChk, is the pool mode used for
               // this repeated poll.
               command.length = 13;
               command.module = LVEmsGlobal.Module.MODULE_9063;
 
-              return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.Update);
+              return dataReceiver.AddCommand9063(command, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
         }
 
         /// <summary>
@@ -422,7 +422,7 @@ namespace RaltaLia.GarmeTec.Acq
             realData[5] = data[5] * 256 + data[6];
         }
 
-        //Sets InitControl in both 9063 and the Thyristor object.
+        //Sets SET_INIT_CONTROL in both 9063 and the Thyristor object.
         public bool SetInitControl()
         {
             float temp;
@@ -690,12 +690,12 @@ namespace RaltaLia.GarmeTec.Acq
             Utils.ConvertFloatInTwoBytes(temp, ref this.initCtrl[27], ref this.initCtrl[28]);
 
               LVEmsCommand iCmd = new LVEmsCommand();
-              iCmd.name = LVEmsGlobal.Commands.Init;
+              iCmd.name = LVEmsGlobal.Commands.SET_INIT_CONTROL;
               iCmd.command = this.initCtrl;
               iCmd.length = 0;
               iCmd.module = LVEmsGlobal.Module.MODULE_9063;
 
-              return dataReceiver.AddCommand9063(iCmd, LVEmsGlobal.PoolAdding.MakeItFirst);
+              return dataReceiver.AddCommand9063(iCmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
         /// <summary>
         /// PWM and PULSE share code 2, so the frame cannot tell them apart. Unknown states are sent

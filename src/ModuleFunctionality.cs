@@ -26,7 +26,7 @@ namespace RaltaLia.GarmeTec.Acq
             // indexes are tried.
             switch (moduleType)
             {
-                case LVEmsGlobal.Module.MODULE_8960:
+                case LVEmsGlobal.Module.LVDAC_8960:
                     keysCommand = 8960;
                     nbKeys = 7;
                     break;

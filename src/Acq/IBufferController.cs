@@ -1,0 +1,9 @@
+namespace RaltaLia.Acq
+{
+    /// <summary>
+    /// A controller that feeds data buffers.
+    /// </summary>
+    public interface IBufferController
+    {
+    }
+}
