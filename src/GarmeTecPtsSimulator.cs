@@ -113,17 +113,18 @@ namespace RaltaLia.GarmeTec.Acq
 			{
 				if(encoder)
 				{
-					// The last two bytes are kept for the encoder, so only length-2 signal bytes
-					// are copied. Bytes past the generated count are left unchanged.
+					// Only length-2 signal bytes are copied. Bytes past the generated count are
+					// left unchanged.
 					for(int i=0;i<length-2;i++)
 					{
 						if(i < signals.Count)
 							data[i] = (byte)signals[i];
 					}
 					// The encoder is offset by 32768 so that the range -32768..32767 fits in two
-					// unsigned bytes. Example: -1 gives 32767, which is 0x7F then 0xFF.
-					data[length-2] = (byte)((encoderValue + 32768)/256);	// ENCODER_MSB (9063)
-					data[length-1] = (byte)((encoderValue + 32768)%256);	// ENCODER_LSB (9063)
+					// unsigned bytes, the low byte at length-512 and the high byte at length-511,
+					// where the receiver reads it. Example: -1 gives 32767, 0xFF then 0x7F.
+					data[length-511] = (byte)((encoderValue + 32768)/256);	// ENCODER_MSB (9063)
+					data[length-512] = (byte)((encoderValue + 32768)%256);	// ENCODER_LSB (9063)
 				}
 				else
 				{

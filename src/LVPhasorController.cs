@@ -195,20 +195,20 @@ namespace RaltaLia.GarmeTec.Acq
                 LVInstrumentsCalcul calcul = new LVInstrumentsCalcul(dataTmp[i]);
                 phasorData[i * 3] = (float)calcul.CalculRMS();
 
-                // The FFT buffer is one-based and interleaved real/imaginary, hence the unused
-                // slot 0 and length 2N+1.
+                // The FFT buffer is one-based, real parts in 1..N and imaginary parts in N+1..2N,
+                // hence the unused slot 0 and length 2N+1.
                 float[] dataFFT = new float[2 * NbSamplePerInput + 1];
                 for (int j = 0; j < NbSamplePerInput; j++)
                 {
-                    dataFFT[2 * j + 1] = dataTmp[i][j];
-                    dataFFT[2 * j + 2] = 0;
+                    dataFFT[j + 1] = dataTmp[i][j];
+                    dataFFT[j + 1 + NbSamplePerInput] = 0;
                 }
 
                 LVInstrumentsCalcul.CalculFFT(ref dataFFT, (ulong)NbSamplePerInput, 1);
 
-                // Phase is read from the FFT bin at index N+2 and converted from radians to
-                // degrees with the sign inverted.
-                phasorData[i * 3 + 1] = (float)(-(dataFFT[NbSamplePerInput + 2] * 180 / Math.PI));
+                // The window holds two periods, so the phase is that of bin 2, at index N+3. It is
+                // converted from radians to degrees with the sign inverted.
+                phasorData[i * 3 + 1] = (float)(-(dataFFT[NbSamplePerInput + 3] * 180 / Math.PI));
                 float tt = 1F / SampleFreq;
                 phasorData[i * 3 + 2] = (float)calcul.CalculFrequency((double)tt);
             }
