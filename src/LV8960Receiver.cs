@@ -250,9 +250,9 @@ namespace RaltaLia.GarmeTec.Acq
         public void GetFirmwareVersion(int model, ref int version)
         {
             version = 0;
-            // The simulator has no firmware to query, so the version stays 0; acq8960 is cast to
-            // GarmeTecPtsAcq here, so any other non-simulator type must be one.
-            if (acq8960 != null && acq8960.GetType() != typeof(GarmeTecPtsSimulator))
+            // Only a wired module has firmware to query; with no module, the simulator or the
+            // virtual server the version stays 0.
+            if (acq8960 is GarmeTecPtsAcq)
             {
                 version = ((GarmeTecPtsAcq)acq8960).GetFirmwareVersion();
             }
@@ -265,9 +265,9 @@ namespace RaltaLia.GarmeTec.Acq
 
         public void Get8960LangAndUnits(ref byte language, ref byte units, ref byte nScale)
         {
-            // Unlike the other accessors, this does not check acq8960 for null, so it must only be
-            // called after InitModule8960 has created a server.
-            if (acq8960.GetType() != typeof(GarmeTecPtsSimulator))
+            // Only a wired module has a front panel to read; otherwise the arguments are left as
+            // passed in.
+            if (acq8960 is GarmeTecPtsAcq)
             {
                 ((GarmeTecPtsAcq)acq8960).Read8960LangAndUnits();
                 language = (byte)((GarmeTecPtsAcq)acq8960).Get8960Language();

@@ -358,14 +358,14 @@ namespace RaltaLia.GarmeTec.Acq
 
 
 		/// <summary>
-		/// Reports 0 when there is no module or when the module is the simulator.
+		/// Reports 0 unless the module is wired (no module, the simulator, the virtual server).
 		/// </summary>
 		public void GetFirmwareVersion(int model, ref int version)
 		{						
 			version = 0;
 			if(Acq9063 != null)
 			{
-				if(Acq9063.GetType() != typeof(GarmeTecPtsSimulator))
+				if(Acq9063 is GarmeTecPtsAcq)
 				{
 					version = ((GarmeTecPtsAcq)Acq9063).GetFirmwareVersion();
 				}
