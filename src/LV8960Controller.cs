@@ -131,7 +131,7 @@ namespace RaltaLia.GarmeTec.Acq
         private float disVoltageCutoff = 9.8f;
 		
 		/* AM2XX variables */
-		private float speIrradiance = 1000;
+		private float speIrradiance = 1;	// 1000 W/m², kept as a fraction of 1000 like the setter
 		private float speNbrInSeries = 6;
 		private float speNbrInParallel = 30;
 		
@@ -2648,7 +2648,7 @@ namespace RaltaLia.GarmeTec.Acq
 		/// </summary>
 		private float CalculMLTorqueFromSpeed(float s)
 		{
-			float torque = mlTNCurve[0,0];
+			float torque = mlTNCurve[0,1];
 			// The curve is interpolated linearly on the first segment whose end lies beyond the
 			// speed. Speeds past the last point keep the first point's torque.
 			for (int i = 1; i < mlTNCurve.GetLength(0); i++)
