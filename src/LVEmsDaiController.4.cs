@@ -291,7 +291,7 @@ namespace RaltaLia.GarmeTec.Acq
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.TrqPos)
                             ret = LVEmsGlobal.ErrorType.Chopper_ValidateScopeInput_3;
                         break;
-                    // NoPort3 rejects the union of the None and Port1 signals: IdcMain, Idc and
+                    // Battery rejects the union of the Vdc1 and Vdc2 signals: IdcMain, Idc and
                     // M3i.
                     case LVEmsChopper.FeedbackEnum.Battery:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
@@ -485,13 +485,13 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 switch (thyristorController.GetThyristorFeedback())
                 {
-                    // None and External reject the same signals, I1 and Idc2, with the same code.
+                    // Vdc1 and Voltage reject the same signals, I1 and Idc2, with the same code.
                     case LVEmsThyristor.FeedbackEnum.Vdc1:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.I1 || scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Idc2)
                             ret = LVEmsGlobal.ErrorType.Thyristor_ValidateScopeInput_3;
                         break;
-                    // Port1 feedback rejects Idc, so for this type an Idc channel is reported as
+                    // Vdc2 feedback rejects Idc, so for this type an Idc channel is reported as
                     // _4 only through this case.
                     case LVEmsThyristor.FeedbackEnum.Vdc2:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
@@ -503,7 +503,7 @@ namespace RaltaLia.GarmeTec.Acq
                         if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.TrqPos)
                             ret = LVEmsGlobal.ErrorType.Thyristor_ValidateScopeInput_5;
                         break;
-                    // NoPort3 rejects the union of the None and Port1 signals: I1, Idc, Idc2 and
+                    // BatteryVoltage rejects the union of the Vdc1 and Vdc2 signals: I1, Idc, Idc2 and
                     // M3i.
                     case LVEmsThyristor.FeedbackEnum.BatteryVoltage:
                         for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)

@@ -17,8 +17,8 @@ namespace RaltaLia.GarmeTec.Acq
         /// Reports whether the scope channels clash with the inputs held by the IGBT inverter
         /// function. Every loop assigns to ret without stopping, so when several inputs clash, the
         /// code from the last matching loop is returned. Reordering the loops therefore changes
-        /// which error the user sees. Types other than PWM_Rectifier and PWM_Feedback return
-        /// Success.
+        /// which error the user sees. Types other than InductivePWMRectifier and CapacitivePWMRectifier return
+        /// NoError.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForPwmRectifier()
         {
@@ -108,7 +108,7 @@ namespace RaltaLia.GarmeTec.Acq
             else if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.CapacitivePWMRectifier)
             {
                 // The feedback variant checks exactly the same inputs in the same order as
-                // PWM_Rectifier. A change to one branch's rules has to be mirrored here to keep
+                // InductivePWMRectifier. A change to one branch's rules has to be mirrored here to keep
                 // them in step.
                 for (int i = 0; i < 8; i++)
                 {
@@ -175,15 +175,15 @@ namespace RaltaLia.GarmeTec.Acq
                 }
             }
 
-            // Success means no channel matched. With no assignments at all, the result is still
-            // Success.
+            // NoError means no channel matched. With no assignments at all, the result is still
+            // NoError.
             return ret;
         }
         #endregion
         #region LV9596_Synchroscope
         /// <summary>
         /// Only phasor and current inputs 3 and 4 are reserved by the synchroscope. Any other
-        /// synchroscope type, and any other channel, returns Success.
+        /// synchroscope type, and any other channel, returns NoError.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForSynchroscope()
         {
@@ -217,7 +217,7 @@ namespace RaltaLia.GarmeTec.Acq
         #endregion
         #region LV9598_Home_PowerSmartPower
         /// <summary>
-        /// Some checks here apply to every home energy type and others only to SmartPower or
+        /// Some checks here apply to every home energy type and others only to DC or
         /// HomeEnergy. The order matters because the last matching check sets the result.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForHomeEnergy()
@@ -256,8 +256,8 @@ namespace RaltaLia.GarmeTec.Acq
                 }
             }
 
-            // This check runs for every home energy type, not only SmartPower. Because it comes
-            // after the SmartPower CHB2 loop, Current_Input3 reports CH3 under SmartPower. Under
+            // This check runs for every home energy type, not only DC. Because it comes
+            // after the DC CHB2 loop, Current_Input3 reports CH3 under DC. Under
             // HomeEnergy, CHB2 at line 257 runs later and wins.
             for (int i = 0; i < 8; i++)
             {
@@ -314,7 +314,7 @@ namespace RaltaLia.GarmeTec.Acq
         #region LV9516_STATCOM
         /// <summary>
         /// Same input set and order as the PWM rectifier checks, but with STATCOM error codes. Only
-        /// the Statcom type is checked; any other type returns Success.
+        /// the STATCOM type is checked; any other type returns NoError.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForStatCom()
         {
@@ -541,7 +541,7 @@ namespace RaltaLia.GarmeTec.Acq
             // validating.
             if (chopperController.GetChopperType() == LVEmsChopper.FunctionType.PhaseShifted || chopperController.GetChopperType() == LVEmsChopper.FunctionType.VoltageFred)
             {
-                // Feedback values without a case leave ret as Success.
+                // Feedback values without a case leave ret as NoError.
                 switch (chopperController.GetChopperFeedback())
                 {
                     case LVEmsChopper.FeedbackEnum.Vdc1:
@@ -575,7 +575,7 @@ namespace RaltaLia.GarmeTec.Acq
         #region LV9587_PMSM_Machine
         /// <summary>
         /// Manual Load and Out use the same three checks. Load in any other control mode returns
-        /// Success.
+        /// NoError.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForPmsm()
         {
@@ -750,8 +750,8 @@ namespace RaltaLia.GarmeTec.Acq
         #endregion
         #region LV9583_Power_Converter_DC_Generator
         /// <summary>
-        /// Every generator type reserves inputs 6, 7, 2 and 3. Only DCGenerator and
-        /// DInC_GeneratorDC_Technique also reserve input 1. The input 3 check is always last, so it
+        /// Every generator type reserves inputs 6, 7, 2 and 3. Only MagneticPole and
+        /// PermanentMagnetGenerator also reserve input 1. The input 3 check is always last, so it
         /// wins over the others.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForGenerator()

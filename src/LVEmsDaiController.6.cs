@@ -8,7 +8,7 @@ namespace RaltaLia.GarmeTec.Acq {
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidatePhasorInputForPwmRectifier() {
             RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
-            // PWM_RECTIFIER and ACTIVE_FILTER run the same checks. A change to one branch must be
+            // InductivePWMRectifier and CapacitivePWMRectifier run the same checks. A change to one branch must be
             // copied to the other, or the two modes will report different clashes for the same
             // setup.
             if (this.pwmRectifierController.GetPwmRectifierType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPwmRectifier.FunctionType.InductivePWMRectifier) {
@@ -132,7 +132,7 @@ namespace RaltaLia.GarmeTec.Acq {
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidatePhasorInputForHomeEnergy() {
             RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
             if (this.homeEnergyController.GetHomeEnergyType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsHomeEnergy.FunctionType.DC) {
-                // POWER_CONTROLLER also claims input 1 / reference 2. That is the only place where
+                // DC also claims input 1 / reference 2. That is the only place where
                 // a P2 code comes from a line-to-line input index.
                 if (this.phasorController.GetPhasorInput(1) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 2) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_P2;
@@ -145,7 +145,7 @@ namespace RaltaLia.GarmeTec.Acq {
                 }
             }
             // This is a separate if, not an else-if. It can only match when the type is not
-            // POWER_CONTROLLER, so the two blocks never both set a result.
+            // DC, so the two blocks never both set a result.
             if (this.homeEnergyController.GetHomeEnergyType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsHomeEnergy.FunctionType.AC) {
                 if (this.phasorController.GetPhasorInput(5) == OnOffEnumFullText.On || this.phasorController.GetPhasorRef() == 3) {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.HOMEENERGY_ERR_P3;
@@ -201,7 +201,7 @@ namespace RaltaLia.GarmeTec.Acq {
         }
         /// <summary>
         /// Returns the clash between the harmonic analyzer input number and the chopper. Only the
-        /// BUCK_BOOST and CUK types are checked; any other type returns NoError.
+        /// PhaseShifted and VoltageFred types are checked; any other type returns NoError.
         /// </summary>
         private RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType ValidateHarmonicInputForChopper() {
             RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.NoError;
@@ -214,8 +214,8 @@ namespace RaltaLia.GarmeTec.Acq {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.CHOPPER_BUCKBOOST_ERR_H1;
                     }
                 }
-                // Each feedback source takes one harmonic input. I1 clashes with both 4 and 8, the
-                // same inputs that V1 and V2 use. Feedback values not listed here add no error.
+                // Each feedback source takes one harmonic input. Battery clashes with both 4 and 8, the
+                // same inputs that Vdc1 and Vdc2 use. Feedback values not listed here add no error.
                 switch (this.chopperController.GetChopperFeedback()) {
                 case RaltaLia.GarmeTec.LVEmsCommon.LVEmsChopper.FeedbackEnum.Vdc1:
                     if (this.harmonicController.GetHarmonicInput() == 4) {
@@ -260,7 +260,7 @@ namespace RaltaLia.GarmeTec.Acq {
                     result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_DTC_DRIVE_ERR_H3;
                 }
             } else if (this.pmsmController.GetPmsmType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.FunctionType.Generic) {
-                // SL_AFOC reuses the DTC codes for inputs 9 to 11 and adds the AFOC codes for
+                // PmsmRI reuses the DTC codes for inputs 9 to 11 and adds the AFOC codes for
                 // inputs 7, 8 and 4.
                 if (this.pmsmController.GetPmsmControlMode() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.ControlModeEnum.PmsmRI) {
                     if (this.harmonicController.GetHarmonicInput() == 9) {
@@ -281,7 +281,7 @@ namespace RaltaLia.GarmeTec.Acq {
                     if (this.harmonicController.GetHarmonicInput() == 4) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_AFOC_DRIVE_ERR_H6;
                     }
-                    // Input 12 is in use only when the command input is not CTRLMODE_1_USER_INPUT.
+                    // Input 12 is in use only when the command input is not None.
                     if (this.pmsmController.GetPmsmCommandInput() != RaltaLia.GarmeTec.LVEmsCommon.LVEmsPmsm.CommandInputEnum.None && this.harmonicController.GetHarmonicInput() == 12) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.PMSM_AFOC_DRIVE_ERR_H7;
                     }
@@ -342,8 +342,8 @@ namespace RaltaLia.GarmeTec.Acq {
                     }
                 }
             }
-            // Only PARALLEL_W looks at the feedback source. VREFO and ANALOG both claim input 3,
-            // and IREFO claims inputs 3 and 8.
+            // Only PARALLEL_W looks at the feedback source. Vdc1 and Voltage both claim input 3,
+            // and BatteryVoltage claims inputs 3 and 8.
             if (this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.PARALLEL_W) {
                 switch (this.thyristorController.GetThyristorFeedback()) {
                 case RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FeedbackEnum.Vdc1:

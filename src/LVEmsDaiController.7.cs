@@ -20,7 +20,7 @@ namespace RaltaLia.GarmeTec.Acq
     {
 
         /// <summary>
-        /// Returns the conflict for the selected harmonic input, or None. Each branch assigns, so a
+        /// Returns the conflict for the selected harmonic input, or NoError. Each branch assigns, so a
         /// later matching test overrides an earlier one, but only one can match because the input
         /// is a single value.
         /// </summary>
@@ -148,7 +148,7 @@ namespace RaltaLia.GarmeTec.Acq
         }
 
         /// <summary>
-        /// Only the iPC2 synchroscope type blocks anything, and it blocks only inputs 3 and 4 (E3,
+        /// Only the SYNCHRONIZATION synchroscope type blocks anything, and it blocks only inputs 3 and 4 (E3,
         /// E4).
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateHarmonicInputForSynchroscope()
@@ -169,7 +169,7 @@ namespace RaltaLia.GarmeTec.Acq
         }
 
         /// <summary>
-        /// Blocks depend on the home-energy type. Econome adds E2, I2 and I3. Habitat adds I2 and
+        /// Blocks depend on the home-energy type. DC adds E2, I2 and I3. AC adds I2 and
         /// I3.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateHarmonicInputForHomeEnergy()
