@@ -25,7 +25,6 @@ namespace RaltaLia.LVEmsDaiComm
         /// </summary>
         private const int SerialFieldLength = 16;
 
-        private int timeout;
         private bool present;
 
         // Last bytes written on each channel (1, 2, 3), answered by reads on endpoint 0x80 + channel.
@@ -45,7 +44,6 @@ namespace RaltaLia.LVEmsDaiComm
 
         public AcqWrapped(int moduleType, int memberIndex, int timeout)
         {
-            this.timeout = timeout;
             this.present = (memberIndex == 0) &&
                 (moduleType == (int)LVEmsGlobal.Module.MODULE_9063 || moduleType == (int)LVEmsGlobal.Module.LVDAC_8960);
 
@@ -96,9 +94,11 @@ namespace RaltaLia.LVEmsDaiComm
             return this.present;
         }
 
+        /// <summary>
+        /// The stand-in answers at once, so the read timeout has no effect.
+        /// </summary>
         public void SetTimeOut(int timeout)
         {
-            this.timeout = timeout;
         }
 
         /// <summary>

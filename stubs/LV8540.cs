@@ -9,7 +9,6 @@ namespace LV8540
     /// </summary>
     public class LV8540
     {
-        private int portCom;
         private bool torqueMode;
         private bool running;
         private double speedSetPoint;
@@ -20,11 +19,10 @@ namespace LV8540
         }
 
         /// <summary>
-        /// Opens the serial port.
+        /// Opens the serial port; the stand-in has no port to open.
         /// </summary>
         public void Initialize(int portCom)
         {
-            this.portCom = portCom;
         }
 
         /// <summary>
