@@ -346,12 +346,19 @@ namespace RaltaLia.GarmeTec.Acq
                     deviceId[2] = tempId[2];
 
                     // A failed device ID check returns false before the serial number is read, so
-                    // serialNumber keeps its previous value.
+                    // serialNumber keeps its previous value. It returns false even where no dialog
+                    // can be shown, and the module is released, so no record is read from it.
                     if (!((GarmeTecPtsAcq)acq8960).ValidateDeviceId())
                     {
-                        MessageBox.Show(Strings.DeviceId8960FailedDlgText,
-                            Strings.DeviceIdFailedDlgTitle,
-                            MessageBoxButtons.OK);
+                        acq8960.Dispose();
+                        acq8960 = null;
+                        try
+                        {
+                            MessageBox.Show(Strings.DeviceId8960FailedDlgText,
+                                Strings.DeviceIdFailedDlgTitle,
+                                MessageBoxButtons.OK);
+                        }
+                        catch { }
                         return false;
                     }
                 }
@@ -651,11 +658,18 @@ namespace RaltaLia.GarmeTec.Acq
                         waiting8960Bytes = 0;
                         commands8960.Clear();
                         acq8960 = new GarmeTecPtsAcq(LVEmsGlobal.Module.LVDAC_8960, moduleIndex);
-                        // A firmware version of 0 is treated as no module present, and the check
-                        // is run again; repeated failures recurse until the 10 second window runs
-                        // out.
+                        // A firmware version of 0 is treated as no module present, and a module
+                        // whose device id does not validate is refused and released, as at
+                        // bring-up; either way the check is run again, and repeated failures
+                        // recurse until the 10 second window runs out.
                         if (((GarmeTecPtsAcq)acq8960).GetFirmwareVersion() == 0)
                         {
+                            testErrorConnection = true;
+                        }
+                        else if (!((GarmeTecPtsAcq)acq8960).ValidateDeviceId())
+                        {
+                            acq8960.Dispose();
+                            acq8960 = null;
                             testErrorConnection = true;
                         }
                         else

@@ -597,11 +597,15 @@ namespace RaltaLia.GarmeTec.Acq
 					deviceId[1] = tempDeviceId[1];
 					deviceId[2] = tempDeviceId[2];
 
-					// A module whose id does not validate stops initialisation and returns false.
-					// The watchdog is not started in that case.
+					// A module whose id does not validate stops initialisation and returns false,
+					// even where no dialog can be shown. The watchdog is not started in that case,
+					// and the module is released, so no record is read from it.
 					if(!((GarmeTecPtsAcq)Acq9063).ValidateDeviceId())
 					{
-						System.Windows.Forms.MessageBox.Show(Strings.DeviceId9063FailedDlgText, Strings.DeviceIdFailedDlgTitle, System.Windows.Forms.MessageBoxButtons.OK);
+						Acq9063.Dispose();
+						Acq9063 = null;
+						try { System.Windows.Forms.MessageBox.Show(Strings.DeviceId9063FailedDlgText, Strings.DeviceIdFailedDlgTitle, System.Windows.Forms.MessageBoxButtons.OK); }
+						catch{}
 						return false;					
 					}
 					

@@ -10,8 +10,6 @@ using Xunit;
 
 namespace RaltaLia.GarmeTec.Acq.Tests
 {
-    // Wired bring-up of the 9063 and 8960 behind the device-id check is ModuleServerTests' (the
-    // check refuses the stand-in; through the facade it opens a dialog, so no test here takes it).
     public class ModeAndIdentityTests
     {
         // The virtual lab's signals used here: E3 (shared signal 2), chosen apart from the ones
@@ -28,6 +26,50 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             dai.SetModule8960Index(index8960);
             Assert.True(dai.InitModules());
             return dai;
+        }
+
+        // Wired bring-up with the USB driver's module, whose device id does not verify, is refused
+        // with no display, and a host that starts the thread anyway gets no record from it.
+        [Fact]
+        public void WiredBringUpIsRefusedAndTheRefusedModuleGivesNoRecord()
+        {
+            LVAcqDataBuffer metering = new LVAcqDataBuffer(LVAcqDataType.DATA_METERING);
+            LVAcqDataBuffer synchronous = new LVAcqDataBuffer(LVAcqDataType.Synchronous);
+            LVEmsDaiController dai = new LVEmsDaiController();
+            LVEmsDaiController dai8960 = new LVEmsDaiController();
+            try
+            {
+                dai.SetConnectionMode(ModuleConnectionMode.ModuleConnectionUSB);
+                dai.SetModule9063Index(0);
+                Assert.False(dai.InitModules());
+                dai8960.SetConnectionMode(ModuleConnectionMode.ModuleConnectionUSB);
+                dai8960.SetModule8960Index(0);
+                Assert.False(dai8960.InitModules());
+
+                dai.AddBuffer(metering);
+                dai.StartThread9063();
+                dai.SetMeteringInputs(0, new ArrayList() { 0 });
+                dai.SetBaseFrequency(0, 60);
+                dai.SetNbCycles(4);
+                dai.SetStartMeteringAcq(true);
+                dai8960.AddBuffer(synchronous);
+                dai8960.StartThread8960();
+                // The host keeps asking past the 8960 receiver's reconnection (about 2.5 s).
+                Stopwatch watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 5000)
+                {
+                    dai8960.Refresh8960();
+                    Thread.Sleep(250);
+                }
+
+                Assert.Null(metering.LastRecord);
+                Assert.Null(synchronous.LastRecord);
+            }
+            finally
+            {
+                dai.Dispose();
+                dai8960.Dispose();
+            }
         }
 
         private static void Firmware(LVEmsDaiController dai, out int v9063, out int v8960)
