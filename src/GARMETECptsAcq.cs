@@ -259,6 +259,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }                   
                 break;
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_ACQ_STATE:
+                case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_SWITCH_TO_AUTOMATIC:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_START_AUTOMATIC_CNTRL:
                 case LVEmsCommon.LVEmsGlobal.Commands.CmdInputRange:
                 case LVEmsCommon.LVEmsGlobal.Commands.CMD_9063_WATCHDOG:
@@ -324,6 +325,11 @@ namespace RaltaLia.GarmeTec.Acq
                     
                     writeAcqRetVal = 0;
                  break;                       
+                case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540Close:
+                    dll8540.Close();
+
+                    writeAcqRetVal = 0;
+                 break;
                 // The dynamo command calls Set_TorqueMode, and the motor command below calls
                 // Set_SpeedMode.
                 case LVEmsCommon.LVEmsGlobal.Commands.Cmd8540SetDynamo:

@@ -29,7 +29,7 @@ namespace RaltaLia.GarmeTec.Acq
 
     public bool Close8540()
     {
-      return true;
+      return data8540Receiver.AddCommand8540(new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540Close, command = new byte[0], length = 0, module = LVEmsGlobal.Module.Mod8540 }, LVEmsGlobal.PoolAdding.addNoChk);
     }
 
     public void Set8540Function(LVEms8540.Function value)

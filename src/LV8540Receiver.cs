@@ -122,6 +122,14 @@ namespace RaltaLia.GarmeTec.Acq
       }
     }
 
+    public bool AcqOn
+    {
+      get
+      {
+        return acqOn;
+      }
+    }
+
     public int Module8540Index
     {
       get

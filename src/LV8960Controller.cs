@@ -2307,7 +2307,7 @@ namespace RaltaLia.GarmeTec.Acq
 
 							if(deltaT > ( tsStepTime * (dataTableStep)))
 							{
-								if(iDataTableProxy != null)
+								if(iDataTableProxy != null && _8960RecordData == YesNo.Yes)
 								{
 									iDataTableProxy.RecordData();
 								}

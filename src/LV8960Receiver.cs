@@ -107,6 +107,14 @@ namespace RaltaLia.GarmeTec.Acq
             }
         }
 
+        public bool AcqOn
+        {
+            get
+            {
+                return acqOn;
+            }
+        }
+
         public void Set8960Controller(LV8960Controller pc)
         {
             _8960Controller = pc;

@@ -137,6 +137,14 @@ namespace RaltaLia.GarmeTec.Acq
 			}
 		}
 
+		public bool AcqOn
+		{
+			get
+			{
+				return acqOn;
+			}
+		}
+
 		public void SetOutputController(LVOutputController oc)
 		{
 			outputController = oc;
@@ -1599,7 +1607,7 @@ namespace RaltaLia.GarmeTec.Acq
 					seriesCompensationController.ConvertData(seriesCompensationData, outputData);
 
 					//additional data for 9063 module identification
-					seriesCompensationData[(nbBytes / 2) - 1] = module9063Index;
+					outputData[32768] = module9063Index;
 				
 					//transfer data (send to transfer)
 					TransferMetering(outputData, LVAcqDataType.DATA_SERIES);

@@ -205,9 +205,14 @@ namespace RaltaLia.GarmeTec.Acq
 
         #region LaunchPause/Stop acquisition and control
 
+        /// <summary>
+        /// Starts the acquisition threads of all three receivers, which Disconnect stops.
+        /// </summary>
         public void Connect()
         {
-
+            this.dataReceiver.Start();
+            this.data8960Receiver.Start();
+            this.data8540Receiver.Start();
         }
 
         /// <summary>
@@ -222,11 +227,11 @@ namespace RaltaLia.GarmeTec.Acq
         }
 
         /// <summary>
-        /// Always reports false, whatever the state of the receivers.
+        /// Reports whether the acquisition threads of all three receivers run.
         /// </summary>
         public bool IsConnected()
         {
-            return false;
+            return this.dataReceiver.AcqOn && this.data8960Receiver.AcqOn && this.data8540Receiver.AcqOn;
         }
 
         /// <summary>

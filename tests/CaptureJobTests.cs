@@ -127,20 +127,23 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // The phase the phasor gives is that of its window's start (design §4, §6.6). The
-        // simulator starts its windows at the wall clock, so only a given window can show it: two
-        // periods of a cosine at +30° in the 1024 samples read 30°.
+        // The phase the phasor gives is that of its window's start, and its frequency holds for any
+        // window of two periods. The simulator starts its windows at the wall clock, so only a
+        // given window can show it: two periods of a 60 Hz cosine at -89.5° in 1024 samples read
+        // -89.5°, though the second rising crossing of the mean falls past the last sample.
         [Fact]
-        public void PhasorPhaseIsThatOfTheWindowsStart()
+        public void PhasorPhaseAndFrequencyAreThoseOfTheWindow()
         {
             LVPhasorController phasor = new LVPhasorController(new LVAcqEmsDaiDataReceiver());
             phasor.SetPhasorInput(0, OnOffEnumFullText.On);
-            float[] window = Enumerable.Range(0, 1024).Select(j => (float)(100 * Math.Cos(2 * Math.PI * 2 * j / 1024 + Math.PI / 6))).ToArray();
+            phasor.SampleFreq = 30 * 1024;
+            float[] window = Enumerable.Range(0, 1024).Select(j => (float)(100 * Math.Cos(2 * Math.PI * 2 * j / 1024 - 89.5 * Math.PI / 180))).ToArray();
             float[] result = new float[24];
 
             phasor.ConvertDataForPhasor(window, result);
 
-            Assert.InRange(result[1], 29.9f, 30.1f);
+            Assert.InRange(result[1], -89.6f, -89.4f);
+            Assert.InRange(result[2], 59.9f, 60.1f);
         }
 
         // J7. 2048 samples over 4 cycles: 512 samples per period.
@@ -262,7 +265,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J9. Slots in acquisition order: E1 0, I1 1, E2 2, I2 3.
+        // J9. Slots in acquisition order: E1 0, I1 1, E2 2, I2 3; the last slot names the module.
         [Fact]
         public void SeriesCompensationRecordHoldsEachEnabledInput()
         {
@@ -270,6 +273,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             LVEmsDaiController dai = FacadeTests.Simulated(series);
             try
             {
+                dai.SetModule9063Index(1);
                 dai.SetSimulationParameter(0, ModuleServerTests.Sine(120, 60));
                 dai.SetSimulationParameter(5, ModuleServerTests.Sine(2, 60));
                 dai.SetSCInputs(0, new ArrayList() { 0 });
@@ -286,6 +290,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 Assert.InRange(Period(e1), 511.5, 512.5);
                 Assert.InRange(AcquisitionCoreTests.Block(record, 3, 2048).Max(), 2 * Sqrt2 - 0.03f, 2 * Sqrt2 + 0.03f);
                 Assert.All(AcquisitionCoreTests.Block(record, 1, 2048), v => Assert.Equal(0f, v));
+                Assert.Equal(1f, record[32768]);
             }
             finally
             {

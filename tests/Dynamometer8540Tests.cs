@@ -7,9 +7,6 @@ namespace RaltaLia.GarmeTec.Acq.Tests
 {
     public class Dynamometer8540Tests
     {
-        // LVEms8540.Power names only On; any other value stops the running function.
-        private const LVEms8540.Power Off = (LVEms8540.Power) 0;
-
         // Brings the facade up the way the host does for the 8540 alone: wired mode (the 8540 has no
         // id check), the 9063 and 8960 indexes left at -1, the serial port set, the thread started.
         private static LVEmsDaiController Wired(LVAcqDataBuffer buffer)
@@ -45,7 +42,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 dai.Set8540Speed(1500);
                 dai.Set8540StartStop(LVEms8540.Power.On);
                 Assert.Equal(new float[] { 1500f, 0f }, Refresh(dai, buffer));
-                dai.Set8540StartStop(Off);
+                dai.Set8540StartStop(LVEms8540.Power.Off);
                 Assert.Equal(new float[] { 0f, 0f }, Refresh(dai, buffer));
 
                 // Dynamo: torque mode, 2 N·m goes out as 2, comes back as 200 hundredths, reads 2.
@@ -53,10 +50,10 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 dai.Set8540Torque(2);
                 dai.Set8540StartStop(LVEms8540.Power.On);
                 Assert.Equal(new float[] { 0f, 2f }, Refresh(dai, buffer));
-                dai.Set8540StartStop(Off);
-                Assert.Equal(new float[] { 0f, 0f }, Refresh(dai, buffer));
 
+                // Closing the serial port stops the dynamometer.
                 Assert.True(dai.Close8540());
+                Assert.Equal(new float[] { 0f, 0f }, Refresh(dai, buffer));
             }
             finally
             {

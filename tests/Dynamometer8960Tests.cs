@@ -339,12 +339,13 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         {
             // Speed sweeps 300 -> 900 r/min in 2 steps of 0.2 s after the fixed 15 s (rows at 15, 15.2
             // and 15.4 s); a torque sweep 0.5 -> 1.5 N·m (hundredths in the frame) in 2 steps of 0.2 s
-            // (rows at 0.2, 0.4 and 0.6 s). The last module does not ask for rows.
+            // (rows at 0.2, 0.4 and 0.6 s). The last two modules do not ask for rows.
             var sweeps = new (int type, YesNo record, int at, int[] points, int rows)[]
             {
                 (LoadType.Sweep_Speed, YesNo.Yes, 4, new[] { 300, 600, 900 }, 3),
                 (LoadType.Sweep_Torque, YesNo.Yes, 6, new[] { 50, 100, 150 }, 3),
                 (LoadType.Sweep_Speed, YesNo.No, 4, new[] { 300, 600, 900 }, 0),
+                (LoadType.Sweep_Torque, YesNo.No, 6, new[] { 50, 100, 150 }, 0),
             };
             Recorder[] modules = sweeps.Select(s => new Recorder()).ToArray();
             LVAcqDataBuffer[] buffers = sweeps.Select(s => Records()).ToArray();

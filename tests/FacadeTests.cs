@@ -54,6 +54,26 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         }
 
         [Fact]
+        public void ConnectStartsTheReceiversThatDisconnectStops()
+        {
+            LVAcqDataBuffer metering = new LVAcqDataBuffer(LVAcqDataType.DATA_METERING);
+            LVEmsDaiController dai = Simulated(metering);
+            try
+            {
+                dai.Disconnect();
+                Assert.False(dai.IsConnected());
+                dai.Connect();
+                Assert.True(dai.IsConnected());
+                StartMetering(dai);
+                AcquisitionCoreTests.NextRecord(metering);
+            }
+            finally
+            {
+                dai.Dispose();
+            }
+        }
+
+        [Fact]
         public void CloseLVDAMRefusesCommandsToBothReceivers()
         {
             LVEmsDaiController dai = Simulated();

@@ -230,7 +230,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             {
                 Set = d => {
                     d.SetSvcType(LVEmsSvc.FunctionType.TSC_TCR); d.SetSvcModeSVC(LVEmsSvc.CtrlModeSVC.SVC); d.SetSvcPower(true);
-                    d.SetSvcTsc1(LVEmsSvc.TscState.Block); d.SetSvcTsc2((LVEmsSvc.TscState)1);  // TSC2 not blocked
+                    d.SetSvcTsc1(LVEmsSvc.TscState.Block); d.SetSvcTsc2(LVEmsSvc.TscState.Unblock);
                     d.SetSvcReference(110); d.SetSvcPhaseAdjuster(-30); d.SetSvcKp(2); d.SetSvcKi(50);
                 },
                 Check = (f, p) => {
@@ -483,7 +483,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             LVEmsDaiController dai = Up(out module);
             try
             {
-                dai.SetAnalogOutputFunction(0, LVEmsAnalogOutput.FunctionType.DC);   // kept for the next frame
+                dai.SetAnalogOutputFunction(1, LVEmsAnalogOutput.FunctionType.Generator);   // kept for the next frame
                 dai.SetAnalogOutputValue(0, 0x123);
                 dai.SetAnalogOutputValue(1, 0x2AB);
                 dai.SetAnalogOuputFrequency(0, 50.7f);
@@ -495,10 +495,10 @@ namespace RaltaLia.GarmeTec.Acq.Tests
 
                 List<byte[]> frames = module.Frames(Cmd.AnalogOutputSet, 8);
                 // One frame per setter but the function's. [0-3] values, markers 0x10 and 0x50 on
-                // the high bytes; [4] DC flags; [5, 8] whole hertz (150 clamped to 100); [6, 9]
+                // the high bytes; [4] DC flags (output 0 only); [5, 8] whole hertz (150 clamped to 100); [6, 9]
                 // amplitude × 10, low byte (-12 clamped to -10: -100 is 0x9C); [7, 10] run bit 4 +
                 // waveform.
-                Assert.Equal(new byte[] { 0x11, 0x23, 0x52, 0xAB, 0x03, 50, 25, 4, 100, 0x9C, 2 }, frames.Last());
+                Assert.Equal(new byte[] { 0x11, 0x23, 0x52, 0xAB, 0x01, 50, 25, 4, 100, 0x9C, 2 }, frames.Last());
                 Assert.Equal(new[] { 16, 32, 4000, 4064 },
                     new[] { dai.GetOutputAOMin(0), dai.GetOutputAOMin(1), dai.GetOutputAOMax(0), dai.GetOutputAOMax(1) });
             }

@@ -6,10 +6,11 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
     public static class LVEms8540
     {
         /// <summary>
-        /// Start/stop request. On starts the selected function; any other value stops it.
+        /// Start/stop request. On starts the selected function; Off stops it.
         /// </summary>
         public enum Power
         {
+            Off = 0,
             On = 1
         }
 

@@ -6,12 +6,14 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
     public static class LVEmsAnalogOutput
     {
         /// <summary>
-        /// Function of an output. SetAnalogOutputFunction accepts only values from 0 to the
-        /// number of members minus 1, so the values run from 0 without gaps.
+        /// Function of an output: a DC value, or a generator of the waveform, frequency and
+        /// amplitude set. SetAnalogOutputFunction accepts only values from 0 to the number of
+        /// members minus 1, so the values run from 0 without gaps.
         /// </summary>
         public enum FunctionType
         {
-            DC = 0
+            DC = 0,
+            Generator
         }
 
         /// <summary>

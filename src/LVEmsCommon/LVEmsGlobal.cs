@@ -98,7 +98,8 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
             COMMAND_ALL_MODULE_CLOSE,
             COMMAND_ALL_MODULE_CONTROL,
             EMS_GBL_CLOSE_LVDAM,
-            SET_INIT_CONTROL
+            SET_INIT_CONTROL,
+            Cmd8540Close
         }
 
         /// <summary>

@@ -7,7 +7,8 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
     {
         public enum TscState
         {
-            Block = 0
+            Block = 0,
+            Unblock
         }
 
         /// <summary>

@@ -115,6 +115,7 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
 
         public enum OverloadState
         {
+            OFF = 0,
             ON = 1
         }
 

@@ -61,38 +61,44 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
         }
 
         /// <summary>
-        /// Frequency in Hz from the rising crossings of the mean, samplePeriod being in seconds. Each
-        /// crossing time is interpolated linearly between the two samples around it, and the
-        /// frequency is the number of whole periods between the first and the last crossing over
-        /// the time between them. Fewer than two crossings give 0.
+        /// Frequency in Hz from the rising crossings of the mean, samplePeriod being in seconds, or
+        /// from the falling ones where fewer than two rising crossings fall in the window (a window
+        /// of two periods can lose one past its last sample). Each crossing time is interpolated
+        /// linearly between the two samples around it, and the frequency is the number of whole
+        /// periods between the first and the last crossing over the time between them. Fewer than
+        /// two crossings either way give 0.
         /// </summary>
         public double CalculFrequency(double samplePeriod)
         {
             double mean = this.CalculDC();
-            double first = 0;
-            double last = 0;
+            double[] first = new double[2];
+            double[] last = new double[2];
             double crossing;
-            int nbCrossings = 0;
+            int[] nbCrossings = new int[2];
+            int way;
 
             for (int i = 1; i < this.data.Length; i++)
             {
-                if (this.data[i - 1] < mean && this.data[i] >= mean)
+                if ((this.data[i - 1] < mean) != (this.data[i] < mean))
                 {
+                    // 0 for a rising crossing, 1 for a falling one.
+                    way = (this.data[i] >= mean) ? 0 : 1;
                     crossing = (i - 1) + (mean - this.data[i - 1]) / (this.data[i] - this.data[i - 1]);
-                    if (nbCrossings == 0)
+                    if (nbCrossings[way] == 0)
                     {
-                        first = crossing;
+                        first[way] = crossing;
                     }
-                    last = crossing;
-                    nbCrossings++;
+                    last[way] = crossing;
+                    nbCrossings[way]++;
                 }
             }
 
-            if (nbCrossings < 2)
+            way = (nbCrossings[0] < 2) ? 1 : 0;
+            if (nbCrossings[way] < 2)
             {
                 return 0;
             }
-            return (nbCrossings - 1) / ((last - first) * samplePeriod);
+            return (nbCrossings[way] - 1) / ((last[way] - first[way]) * samplePeriod);
         }
 
         /// <summary>
