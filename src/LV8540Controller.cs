@@ -128,8 +128,8 @@ namespace RaltaLia.GarmeTec.Acq
 
     private bool Ask8540data()
     {
-      // Expects a 4-byte reply; addOnlyOne keeps a second data request from queueing while one is
-      // still waiting.
+      // Expects a 4-byte reply; ADD_PERSISTANT keeps a second identical data request from queueing
+      // while one is still waiting.
       LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540GetData, command = (byte[]) null, length = 4, module = LVEmsGlobal.Module.Mod8540 };
       return data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
     }

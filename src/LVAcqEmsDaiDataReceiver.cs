@@ -723,7 +723,7 @@ namespace RaltaLia.GarmeTec.Acq
 										break;												
 								}
 
-								// After a stop-control command, the queue is emptied and no
+								// After the close command, the queue is emptied and no
 								// reconnection is attempted, even if the write failed.
 								if(cmd.name == LVEmsGlobal.Commands.EMS_GBL_CLOSE_LVDAM)
 								{

@@ -327,7 +327,7 @@ namespace RaltaLia.GarmeTec.Acq
             int trigSourceExt = scopeController.GetTrigSourceExt();
 
             scopeChInput = scopeController.GetScopeChInput();
-            // FEM motoring checks only Timer, TrqPos and M2mec. M2mec is checked last, so it is
+            // The alternator checks only Timer, TrqPos and M2mec. M2mec is checked last, so it is
             // reported when more than one is shown.
             if (pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.Alternator)
             { 

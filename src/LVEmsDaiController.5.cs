@@ -218,7 +218,7 @@ namespace RaltaLia.GarmeTec.Acq
         #region LV9598_Home_PowerSmartPower
         /// <summary>
         /// Some checks here apply to every home energy type and others only to DC or
-        /// HomeEnergy. The order matters because the last matching check sets the result.
+        /// AC. The order matters because the last matching check sets the result.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateScopeInputForHomeEnergy()
         {
@@ -258,7 +258,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             // This check runs for every home energy type, not only DC. Because it comes
             // after the DC CHB2 loop, Current_Input3 reports CH3 under DC. Under
-            // HomeEnergy, CHB2 at line 257 runs later and wins.
+            // AC, the CHB2 check below runs later and wins.
             for (int i = 0; i < 8; i++)
             {
                 if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
@@ -277,7 +277,7 @@ namespace RaltaLia.GarmeTec.Acq
                 }
             }
 
-            // For HomeEnergy, the A2 and B2 checks come after the CH3 and CH4 checks. That
+            // For AC, the A2 and B2 checks come after the CH3 and CH4 checks. That
             // ordering makes Current_Input3 report CHB2 rather than CH3 for this type.
             if (homeEnergyType == LVEmsHomeEnergy.FunctionType.AC)
             {
@@ -685,8 +685,8 @@ namespace RaltaLia.GarmeTec.Acq
                         break;
                     
                     case LVEmsThyristor.FeedbackEnum.BatteryVoltage:
-                        // Tachometer feedback needs inputs 2 and 7 together; either one in use
-                        // triggers the combined error.
+                        // Battery-voltage feedback needs inputs 2 and 7 together; either one in
+                        // use triggers the combined error.
                         if (phasorController.GetPhasorInput(LVEmsPhasor.Input2) == OnOffEnumFullText.On || phasorController.GetPhasorInput(LVEmsPhasor.Input7) == OnOffEnumFullText.On || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense2 || phasorController.GetPhasorRef() == LVEmsPhasor.PhasorRef.CurrentSense3)
                         {
                             ret = LVEmsGlobal.ErrorType.E_YLTHPSH2_PYLTHPSH4_FEEDBACK_INPUT_ALREADY_ASSIGN;

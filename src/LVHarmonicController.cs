@@ -348,8 +348,8 @@ namespace RaltaLia.GarmeTec.Acq
             cmd.command = new byte[1];
             cmd.command[0] = 0x01;
 
-            // The length is in bytes, two per sample. The request goes on the current list so it
-            // follows the tables queued just before.
+            // The length is in bytes, two per sample. The request is appended, so it follows the
+            // tables queued just before, unless an identical request is still pending.
             cmd.length = this.NbSampleTotal * 2;
             cmd.module = LVEmsGlobal.Module.MODULE_9063;
             return this.dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);

@@ -519,7 +519,8 @@ namespace RaltaLia.GarmeTec.Acq
                 batteryVoltage = homeEnergyDCBusVoltageCmd;
             }
 
-            // Only the USA120 and USA240 networks use 60 Hz. Every other network uses 50 Hz.
+            // Only the Volt120Hz60 networks, module or bus side, use 60 Hz. Every other network
+            // uses 50 Hz.
             if (dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.Volt120Hz60 || dataReceiver.ACNetwork == LVEmsGlobal.ACNetwork.Volt120Hz60_BusSide)
             {
                 omega = 60.0 * 2 * Math.PI;

@@ -18,12 +18,12 @@ namespace RaltaLia.LVEmsDaiComm
         /// <summary>
         /// Firmware version reported by a present module.
         /// </summary>
-        private const int ModuleFirmwareVersion = 100;
+        private const int MODULE_FIRMWARE_VERSION = 100;
 
         /// <summary>
         /// Length of the driver's serial number field; the serial is padded with NULs to it.
         /// </summary>
-        private const int SerialFieldLength = 16;
+        private const int SERIAL_FIELD_LENGTH = 16;
 
         private bool present;
 
@@ -155,7 +155,7 @@ namespace RaltaLia.LVEmsDaiComm
         {
             if (!this.present)
                 return -1;
-            this.firmwareVersion = ModuleFirmwareVersion;
+            this.firmwareVersion = MODULE_FIRMWARE_VERSION;
             return 0;
         }
 
@@ -210,7 +210,7 @@ namespace RaltaLia.LVEmsDaiComm
         /// </summary>
         public void GetModuleSerialNumber(ref string serialNumber)
         {
-            serialNumber = this.present ? this.moduleSerialNumber.PadRight(SerialFieldLength, '\0') : "";
+            serialNumber = this.present ? this.moduleSerialNumber.PadRight(SERIAL_FIELD_LENGTH, '\0') : "";
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace LVBridge
         /// <summary>
         /// Number of signals in the table: inputs 0-7, analog outputs 16 and 17.
         /// </summary>
-        private const int SignalCount = 18;
+        private const int SIGNAL_COUNT = 18;
 
         private static readonly object tableLock = new object();
         private static readonly LVEmsSignal[] table = CreateTable();
@@ -60,8 +60,8 @@ namespace LVBridge
 
         private static LVEmsSignal[] CreateTable()
         {
-            LVEmsSignal[] signals = new LVEmsSignal[SignalCount];
-            for (int i = 0; i < SignalCount; i++)
+            LVEmsSignal[] signals = new LVEmsSignal[SIGNAL_COUNT];
+            for (int i = 0; i < SIGNAL_COUNT; i++)
             {
                 signals[i] = new LVEmsSignal();
             }

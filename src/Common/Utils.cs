@@ -1,3 +1,5 @@
+using System;
+
 namespace RaltaLia.GarmeTec
 {
     /// <summary>
@@ -53,7 +55,7 @@ namespace RaltaLia.GarmeTec
         /// </summary>
         public static void ConvertFloatInTwoBytes(float value, ref byte msb, ref byte lsb)
         {
-            int x = (int)System.Math.Round((double)value);
+            int x = (int)Math.Round((double)value);
 
             msb = (byte)((x >> 8) & 0xFF);
             lsb = (byte)(x & 0xFF);

@@ -431,9 +431,13 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
         public static int FromOrgToAcq(int input)
         {
             if (input < 4)
+            {
                 return input * 2;
+            }
             if (input < 8)
+            {
                 return (input - 4) * 2 + 1;
+            }
             return input;
         }
 
@@ -443,9 +447,13 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
         public static int FromAcqToOrg(int input)
         {
             if (input >= 8)
+            {
                 return input;
+            }
             if (input % 2 == 0)
+            {
                 return input / 2;
+            }
             return input / 2 + 4;
         }
     }

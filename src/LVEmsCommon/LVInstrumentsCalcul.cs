@@ -136,8 +136,12 @@ namespace RaltaLia.GarmeTec.LVEmsCommon
                 j |= bit;
                 if (i < j)
                 {
-                    tmp = re[i]; re[i] = re[j]; re[j] = tmp;
-                    tmp = im[i]; im[i] = im[j]; im[j] = tmp;
+                    tmp = re[i];
+                    re[i] = re[j];
+                    re[j] = tmp;
+                    tmp = im[i];
+                    im[i] = im[j];
+                    im[j] = tmp;
                 }
             }
 
