@@ -9,7 +9,7 @@ using Xunit;
 
 namespace RaltaLia.GarmeTec.Acq.Tests
 {
-    // The capture jobs (jobs9063.md J5-J9, J11, J22) through the facade in Simulated mode.
+    // The capture jobs through the facade in Simulated mode.
     public class CaptureJobTests
     {
         private const LVEmsGlobal.ErrorType NoError = LVEmsGlobal.ErrorType.NoError;
@@ -53,7 +53,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             return s;
         }
 
-        // J5. 10 divisions of 5 ms: 1024 samples per input over 50 ms, 20480 Hz.
+        // Scope: 10 divisions of 5 ms: 1024 samples per input over 50 ms, 20480 Hz.
         [Fact]
         public void ScopeShowsEachChannelsInputAndAnInterruptDropsThePendingCapture()
         {
@@ -97,7 +97,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J6. E2 lags E1 by 30°.
+        // Phasors: E2 lags E1 by 30°.
         [Fact]
         public void PhasorGivesRmsFrequencyAndTheShiftBetweenTwoInputs()
         {
@@ -146,14 +146,16 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             Assert.InRange(result[2], 59.9f, 60.1f);
         }
 
-        // J7. 2048 samples over 4 cycles: 512 samples per period.
+        // Metering: 2048 samples over 4 cycles, 512 samples per period. A removed buffer gets none.
         [Fact]
         public void MeteringReturnsTheInputsSamplesAndTheEncoderValue()
         {
             LVAcqDataBuffer metering = new LVAcqDataBuffer(LVAcqDataType.DATA_METERING);
-            LVEmsDaiController dai = FacadeTests.Simulated(metering);
+            LVAcqDataBuffer removed = new LVAcqDataBuffer(LVAcqDataType.DATA_METERING);
+            LVEmsDaiController dai = FacadeTests.Simulated(metering, removed);
             try
             {
+                dai.RemoveBuffer(removed);
                 dai.SetSimulationParameter(0, ModuleServerTests.Sine(120, 60));
                 dai.SetEncoderValue(-1234);
                 dai.SetMeteringInputs(0, new ArrayList() { 0 });
@@ -170,6 +172,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 Assert.All(AcquisitionCoreTests.Block(record, 1, 2048), v => Assert.Equal(0f, v));
                 Assert.Equal(-1234f, record[32768]);
                 Assert.Equal(0f, record[32769]);
+                Assert.Null(removed.LastRecord);
             }
             finally
             {
@@ -177,7 +180,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J7 limits: at most 16384 samples in all, and below 2048 per input only when more than
+        // Metering limits: at most 16384 samples in all, and below 2048 per input only when more than
         // 8192 are asked in all. A refused start queues nothing.
         [Fact]
         public void MeteringStartAnswersTheSampleCountLimits()
@@ -207,7 +210,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J8, fixed fundamental. A square wave of amplitude A has a fundamental of RMS
+        // Harmonics, fixed fundamental. A square wave of amplitude A has a fundamental of RMS
         // 4A/(π√2) = 0.9003·A and odd harmonics of 1/k of it; its RMS being A, the rest is
         // √(1 - 0.9003²) = 0.4352·A: 43.5 % of the AC RMS, 48.3 % of the fundamental.
         [Fact]
@@ -238,9 +241,10 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J8, automatic: a first capture measures the fundamental, the second analyses it. The
-        // simulator's timer runs 0.09 % fast (72 MHz / 702.5 for 102400 Hz), so the window holds
-        // 7.993 of the 8 periods asked and the leak reads as about 1.3 % of distortion.
+        // Harmonics, automatic fundamental: a first capture measures the fundamental, the second
+        // analyses it. The simulator's timer runs 0.09 % fast (72 MHz / 702.5 for 102400 Hz), so
+        // the window holds 7.993 of the 8 periods asked and the leak reads as about 1.3 % of
+        // distortion.
         [Fact]
         public void AutomaticFundamentalFindsASineAndOnlyItsFundamental()
         {
@@ -265,7 +269,8 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J9. Slots in acquisition order: E1 0, I1 1, E2 2, I2 3; the last slot names the module.
+        // Series compensation: slots in acquisition order (E1 0, I1 1, E2 2, I2 3); the last slot
+        // names the module.
         [Fact]
         public void SeriesCompensationRecordHoldsEachEnabledInput()
         {
@@ -298,7 +303,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J11. With E automatic, a capture whose counts stay within 1862..2231 (±72 V on ±800)
+        // Input ranges: with E automatic, a capture whose counts stay within 1862..2231 (±72 V on ±800)
         // switches E to ±80 V, and a clipped ±80 switches it back to ±800; I keeps the span set.
         [Fact]
         public void InputRangesAndClippingFollowTheSignalsSize()
@@ -352,8 +357,9 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J22. The powered synchroscope holds E3 (its phase meter's input): every capture that
-        // asks for E3 is refused with the synchroscope's error and queues nothing; on E1 it runs.
+        // Capture starts beside the synchroscope: powered, it holds E3 (its phase meter's input),
+        // so every capture that asks for E3 is refused with the synchroscope's error and queues
+        // nothing; on E1 it runs.
         [Fact]
         public void StartsAreRefusedWhileThePoweredSynchroscopeHoldsTheirInput()
         {

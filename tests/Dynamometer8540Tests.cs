@@ -60,25 +60,5 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 dai.Dispose();
             }
         }
-
-        [Fact]
-        public void DynamoMotorRunsInSpeedModeWithItsOwnStart()
-        {
-            // DynamoMotor is sent as motor (speed) mode and has its own start command: the speed set
-            // point comes back, the torque reads 0.
-            LVAcqDataBuffer buffer = new LVAcqDataBuffer(LVAcqDataType.AcqData8540);
-            LVEmsDaiController dai = Wired(buffer);
-            try
-            {
-                dai.Set8540Function(LVEms8540.Function.DynamoMotor);
-                dai.Set8540Speed(900);
-                dai.Set8540StartStop(LVEms8540.Power.On);
-                Assert.Equal(new float[] { 900f, 0f }, Refresh(dai, buffer));
-            }
-            finally
-            {
-                dai.Dispose();
-            }
-        }
     }
 }

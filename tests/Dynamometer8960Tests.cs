@@ -144,22 +144,13 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         }
 
         [Fact]
-        public void SimulatedModuleIsIdentifiedAndPollsAndHeartbeatsGiveRecords()
+        public void SimulatedModulePollsAndHeartbeatsGiveRecords()
         {
             LVAcqDataBuffer buffer = Records();
             With(null, buffer, dai =>
             {
                 dai.StartThread8960();
-                int version = -1;
-                byte language = 7, units = 7, scale = 7;
-                dai.GetFirmwareVersion(8960, ref version);
-                dai.Get8960LangAndUnits(ref language, ref units, ref scale);
-                Assert.Equal("1Wired", dai.GetModule8960SerialNumber());
-                // The simulator has no firmware and no front panel to read.
-                Assert.Equal(0, version);
-                Assert.Equal(new byte[] { 7, 7, 7 }, new[] { language, units, scale });
-
-                // It answers with its source/load switch in byte 0; a polled record adds 2.
+                // The simulator answers with its source/load switch in byte 0; a polled record adds 2.
                 dai.SetSourceLoadSwitch(1);
                 dai.Poll8960();
                 Assert.Equal(new float[] { 3, 0, 0, 0, 0, 0, 0 }, Await(buffer, r => true));

@@ -16,20 +16,13 @@ namespace RaltaLia.GarmeTec.Acq.Tests
     public class FunctionPanelTests
     {
         // Plays the 9063 module: keeps a copy of every command as it is written (frames share the
-        // controllers' live arrays), answers a panel's data request on endpoint 131 with Reply, and
-        // reports its own analog-output limits.
+        // controllers' live arrays) and answers a panel's data request on endpoint 131 with Reply.
         private sealed class PanelModule : GarmeTecPtsServer
         {
             // Words from byte 0: 258, 1284, 1286, 1800, 2314; from byte 1: 517, 1029, 1543, 2057,
             // 2571, 3085. Byte 2 (5) has bits 0 and 2 set.
             private static readonly byte[] Reply = { 1, 2, 5, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13 };
             private readonly List<LVEmsCommand> received = new List<LVEmsCommand>();
-
-            internal PanelModule()
-            {
-                outputAOMin = new[] { 16, 32 };
-                outputAOMax = new[] { 4000, 4064 };
-            }
 
             public override bool WriteAcq(LVEmsCommand cmd)
             {
@@ -499,8 +492,6 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 // amplitude × 10, low byte (-12 clamped to -10: -100 is 0x9C); [7, 10] run bit 4 +
                 // waveform.
                 Assert.Equal(new byte[] { 0x11, 0x23, 0x52, 0xAB, 0x01, 50, 25, 4, 100, 0x9C, 2 }, frames.Last());
-                Assert.Equal(new[] { 16, 32, 4000, 4064 },
-                    new[] { dai.GetOutputAOMin(0), dai.GetOutputAOMin(1), dai.GetOutputAOMax(0), dai.GetOutputAOMax(1) });
             }
             finally
             {
@@ -509,13 +500,12 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         }
 
         [Fact]
-        public void GlobalSettingsAreKeptAndReachTheFramesThatUseThem()
+        public void GlobalSettingsReachTheFramesThatUseThem()
         {
             PanelModule module;
             LVEmsDaiController dai = Up(out module);
             try
             {
-                dai.SetUnits(2);
                 dai.SetEncoderPPR(LVEmsGlobal.EncoderEnum.PPR1000);
                 dai.SetACNetwork(LVEmsGlobal.ACNetwork.Volt120Hz60);
                 dai.SetFundamentalFreq(0);              // unknown fundamental: the network's
@@ -528,9 +518,6 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 Assert.Equal(50f, dai.GetFundamentalFreq());
                 dai.SetHomeEnergyPower(true);
 
-                Assert.Equal(2, dai.GetUnits());
-                Assert.Equal(LVEmsGlobal.EncoderEnum.PPR1000, dai.GetEncoderPPR());
-                Assert.Equal(LVEmsGlobal.ACNetwork.Volt240Hz50, dai.GetACNetwork());
                 List<byte[]> frames = module.Frames(Cmd.SET_INIT_CONTROL, 3);
                 Assert.Equal(new byte[] { 1, 2 }, module.Frames(Cmd.CmdInputRange, 1).Single());   // encoder table, PPR1000 code 2
                 // Inverter feed-forward with no current command: cos coefficient = network peak

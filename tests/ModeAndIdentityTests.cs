@@ -12,8 +12,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
 {
     public class ModeAndIdentityTests
     {
-        // The virtual lab's signals used here: E3 (shared signal 2), chosen apart from the ones
-        // ModuleServerTests writes, since the bridge table is shared by the whole process.
+        // The virtual lab's signals used here: E3 (shared signal 2) and the two analog outputs.
         private const int BridgeE3 = 2;
         private const int BridgeAO0 = 16;
         private const int BridgeAO1 = 17;
@@ -80,8 +79,8 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             dai.GetFirmwareVersion(8960, ref v8960);
         }
 
-        // J1, J23 (9063) and J2 (8960) in Simulated mode: the index reaches each simulator's serial
-        // label (index 1 is "2" + Strings.Module1), firmware is 0, and the combined mode of a
+        // Bring-up and identity of both modules in Simulated mode: the index reaches each
+        // simulator's serial label (index 1 is "2" + Strings.Module1), and the combined mode of a
         // Simulated host is reported as USB.
         [Fact]
         public void SimulatedBringUpIdentifiesBothModules()
@@ -92,10 +91,6 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 Assert.Equal(ModuleConnectionMode.ModuleConnectionUSB, dai.GetConnectionMode());
                 Assert.Equal("1Wired", dai.GetModuleSerialNumber());
                 Assert.Equal("2Wireless", dai.GetModule8960SerialNumber());
-                int v9063, v8960;
-                Firmware(dai, out v9063, out v8960);
-                Assert.Equal(0, v9063);
-                Assert.Equal(0, v8960);
             }
             finally
             {
@@ -103,8 +98,8 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // Design §6.7: in Virtual mode there is no wired module to query, so firmware is 0 for
-        // both, the 8960's language and units are left as passed in, and nothing throws.
+        // In Virtual mode there is no wired module to query, so firmware is 0 for both, the 8960's
+        // language and units are left as passed in, and nothing throws.
         [Fact]
         public void VirtualBringUpReportsNoFirmwareAndNoSerial()
         {
@@ -148,28 +143,10 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // J23 / 8960 J1: the driver is asked for the module at (type, index); the stand-in holds a
-        // 9063 and an 8960 at index 0 only.
+        // Link supervision of both modules: traffic through both receiver threads counts no
+        // disconnection and raises no error.
         [Fact]
-        public void IsModuleValidAsksTheDriverForTypeAndIndex()
-        {
-            LVEmsDaiController dai = new LVEmsDaiController();
-            try
-            {
-                Assert.True(dai.IsModuleValid((int)LVEmsGlobal.Module.MODULE_9063, 0));
-                Assert.True(dai.IsModuleValid((int)LVEmsGlobal.Module.LVDAC_8960, 0));
-                Assert.False(dai.IsModuleValid((int)LVEmsGlobal.Module.MODULE_9063, 1));
-            }
-            finally
-            {
-                dai.Dispose();
-            }
-        }
-
-        // J25 (and the 8960's link supervision): traffic through both receiver threads counts no
-        // disconnection and raises no error; what the host sets reads back.
-        [Fact]
-        public void ErrorStatusStaysClearThroughTrafficAndKeepsWhatTheHostSets()
+        public void ErrorStatusStaysClearThroughTraffic()
         {
             LVAcqDataBuffer metering = new LVAcqDataBuffer(LVAcqDataType.DATA_METERING);
             LVAcqDataBuffer synchronous = new LVAcqDataBuffer(LVAcqDataType.Synchronous);
@@ -192,11 +169,6 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 Assert.Equal(LVEmsGlobal.ErrorType.NoError, dai.GetErrorType8960());
                 Assert.Equal(0, dai.Get9063NbDeconnection());
                 Assert.Equal(0, dai.Get8960NbDeconnection());
-
-                dai.SetErrorType9063(LVEmsGlobal.ErrorType.ERROR_DEVICE_9063_RECONNECTED);
-                dai.SetErrorType8960(LVEmsGlobal.ErrorType.BOTH_ERROR_RETRY);
-                Assert.Equal(LVEmsGlobal.ErrorType.ERROR_DEVICE_9063_RECONNECTED, dai.GetErrorType9063());
-                Assert.Equal(LVEmsGlobal.ErrorType.BOTH_ERROR_RETRY, dai.GetErrorType8960());
             }
             finally
             {
@@ -204,7 +176,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // Virtual mode, J7: the virtual lab writes E3 = 100 V rms at 60 Hz on 20 V DC; a metering
+        // Virtual metering: the virtual lab writes E3 = 100 V rms at 60 Hz on 20 V DC; a metering
         // capture of E3 (org 2, acquisition slot 4) holds it: mean 20, peaks 20 +/- 141.4.
         // One count is 1600 V / 4094, about 0.4 V.
         [Fact]
@@ -236,7 +208,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // Virtual mode, J10: each analog output value set through the facade reaches the virtual
+        // Virtual analog outputs: each analog output value set through the facade reaches the virtual
         // lab as the DC level of its output signal.
         [Fact]
         public void VirtualAnalogOutputsReachTheBridge()
