@@ -612,7 +612,10 @@ namespace RaltaLia.GarmeTec.Acq
 					{
 						Acq9063.Dispose();
 						Acq9063 = null;
-						try { System.Windows.Forms.MessageBox.Show(Strings.DeviceId9063FailedDlgText, Strings.DeviceIdFailedDlgTitle, System.Windows.Forms.MessageBoxButtons.OK); }
+						try
+						{
+							System.Windows.Forms.MessageBox.Show(Strings.DeviceId9063FailedDlgText, Strings.DeviceIdFailedDlgTitle, System.Windows.Forms.MessageBoxButtons.OK);
+						}
 						catch{}
 						return false;					
 					}
