@@ -303,8 +303,9 @@ namespace RaltaLia.GarmeTec.Acq.Tests
             }
         }
 
-        // Input ranges: with E automatic, a capture whose counts stay within 1862..2231 (±72 V on ±800)
-        // switches E to ±80 V, and a clipped ±80 switches it back to ±800; I keeps the span set.
+        // Input ranges: with E automatic, a capture whose counts stay within 1862..2231 (±72 V on
+        // ±800) switches E to ±80 V, and a clipped ±80 switches it back to ±800; I keeps the span
+        // set.
         [Fact]
         public void InputRangesAndClippingFollowTheSignalsSize()
         {

@@ -488,9 +488,9 @@ namespace RaltaLia.GarmeTec.Acq.Tests
 
                 List<byte[]> frames = module.Frames(Cmd.AnalogOutputSet, 8);
                 // One frame per setter but the function's. [0-3] values, markers 0x10 and 0x50 on
-                // the high bytes; [4] DC flags (output 0 only); [5, 8] whole hertz (150 clamped to 100); [6, 9]
-                // amplitude × 10, low byte (-12 clamped to -10: -100 is 0x9C); [7, 10] run bit 4 +
-                // waveform.
+                // the high bytes; [4] DC flags (output 0 only); [5, 8] whole hertz (150 clamped to
+                // 100); [6, 9] amplitude × 10, low byte (-12 clamped to -10: -100 is 0x9C); [7, 10]
+                // run bit 4 + waveform.
                 Assert.Equal(new byte[] { 0x11, 0x23, 0x52, 0xAB, 0x01, 50, 25, 4, 100, 0x9C, 2 }, frames.Last());
             }
             finally
