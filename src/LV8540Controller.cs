@@ -130,7 +130,7 @@ namespace RaltaLia.GarmeTec.Acq
     {
       // Expects a 4-byte reply; ADD_PERSISTANT keeps a second identical data request from queueing
       // while one is still waiting.
-      LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540GetData, command = (byte[]) null, length = 4, module = LVEmsGlobal.Module.Mod8540 };
+      LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540GetData, command = new byte[0], length = 4, module = LVEmsGlobal.Module.Mod8540 };
       return data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.ADD_PERSISTANT);
     }
   }

@@ -226,14 +226,15 @@ namespace RaltaLia.GarmeTec.Acq
     {
       byte[] dataInBytes = new byte[4];
       float[] data = new float[2];
-      if (acq8540.ReadAcq(dataInBytes))
+      if (acq8540 != null && acq8540.ReadAcq(dataInBytes))
       {
         _8540Controller.ConvertData(dataInBytes, data);
         Transfer8540(data, LVAcqDataType.AcqData8540, false);
         nbBytes = 0;
         return true;
       }
-      // A failed read also clears the wait so the loop does not stall on one reply.
+      // A failed read, or no module to read from, also clears the wait so the loop does not
+      // stall on one reply.
       nbBytes = 0;
       return false;
     }
