@@ -497,14 +497,15 @@ namespace RaltaLia.GarmeTec.Acq
             // Sign configuration
             initCtrl[4] = 0;
             // Bit 0 of byte 4 is the direction sign. In the original current-loop mode it follows
-            // the sign of the reference; otherwise it comes from the rotation setting, and
-            // counter-clockwise sets it only when the frequency is negative.
+            // the sign of the reference; otherwise it comes from the rotation setting, and a
+            // negative frequency reverses it: clockwise sets it only when the frequency is not
+            // negative, counter-clockwise only when it is.
             if (chopperType == LVEmsCommon.LVEmsChopper.FunctionType.CURRENT_LOOP_MODE_ORIGINAL)
             {                
                 if (chopperRef < 0)
                     initCtrl[4] += 1;
             }
-            else if (chopperRotation == LVEmsCommon.LVEmsChopper.RotationEnum.CLOCK_WISE ||
+            else if ((chopperRotation == LVEmsCommon.LVEmsChopper.RotationEnum.CLOCK_WISE && chopperFreq >= 0) ||
                 (chopperRotation == LVEmsCommon.LVEmsChopper.RotationEnum.COUNTER_CLOCKWISE && chopperFreq < 0))
                 initCtrl[4] += 1;
             // Bit 1 of byte 4 has two meanings. In the speed and current loop modes it flags the

@@ -391,17 +391,21 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 dai.SetChopperRefInput(LVEmsChopper.ReferenceInputEnum.FIXED_VALUE);
                 dai.SetChopperFeedbackMax(0.5f);
                 dai.SetChopperReference(-40);
+                dai.SetChopperRotation(LVEmsChopper.RotationEnum.CLOCK_WISE);
+                dai.SetChopperFrequency(-30);
                 dai.SetPmsmType(LVEmsPmsm.FunctionType.ACInverter);
                 dai.SetPmsmSwitchingFrequency(10000);
                 dai.SetPmsmDutyCycle(40);
 
-                List<byte[]> frames = module.Frames(Cmd.SET_INIT_CONTROL, 14);
-                byte[] svc = frames[2], chopper = frames[10], pmsm = frames[13];
+                List<byte[]> frames = module.Frames(Cmd.SET_INIT_CONTROL, 16);
+                byte[] svc = frames[2], chopper = frames[12], pmsm = frames[15];
                 // SVC firing-angle mode: 0x4E, no mode bits, the angle in bytes 5-6 (60° × 4095 / 180).
                 Assert.Equal(new[] { 0x4E, 0, 1365 }, new[] { svc[0], svc[3], W(svc, 5) });
                 // Sine mode: the voltage is a percentage of half the period (50 % of 3600 / 2); the
                 // knee voltage, knee frequency × 10; a fixed reference |-40| × 0.5 × 327.67 = 6553.4.
+                // Clockwise with a negative frequency turns the other way: bit 0 of byte 4 clear.
                 Assert.Equal(new[] { 900, 100, 300, 6553 }, new[] { 9, 15, 17, 19 }.Select(i => W(chopper, i)));
+                Assert.Equal(0, chopper[4] & 1);
                 // AC inverter in V/f: fixed period 3600 whatever the switching frequency; the duty
                 // cycle as is.
                 Assert.Equal(new[] { 0x12, 0, 3600, 40 }, new[] { pmsm[0], W(pmsm, 5), W(pmsm, 7), W(pmsm, 9) });
