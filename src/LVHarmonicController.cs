@@ -254,7 +254,7 @@ namespace RaltaLia.GarmeTec.Acq
             float periodeTemp;
 
             int nbSamples = 512;
-            this.nbCycles = 1;
+            int cycles = 1;
 
 			// Trouve la meilleur frequence d'echantillonnage pour le nombre de cycles demande
 			for (int i = 1; i <= 15; i++)
@@ -268,14 +268,14 @@ namespace RaltaLia.GarmeTec.Acq
                         if ((freqTemp < 512000) && (freqTemp > 100000))
                         {
                             // Conversion de freqTemp en periode entiere
-                            periodeTemp = Math.Abs((1.2e7f / freqTemp) + 0.5f);
+                            periodeTemp = (int)((1.2e7f / freqTemp) + 0.5f);
                             errorTemp = Math.Abs(freqTemp - (1.2e7f / periodeTemp)) / freqTemp;
                             // Because the test is <=, on equal error the later candidate (more
                             // cycles, more samples) wins.
                             if (errorTemp <= error)
                             {
                                 error = errorTemp;
-                                this.nbCycles = i;
+                                cycles = i;
                                 nbSamples = j;
                                 freqEch = freqTemp;
                             }
@@ -286,12 +286,12 @@ namespace RaltaLia.GarmeTec.Acq
                         if ((freqTemp < 512000) && (freqTemp > 16000))
                         {
                             // Conversion de freqTemp en periode entiere
-                            periodeTemp = Math.Abs((1.2e7f / freqTemp) + 0.5f);
+                            periodeTemp = (int)((1.2e7f / freqTemp) + 0.5f);
                             errorTemp = Math.Abs(freqTemp - (1.2e7f / periodeTemp)) / freqTemp;
                             if (errorTemp <= error)
                             {
                                 error = errorTemp;
-                                this.nbCycles = i;
+                                cycles = i;
                                 nbSamples = j;
                                 freqEch = freqTemp;
                             }
@@ -301,6 +301,7 @@ namespace RaltaLia.GarmeTec.Acq
 			}
             lock (lockCmd)
             {
+                this.nbCycles = cycles;
                 this.NbSamplePerInput = nbSamples;
                 this.SampleFreq = freqEch;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using RaltaLia.Acq;
 using RaltaLia.GarmeTec.Acq;
@@ -44,6 +45,21 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         {
             Thread.Sleep(ms);
             Assert.All(buffers, b => Assert.Null(b.LastRecord));
+        }
+
+        // The simulator, keeping the last acquisition table it is sent.
+        private sealed class TableKeeping : GarmeTecPtsSimulator
+        {
+            internal volatile byte[] Table;
+
+            internal TableKeeping() : base(0) { }
+
+            public override bool WriteAcq(LVEmsCommand cmd)
+            {
+                if (cmd.name == LVEmsGlobal.Commands.CMD_9063_BASIC_SETTINGS)
+                    Table = (byte[])cmd.command.Clone();
+                return base.WriteAcq(cmd);
+            }
         }
 
         private static LVEmsSignal Square(double amplitude, double frequency)
@@ -218,14 +234,21 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         {
             LVAcqDataBuffer harmonic = new LVAcqDataBuffer(LVAcqDataType.DATA_HARMONIC);
             LVEmsDaiController dai = FacadeTests.Simulated(harmonic);
+            TableKeeping module = new TableKeeping();
             try
             {
-                dai.SetSimulationParameter(0, Square(100, 60));
+                FieldInfo field = typeof(LVEmsDaiController).GetField("dataReceiver", BindingFlags.NonPublic | BindingFlags.Instance);
+                ((LVAcqEmsDaiDataReceiver)field.GetValue(dai)).Acq9063 = module;
+                // The facade sets the signals of the simulator class alone, so they are set here.
+                module.InitParameters(0, Square(100, 60));
                 dai.SetHarmonicInput(1);
                 dai.SetFundamentalFreq(60);
 
                 float[] record = Capture(harmonic, () => dai.SetStartHarmonicAcq(true));
 
+                // The rate is the one whose whole 12 MHz period comes nearest: 5 periods in 16384
+                // samples, 196608 Hz (61.04), sent as 72 MHz / 196608 = 366 timer cycles.
+                Assert.Equal(new byte[] { 0, 0, 366 / 256, 366 % 256, 16384 / 256 }, module.Table.Take(5));
                 Assert.Equal(43, record.Length);
                 Assert.InRange(record[1], 89.5f, 90.5f);
                 foreach (int k in new[] { 3, 5, 7, 9 })
@@ -242,9 +265,9 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         }
 
         // Harmonics, automatic fundamental: a first capture measures the fundamental, the second
-        // analyses it. The simulator's timer runs 0.09 % fast (72 MHz / 702.5 for 102400 Hz), so
-        // the window holds 7.993 of the 8 periods asked and the leak reads as about 1.3 % of
-        // distortion.
+        // analyses it. The simulator's timer runs half a cycle short: at 50 Hz, 6 periods in 16384
+        // samples at 136533 Hz are timed as 72 MHz / 526.5, 0.16 % fast, so the window holds 5.990
+        // of them and the leak reads as about 1.7 % of distortion.
         [Fact]
         public void AutomaticFundamentalFindsASineAndOnlyItsFundamental()
         {
