@@ -2547,9 +2547,10 @@ namespace RaltaLia.GarmeTec.Acq
 				
 				case LVEms8960.WindTurbineType.PassiveDrag:
 					R = WT_RAY_PASSIVE;
-					// The tip-speed ratio uses the passive-drag radius and includes the gear
-					// ratio. Wind speed must be non-zero here, since it is a divisor.
-					float tsr = (float)(2*Math.PI*R*sAbs/(60*wtWindSpeed*wtGearRatio));
+					// The tip-speed ratio uses the passive-drag radius; the caller has already taken
+					// the speed through the gear ratio. Wind speed must be non-zero here, since it
+					// is a divisor.
+					float tsr = (float)(2*Math.PI*R*sAbs/(60*wtWindSpeed));
 					float coeffCq;
 					if(tsr < 0)
 					{
@@ -2596,9 +2597,9 @@ namespace RaltaLia.GarmeTec.Acq
 		private float CalculBiTorqueFromSpeed(float s)
 		{
             float friction1, drag, rampe;
-            // Converts shaft r/min to road speed in m/s through the wheel diameter in millimetres
-            // and the gear ratio.
-            float speedMps = (float)(2.0f * Math.PI * s * biWheelDiam / 1000 / 60 / biGearRatio);
+            // Converts shaft r/min to road speed in m/s through the wheel radius (diameter in
+            // millimetres / 2000 m) and the gear ratio.
+            float speedMps = (float)(Math.PI * s * biWheelDiam / 1000 / 60 / biGearRatio);
             
             // Rolling resistance and air drag always oppose the direction of travel, which is why
             // their signs flip with the sign of speed.

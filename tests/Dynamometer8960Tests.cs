@@ -387,12 +387,20 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 // 12.5 m/s: the polynomial gives 1.141 N·m at 2000 r/min (under sLimit, 2476 r/min);
                 // raw 2662 is 0.900 N·m.
                 (LoadType.Windturbine, d => { d.Set8960WtWindSpeed(12.5f); d.Set8960WtInertia(0.002f); }, 2000, 2662, 500),
+                // Passive drag through a 2:1 gear: 4000 r/min is 2000 r/min at the rotor, a tip-speed
+                // ratio of 6.03 in 12.5 m/s, Cq 0.0714: 1.002 N·m at the rotor, 0.501 N·m at the
+                // shaft; raw 2252 is 0.300 N·m.
+                (LoadType.Windturbine, d => { d.Set8960WtType(WindTurbineType.PassiveDrag); d.Set8960WtGearRatio(2); d.Set8960WtWindSpeed(12.5f); d.Set8960WtInertia(0.002f); }, 4000, 2252, 500),
                 // Vanes open in 0.5 s at 200 %/s; at 1000 r/min the 60 Hz curve gives 2.576 N·m (the
                 // 50 Hz one 2.199 N·m); raw 3617 is 2.300 N·m.
                 (LoadType.Hydraulicturbine, d => { d.SetACNetwork(ACNetwork.Volt120Hz60); d.Set8960HtVaneSpeed(200); d.Set8960HtInertia(0.002f); }, 1000, 3617, 500),
                 // At rest the rider's torque is taken as 1000 N·m; the inertia is mass * wheel² / 1000
                 // / gear²: 1 * 700² / 1000 / 150² = 0.0218, whose reciprocal rounds to 46.
                 (LoadType.Bicycle, d => { d.Set8960BiMass(1); d.Set8960BiGearRatio(150); }, 0, 2048, 46),
+                // 1500 r/min through a 7:1 gear on the 700 mm wheel is 7.85 m/s on the road, whose
+                // drag takes 0.831 N·m at the shaft from the 300 W rider's 1.910 N·m; raw 2048 is
+                // 0.001 N·m. The inertia is 0.001 * 700² / 1000 / 7² = 0.01.
+                (LoadType.Bicycle, d => { d.Set8960BiMass(0.001f); d.Set8960BiGearRatio(7); d.Set8960BiPowerRider(300); }, 1500, 2048, 100),
             };
             Recorder[] modules = loads.Select(l => new Recorder() { Instant = new byte[] { (byte)(l.speed >> 8), (byte)l.speed, (byte)(l.raw >> 8), (byte)l.raw, 0, 0 } }).ToArray();
             With(modules, loads.Select(l => Records()).ToArray(), dais =>
@@ -406,7 +414,7 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 }
                 Until(() => modules.All(m => m.Sent(Speed).Length > 0 && Word(m.Sent(Speed).Last().command, 0) >= 1000));
                 // The vane position is held at 100 %.
-                Assert.Equal(100, dais[2].Get8960VanePosition());
+                Assert.Equal(100, dais[3].Get8960VanePosition());
 
                 // Stopping sends power off once and stops the loop.
                 for (int i = 0; i < loads.Length; i++)
