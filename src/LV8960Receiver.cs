@@ -370,7 +370,12 @@ namespace RaltaLia.GarmeTec.Acq
                         return false;
                     }
                 }
-                catch {}
+                catch
+                {
+                    // The module could not be opened or checked: nothing is left to read from.
+                    acq8960 = null;
+                    return false;
+                }
             }
             LVEmsFunctionality func = new LVEmsFunctionality();
             if (acq8960 != null)

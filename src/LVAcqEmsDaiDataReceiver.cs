@@ -622,7 +622,12 @@ namespace RaltaLia.GarmeTec.Acq
 					
 					watchDogTimer.Start();						
 				}
-				catch{}
+				catch
+				{
+					// The module could not be opened or checked: nothing is left to read from.
+					Acq9063 = null;
+					return false;
+				}
 				
 				for(int i = 0; i < 4; i++)
 				{
