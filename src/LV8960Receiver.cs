@@ -32,8 +32,8 @@ namespace RaltaLia.GarmeTec.Acq
         private bool endSweep;
 
         /// <summary>
-        /// Pending LVEmsCommand objects, oldest first; every change from AddCommand8960 and from
-        /// the sending branch of Process8960 happens under thisLock.
+        /// Pending LVEmsCommand objects, oldest first; every change from AddCommand8960, from
+        /// the sending branch of Process8960 and from the connection check happens under thisLock.
         /// </summary>
         private ArrayList commands8960 = new ArrayList();
         private object thisLock = new object();
@@ -712,7 +712,10 @@ namespace RaltaLia.GarmeTec.Acq
         {
             if (!acqOn)
             {
-                commands8960.Clear();
+                lock (thisLock)
+                {
+                    commands8960.Clear();
+                }
                 return;
             }
             DateTime time = DateTime.Now;
@@ -735,7 +738,10 @@ namespace RaltaLia.GarmeTec.Acq
                     case LVEmsGlobal.ErrorType.BOTH_ERROR_RETRY:
                         errorType8960 = LVEmsGlobal.ErrorType.NoError;
                         deconnectionTime = DateTime.Now.Ticks;
-                        commands8960.Clear();
+                        lock (thisLock)
+                        {
+                            commands8960.Clear();
+                        }
                         CheckConnection8960(moduleIndex, ref deconnectionTime);
                         break;
                 }

@@ -67,8 +67,7 @@ namespace RaltaLia.GarmeTec.Acq
 		private ModuleConnectionMode	connectionMode;
 		
 		/// <summary>
-		/// Holds pending LVEmsCommand objects. Every change is made under thisLock, except the
-		/// clears made from the thread's reconnection path.
+		/// Holds pending LVEmsCommand objects. Every change is made under thisLock.
 		/// </summary>
 		private ArrayList					commands9063 = new ArrayList();
 		private int							module9063Index = -1;
@@ -2064,7 +2063,10 @@ namespace RaltaLia.GarmeTec.Acq
 				waitingScopeData = false;				
 				waitingMeteringData = false;
 				waiting9063Bytes = 0;
-				commands9063.Clear();	
+				lock(thisLock)
+				{
+					commands9063.Clear();
+				}
 				
 				if(outputController != null)
 				{
@@ -2133,7 +2135,11 @@ namespace RaltaLia.GarmeTec.Acq
 					dfigController.SetInitControl();				
 				}
 			}			
-			catch{}
+			catch
+			{
+				// A connection or reopen that throws is a failed attempt, tried again like one.
+				return LVEmsGlobal.ErrorType.ERROR_DEVICE_9063_CANT_OPEN;
+			}
 
 			return LVEmsGlobal.ErrorType.NoError;
 		}
@@ -2148,7 +2154,10 @@ namespace RaltaLia.GarmeTec.Acq
 			// When acquisition is off, the queue is emptied, so the thread loop can end.
 			if(!acqOn)
 			{
-				commands9063.Clear();
+				lock(thisLock)
+				{
+					commands9063.Clear();
+				}
 				return;
 			}
 
@@ -2174,7 +2183,10 @@ namespace RaltaLia.GarmeTec.Acq
 						errorType9063 = LVEmsGlobal.ErrorType.ERROR_DEVICE_9063_NOT_SAME_ID;
 						deconnectionTime = DateTime.Now.Ticks;	
 					
-						commands9063.Clear();
+						lock(thisLock)
+						{
+							commands9063.Clear();
+						}
 						acqOn = false;
 						watchDogTimer.Stop();
 						break;
@@ -2202,7 +2214,10 @@ namespace RaltaLia.GarmeTec.Acq
 						errorType9063 = LVEmsGlobal.ErrorType.NoError;
 						deconnectionTime = DateTime.Now.Ticks;																	
 					
-						commands9063.Clear();										
+						lock(thisLock)
+						{
+							commands9063.Clear();
+						}
 
 						CheckConnection9063(moduleIndex, ref deconnectionTime);
 
