@@ -593,9 +593,10 @@ namespace RaltaLia.GarmeTec.Acq
                 case LVEmsPmsm.FunctionType.ACMotorDrive:
                     if (pmsmControlMode == LVEmsPmsm.ControlModeEnum.VfEncoder)
                     {
-                        ttmp = (float)(Math.Log((double)pmsmAccelerationRamp) / Math.Log(1.0274595) + 85);
+                        // A zero ramp is sent as 0, as in the inverter branch.
+                        ttmp = pmsmAccelerationRamp == 0 ? 0 : (float)(Math.Log((double)pmsmAccelerationRamp) / Math.Log(1.0274595) + 85);
                         Utils.ConvertFloatInTwoBytes(ttmp, ref btmp, ref initCtrl[13]);
-                        ttmp = (float)(Math.Log((double)this.pmsmDecelerationRamp) / Math.Log(1.0274595) + 85);
+                        ttmp = this.pmsmDecelerationRamp == 0 ? 0 : (float)(Math.Log((double)this.pmsmDecelerationRamp) / Math.Log(1.0274595) + 85);
                         Utils.ConvertFloatInTwoBytes(ttmp, ref btmp, ref initCtrl[14]);
                     }
                     else
@@ -624,12 +625,11 @@ namespace RaltaLia.GarmeTec.Acq
             }
             else
             {
-                // Here a zero ramp is not special-cased, so its logarithm is negative infinity
-                // before conversion.
-                ttmp = (float)((Math.Log(this.pmsmAccelerationRamp) / Math.Log(1.0274595) + 85));
+                // A zero ramp is sent as 0 here too, since its logarithm is undefined.
+                ttmp = this.pmsmAccelerationRamp == 0 ? 0 : (float)((Math.Log(this.pmsmAccelerationRamp) / Math.Log(1.0274595) + 85));
                 Utils.ConvertFloatInTwoBytes(ttmp, ref btmp, ref initCtrl[15]);
 
-                ttmp = (float)((Math.Log((double)this.pmsmDecelerationRamp) / Math.Log(1.0274595) + 85));
+                ttmp = this.pmsmDecelerationRamp == 0 ? 0 : (float)((Math.Log((double)this.pmsmDecelerationRamp) / Math.Log(1.0274595) + 85));
                 Utils.ConvertFloatInTwoBytes(ttmp, ref btmp, ref initCtrl[16]);
 
                 // Proportional gains are scaled by 512; integral gains map 0..200 onto 0..32767.
