@@ -278,9 +278,8 @@ namespace RaltaLia.GarmeTec.Acq
 					encoder = ((cmd.command[23] & 0x02) != 0);
 					break;
 				case((uint)LVEmsGlobal.Commands.CMD_9063_SCOPE):
-					// The cast applies before the multiply, so any capture shorter than one second
-					// sleeps 0 ms. Example: 1000 points at 2000 Hz gives (int)0.5 * 1000 = 0.
-					Thread.Sleep((int)(nbPoints/samplingFreq)*1000);
+					// Waits for the capture time in ms. Example: 1000 points at 2000 Hz gives 500.
+					Thread.Sleep((int)(nbPoints/samplingFreq*1000));
 					Generate9063Inputs();
 					break;
 				case((uint)LVEmsGlobal.Commands.CMD_9063_AUTOMATIC_TRIGGERED_ACQ):

@@ -220,9 +220,8 @@ namespace RaltaLia.GarmeTec.Acq {
                     break;
 
                 case LVEmsGlobal.Commands.CMD_9063_SCOPE:
-                    // The cast applies before multiplying by 1000, so the wait is truncated to
-                    // whole seconds: a 0.8 s capture does not wait at all.
-                    Thread.Sleep((int)(nbPoints / samplingFreq) * 1000);
+                    // Waits for the capture time in ms: a 0.8 s capture waits 800 ms.
+                    Thread.Sleep((int)(nbPoints / samplingFreq * 1000));
                     GetVirtual9063Inputs();
                     break;
 
