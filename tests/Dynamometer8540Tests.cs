@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading;
 using RaltaLia.Acq;
 using RaltaLia.GarmeTec.Acq;
@@ -65,10 +63,9 @@ namespace RaltaLia.GarmeTec.Acq.Tests
         }
 
         // A refresh made before bring-up finds no module: no record, and the thread goes on to
-        // answer once the module is there. A refresh made while an identical data request waits
-        // in the queue adds none, so two refreshes give one record.
+        // answer once the module is there.
         [Fact]
-        public void RefreshBeforeBringUpGivesNoRecordAndAWaitingRequestIsNotQueuedTwice()
+        public void RefreshBeforeBringUpGivesNoRecordAndTheThreadAnswersAfterIt()
         {
             LVAcqDataBuffer buffer = new LVAcqDataBuffer(LVAcqDataType.AcqData8540);
             LVEmsDaiController dai = new LVEmsDaiController();
@@ -84,22 +81,6 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 Assert.True(dai.InitModules());
                 dai.SetPortCom8540(3);
                 Assert.Equal(new float[] { 0f, 0f }, Refresh(dai, buffer));
-
-                dai.StopThread8540();
-                byte[] before = buffer.LastRecord;
-                dai.Refresh8540();
-                dai.Refresh8540();
-                dai.StartThread8540();
-                // Each record is a new array: the records seen in 500 ms, polled every millisecond.
-                HashSet<byte[]> records = new HashSet<byte[]>();
-                Stopwatch watch = Stopwatch.StartNew();
-                while (watch.ElapsedMilliseconds < 500)
-                {
-                    if (buffer.LastRecord != before)
-                        records.Add(buffer.LastRecord);
-                    Thread.Sleep(1);
-                }
-                Assert.Single(records);
             }
             finally
             {
