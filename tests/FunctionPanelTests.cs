@@ -403,8 +403,8 @@ namespace RaltaLia.GarmeTec.Acq.Tests
                 Assert.Equal(new[] { 0x4E, 0, 1365 }, new[] { svc[0], svc[3], W(svc, 5) });
                 // Sine mode: the voltage is a percentage of half the period (50 % of 3600 / 2); the
                 // knee voltage, knee frequency × 10; a fixed reference |-40| × 0.5 × 327.67 = 6553.4.
-                // Clockwise with a negative frequency turns the other way: bit 0 of byte 4 clear.
                 Assert.Equal(new[] { 900, 100, 300, 6553 }, new[] { 9, 15, 17, 19 }.Select(i => W(chopper, i)));
+                // Clockwise with a negative frequency turns the other way: bit 0 of byte 4 clear.
                 Assert.Equal(0, chopper[4] & 1);
                 // AC inverter in V/f: fixed period 3600 whatever the switching frequency; the duty
                 // cycle as is.
