@@ -109,7 +109,7 @@ namespace RaltaLia.GarmeTec.Acq
 
 		public override bool ReadAcq(int length, byte[] data, byte endPoint)
 		{
-			if(endPoint == 130 || (endPoint == 129 && length > 1))
+			if(endPoint == (byte)LVEmsGlobal.EndPoints.Main || (endPoint == (byte)LVEmsGlobal.EndPoints.Trig && length > 1))
 			{
 				if(encoder)
 				{
@@ -135,7 +135,7 @@ namespace RaltaLia.GarmeTec.Acq
 					}
 				}
 			}
-			else if(endPoint == 129)
+			else if(endPoint == (byte)LVEmsGlobal.EndPoints.Trig)
 			{
 				// A hardware-trigger poll answers once with the detection result, then goes back
 				// to always reporting 1.
