@@ -246,7 +246,7 @@ namespace RaltaLia.GarmeTec.Acq
 					// bytes 0,99 give 100; PLL bytes 0,1 give 1; 72e6 / 99.5 is about 723.6 kHz.
 					samplingFreq = 72000000.0/
 									(timerValue*PLLNumberOfClocks-0.5);				
-					nbInputs  = (byte)(cmd.command[5]);
+					nbInputs  = cmd.command[5];
 					nbPoints  = (nbInputs == 0) ? 0
 									: (cmd.command[4]*256)/nbInputs;
 					// inputs holds 16 entries and command[6+i] must exist, so nbInputs above 16
@@ -267,7 +267,7 @@ namespace RaltaLia.GarmeTec.Acq
 					PLLNumberOfClocks = (cmd.command[2]*256+cmd.command[3]);
 					samplingFreq = 72000000.0/
 						(timerValue*PLLNumberOfClocks-0.5);				
-					nbInputs  = (byte)(cmd.command[5]);
+					nbInputs  = cmd.command[5];
 					nbPoints  = (nbInputs == 0) ? 0
 						: (cmd.command[4]*256)/nbInputs;
 					for(int i=0;i<nbInputs;i++)
