@@ -170,17 +170,17 @@ namespace RaltaLia.GarmeTec.Acq {
         /// <param name="cmd"></param>
         /// <returns></returns>
         public override bool WriteAcq(LVEmsCommand cmd) {
-            int sampleCount;
-            int samplingPeriod;
+            int prescaler;
+            int divider;
             switch (cmd.name) {
                 case LVEmsGlobal.Commands.CMD_9063_BASIC_SETTINGS:
-                    // Counts are big-endian 16-bit values; the sample count is stored minus one.
+                    // Counts are big-endian 16-bit values; the prescaler is stored minus one.
                     // Example: bytes 0, 99, 0, 72 give 100 * 72 - 0.5 = 7199.5, so about 10001 Hz
                     // from the 72 MHz clock.
-                    sampleCount = cmd.command[0] * 256 + cmd.command[1] + 1;
-                    samplingPeriod = cmd.command[2] * 256 + cmd.command[3];
+                    prescaler = cmd.command[0] * 256 + cmd.command[1] + 1;
+                    divider = cmd.command[2] * 256 + cmd.command[3];
 
-                    samplingFreq = 72000000.0 / (sampleCount * samplingPeriod - 0.5);
+                    samplingFreq = 72000000.0 / (prescaler * divider - 0.5);
                     nbInputs = cmd.command[5];
                     // The point budget in byte 4 is in units of 256 and is shared among the
                     // inputs; zero inputs gives zero points to avoid division by zero.
@@ -203,10 +203,10 @@ namespace RaltaLia.GarmeTec.Acq {
                     break;
 
                 case LVEmsGlobal.Commands.CMD_9063_START_AUTOMATIC_CNTRL:
-                    sampleCount = cmd.command[0] * 256 + cmd.command[1] + 1;
-                    samplingPeriod = cmd.command[2] * 256 + cmd.command[3];
+                    prescaler = cmd.command[0] * 256 + cmd.command[1] + 1;
+                    divider = cmd.command[2] * 256 + cmd.command[3];
 
-                    samplingFreq = 72000000.0 / (sampleCount * samplingPeriod - 0.5);
+                    samplingFreq = 72000000.0 / (prescaler * divider - 0.5);
                     nbInputs = cmd.command[5];
                     if (nbInputs != 0)
                         nbPoints = cmd.command[4] * 256 / nbInputs;
