@@ -152,12 +152,12 @@ namespace RaltaLia.GarmeTec.Acq {
 
                     // Any other endpoint answers with zeroed status bytes, writing the third and
                     // fourth bytes only when the buffer is large enough to hold them.
-                    data[0] = (byte)(0x00);
-                    data[1] = (byte)(0x00);
+                    data[0] = 0x00;
+                    data[1] = 0x00;
                     if (data.GetLength(0) > 2)
-                        data[2] = (byte)(0x00);
+                        data[2] = 0x00;
                     if (data.GetLength(0) > 3)
-                        data[3] = (byte)(0x00);
+                        data[3] = 0x00;
                 }
             }
 
