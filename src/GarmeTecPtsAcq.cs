@@ -191,7 +191,7 @@ namespace RaltaLia.GarmeTec.Acq
             double metricTorque = dll8540.Get_TorqueMetricActual();
             int speed = dll8540.Get_Speed();
             // The cast truncates toward zero, so hundredths below the second decimal are dropped.
-            int torque = (int)(metricTorque* (double)100);            
+            int torque = (int)(metricTorque* 100);            
 
             // Big-endian split into two bytes each. Example: speed 1500 gives 5 and 220. Torque is
             // the metric value times 100, so 12.34 becomes 1234, which gives 4 and 210. Negative
