@@ -75,13 +75,13 @@ namespace RaltaLia.GarmeTec.Acq
         if (function == LVEms8540.Function.Dynamo)
         {
           LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540StopDynamo, command = new byte[1], length = 0, module = LVEmsGlobal.Module.Mod8540 };
-          cmd.command[0] = (byte) 0;
+          cmd.command[0] = 0;
           data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
         else
         {
           LVEmsCommand cmd = new LVEmsCommand() { name = LVEmsGlobal.Commands.Cmd8540StopMotorPower, command = new byte[1], length = 0, module = LVEmsGlobal.Module.Mod8540 };
-          cmd.command[0] = (byte) 0;
+          cmd.command[0] = 0;
           data8540Receiver.AddCommand8540(cmd, LVEmsGlobal.PoolAdding.addNoChk);
         }
       }
