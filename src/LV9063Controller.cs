@@ -88,13 +88,13 @@ namespace RaltaLia.GarmeTec.Acq
         public void Convert9063Data(int nbInput, int[] inputs, int nbPoints, byte[] data, float[] realData)
         {
             int inputNo, inputConverted;
-            float invMaxMin, invMin, rangeMaxMin, rangeMin;
+            float countMaxMin, countMin, rangeMaxMin, rangeMin;
 
             for (int i = 0; i < nbInput; i++)
             {
                 inputNo = LVEmsGlobal.FromAcqToOrg(inputs[i]);
-                invMaxMin = inputMax[inputNo] - inputMin[inputNo];
-                invMin = inputMin[inputNo];
+                countMaxMin = inputMax[inputNo] - inputMin[inputNo];
+                countMin = inputMin[inputNo];
                 rangeMaxMin = inputRangeMax[inputNo] - inputRangeMin[inputNo];
                 rangeMin = inputRangeMin[inputNo];
 
@@ -108,7 +108,7 @@ namespace RaltaLia.GarmeTec.Acq
 
                     // Linear scaling from the count span to the range span. For example, with
                     // 0..4095 and -800..800, the count 2048 gives about 0.2.
-                    realData[i + j * nbInput] = (float)((inputConverted - invMin) / invMaxMin *
+                    realData[i + j * nbInput] = (float)((inputConverted - countMin) / countMaxMin *
                         rangeMaxMin + rangeMin);
                 }
             }
