@@ -108,8 +108,8 @@ namespace RaltaLia.GarmeTec.Acq
 
                     // Linear scaling from the count span to the range span. For example, with
                     // 0..4095 and -800..800, the count 2048 gives about 0.2.
-                    realData[i + j * nbInput] = (float)((inputConverted - countMin) / countMaxMin *
-                        rangeMaxMin + rangeMin);
+                    realData[i + j * nbInput] = (inputConverted - countMin) / countMaxMin *
+                        rangeMaxMin + rangeMin;
                 }
             }
         }
