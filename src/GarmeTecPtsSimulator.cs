@@ -235,17 +235,17 @@ namespace RaltaLia.GarmeTec.Acq
 		
 		public override bool WriteAcq(LVEmsCommand cmd)
 		{
-            int timerValue, PLLNumberOfClocks;
+            int prescaler, divider;
 
 			switch((uint)cmd.name)
 			{
 				case((uint)LVEmsGlobal.Commands.CMD_9063_BASIC_SETTINGS):
-					timerValue = cmd.command[0]*256+cmd.command[1]+1;
-					PLLNumberOfClocks = (cmd.command[2]*256+cmd.command[3]);
-					// Sampling rate comes from the timer count and the PLL clocks. Example: timer
-					// bytes 0,99 give 100; PLL bytes 0,1 give 1; 72e6 / 99.5 is about 723.6 kHz.
+					prescaler = cmd.command[0]*256+cmd.command[1]+1;
+					divider = (cmd.command[2]*256+cmd.command[3]);
+					// Sampling rate comes from the prescaler and the divider. Example: prescaler
+					// bytes 0,99 give 100; divider bytes 0,1 give 1; 72e6 / 99.5 is about 723.6 kHz.
 					samplingFreq = 72000000.0/
-									(timerValue*PLLNumberOfClocks-0.5);				
+									(prescaler*divider-0.5);				
 					nbInputs  = cmd.command[5];
 					nbPoints  = (nbInputs == 0) ? 0
 									: (cmd.command[4]*256)/nbInputs;
@@ -263,10 +263,10 @@ namespace RaltaLia.GarmeTec.Acq
 					range = cmd.command[1];
 					break;
 				case((uint)LVEmsGlobal.Commands.CMD_9063_START_AUTOMATIC_CNTRL):
-					timerValue = cmd.command[0]*256+cmd.command[1]+1;
-					PLLNumberOfClocks = (cmd.command[2]*256+cmd.command[3]);
+					prescaler = cmd.command[0]*256+cmd.command[1]+1;
+					divider = (cmd.command[2]*256+cmd.command[3]);
 					samplingFreq = 72000000.0/
-						(timerValue*PLLNumberOfClocks-0.5);				
+						(prescaler*divider-0.5);				
 					nbInputs  = cmd.command[5];
 					nbPoints  = (nbInputs == 0) ? 0
 						: (cmd.command[4]*256)/nbInputs;
