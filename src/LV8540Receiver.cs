@@ -14,7 +14,7 @@ namespace RaltaLia.GarmeTec.Acq
   public class LV8540Receiver
   {
     private ArrayList commands8540 = new ArrayList();
-    private object thisLock = (object) new object();
+    private object thisLock = new object();
     private int module8540Index = -1;
     protected LVAcqDataVirtualBuffer virtualBuffer;
     private LV8540Controller _8540Controller;
@@ -39,7 +39,7 @@ namespace RaltaLia.GarmeTec.Acq
       if (acq8540 == null)
         return;
       acq8540.Dispose();
-      acq8540 = (GarmeTecPtsServer) null;
+      acq8540 = null;
     }
 
     public void Set8540Controller(LV8540Controller pc)
@@ -92,7 +92,7 @@ namespace RaltaLia.GarmeTec.Acq
               if (IsEqual(((LVEmsCommand) commands8540[index]).command, cmd.command) && ((LVEmsCommand) commands8540[index]).name == cmd.name)
                 return false;
             }
-            commands8540.Add((object) cmd);
+            commands8540.Add(cmd);
             break;
           case LVEmsGlobal.PoolAdding.KeepLatestOnly:
             for (int index = 0; index < commands8540.Count; ++index)
@@ -103,10 +103,10 @@ namespace RaltaLia.GarmeTec.Acq
                 return true;
               }
             }
-            commands8540.Add((object) cmd);
+            commands8540.Add(cmd);
             break;
           case LVEmsGlobal.PoolAdding.addNoChk:
-            commands8540.Add((object) cmd);
+            commands8540.Add(cmd);
             break;
         }
         return true;
@@ -155,11 +155,11 @@ namespace RaltaLia.GarmeTec.Acq
     public void InitModule8540()
     {
       if (connectionMode == ModuleConnectionMode.Simulated)
-        acq8540 = (GarmeTecPtsServer) new GarmeTecPtsSimulator(module8540Index);
+        acq8540 = new GarmeTecPtsSimulator(module8540Index);
       else if (connectionMode == ModuleConnectionMode.Virtual)
-        acq8540 = (GarmeTecPtsServer) new GarmeTecPtsVirtual(module8540Index);
+        acq8540 = new GarmeTecPtsVirtual(module8540Index);
       else
-        acq8540 = (GarmeTecPtsServer) new GarmeTecPtsAcq(LVEmsGlobal.Module.Mod8540, module8540Index);
+        acq8540 = new GarmeTecPtsAcq(LVEmsGlobal.Module.Mod8540, module8540Index);
     }
 
     private void Process8540()
@@ -271,7 +271,7 @@ namespace RaltaLia.GarmeTec.Acq
         return false;
       for (int index = 0; index < a.GetLength(0); ++index)
       {
-        if ((int) a[index] != (int) b[index])
+        if (a[index] != b[index])
           return false;
       }
       return true;
