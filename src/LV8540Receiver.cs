@@ -211,8 +211,8 @@ namespace RaltaLia.GarmeTec.Acq
       bool flag = true;
       switch (commandNo)
       {
-        // 71 is the command number handled as a data reply; any other reply count is discarded.
-        case 71:
+        // Cmd8540GetData is the command handled as a data reply; any other reply count is discarded.
+        case (int) LVEmsGlobal.Commands.Cmd8540GetData:
           flag = this.Process8540Data(ref waitingBytes);
           break;
         default:
