@@ -648,7 +648,7 @@ namespace RaltaLia.GarmeTec.Acq
 			int commandNo = -1;
 			LVEmsGlobal.Module module = LVEmsGlobal.Module.MODULE_9063;
 			//device Index
-			int module9063Index = this.module9063Index;
+			int moduleIndex = this.module9063Index;
 			bool retval = true;
 			LVEmsCommand cmd;
 			int chosenCmd = 0;
@@ -671,14 +671,14 @@ namespace RaltaLia.GarmeTec.Acq
 							retval = ProcessCommand9063(commandNo, ref waiting9063Bytes);
 
 							//to know if module has been opened or not - used for deconnection problem
-							module9063Index = this.module9063Index;
+							moduleIndex = this.module9063Index;
 
 							// A failed read counts as a disconnection. A good read restarts the
 							// 10-second disconnection window that CheckConnection9063 measures.
 							if(!retval)
 							{
 								nb9063Deconnection++;
-								CheckConnection9063(module9063Index, ref init9063DeconnectionTime);
+								CheckConnection9063(moduleIndex, ref init9063DeconnectionTime);
 							}
 							else
 								init9063DeconnectionTime = DateTime.Now.Ticks;
@@ -708,7 +708,7 @@ namespace RaltaLia.GarmeTec.Acq
 								switch(module)
 								{
 									case LVEmsGlobal.Module.MODULE_9063:
-										module9063Index = this.module9063Index;
+										moduleIndex = this.module9063Index;
 										
 										if(Acq9063 != null)
 										{
@@ -745,7 +745,7 @@ namespace RaltaLia.GarmeTec.Acq
 					// controllers it reopens may queue commands through AddCommand9063, which
 					// takes the lock.
 					if(boReconnect)
-						CheckConnection9063(module9063Index, ref init9063DeconnectionTime);
+						CheckConnection9063(moduleIndex, ref init9063DeconnectionTime);
 				}
 
 				//sleeping to reduce load on buss
@@ -1005,12 +1005,12 @@ namespace RaltaLia.GarmeTec.Acq
 						// This is the number of inputs actually present in the reply. Example:
 						// 8192 bytes and 1024 samples per input give 4096 / 1024 = 4 inputs. This
 						// count takes precedence over the configured one.
-						int samplesPerInput = ((nbBytes / 2) / samples);
+						int inputsInReply = ((nbBytes / 2) / samples);
 						int[] no = scopeController.GetInputs();
 
-						if(numInput != samplesPerInput)
+						if(numInput != inputsInReply)
 						{
-							numInput = samplesPerInput;
+							numInput = inputsInReply;
 						}
 
 						try
@@ -1205,16 +1205,16 @@ namespace RaltaLia.GarmeTec.Acq
 					int numInput = phasorController.NbInput;
 					// Example: 4096 samples at 1024 per input give 4 inputs. When that count is
 					// not above the configured number of inputs, it is used instead.
-					int sample9063PerInput = nbBytes / phasorController.NbSamplePerInput;
+					int inputsInReply = nbBytes / phasorController.NbSamplePerInput;
 					int[] no = phasorController.GetInputs();
 				
-					if(numInput < sample9063PerInput)
+					if(numInput < inputsInReply)
 					{
 						_9063Controller.Convert9063Data(numInput, no, phasorController.NbSamplePerInput, sample, phasorData);
 					}
 					else
 					{
-						_9063Controller.Convert9063Data(sample9063PerInput, no, phasorController.NbSamplePerInput, sample, phasorData);				
+						_9063Controller.Convert9063Data(inputsInReply, no, phasorController.NbSamplePerInput, sample, phasorData);				
 					}
 					ControllerTestInputRange();
 
@@ -1330,8 +1330,8 @@ namespace RaltaLia.GarmeTec.Acq
 						{
 							// The encoder word is 16 bits, low byte first, offset by 32768.
 							// Example: bytes 0x10 and 0x80 give 0x8010 − 32768 = 16.
-							int temp = ((sample[sample.Length - 511] << 8) + sample[sample.Length - 512]) - 32768;
-							meteringData[meteringData.Length - 1] = temp;
+							int encoderValue = ((sample[sample.Length - 511] << 8) + sample[sample.Length - 512]) - 32768;
+							meteringData[meteringData.Length - 1] = encoderValue;
 						}
 
 						ControllerTestInputRange();
@@ -2161,13 +2161,13 @@ namespace RaltaLia.GarmeTec.Acq
 				return;
 			}
 
-			double now;
+			double elapsedSeconds;
 			DateTime nowDateTime;
 
 			nowDateTime = DateTime.Now;				
 					
-			now = (double)(nowDateTime.Ticks - deconnectionTime) / (10 * 1000 * 1000);
-			if(now < 10.0)//10 seconds before allowing error
+			elapsedSeconds = (double)(nowDateTime.Ticks - deconnectionTime) / (10 * 1000 * 1000);
+			if(elapsedSeconds < 10.0)//10 seconds before allowing error
 			{
 				//try to reconnect
 				errorType9063 = Reconnect9063(moduleIndex);
