@@ -525,11 +525,7 @@ namespace RaltaLia.GarmeTec.Acq
 
 		public LVEmsGlobal.ErrorType GetErrorType9063()
 		{
-			LVEmsGlobal.ErrorType tempError;
-
-			tempError = errorType9063;
-
-			return tempError;
+			return errorType9063;
 		}
 
 		public void SetErrorType9063(LVEmsGlobal.ErrorType error)
