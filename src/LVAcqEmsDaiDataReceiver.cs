@@ -960,7 +960,7 @@ namespace RaltaLia.GarmeTec.Acq
 				waitingScopeData = true;
 				returnValue = Acq9063.WriteAcq(cmd);
 				if(returnValue)
-					returnValue = Acq9063.ReadAcq(1, acqState, 129);//read busy flag
+					returnValue = Acq9063.ReadAcq(1, acqState, (byte)LVEmsGlobal.EndPoints.Trig);//read busy flag
 
 				if(returnValue && (acqState[0] == 0))//un trigg
 				{
@@ -986,7 +986,7 @@ namespace RaltaLia.GarmeTec.Acq
 					{
 						waitingScopeData = false;
 						//read data
-						returnValue = Acq9063.ReadAcq(nbBytes, sample, 130);
+						returnValue = Acq9063.ReadAcq(nbBytes, sample, (byte)LVEmsGlobal.EndPoints.Main);
 					}
 				}
 				
@@ -1073,7 +1073,7 @@ namespace RaltaLia.GarmeTec.Acq
 			if(Acq9063 != null)
 			{
 				//Ask data
-				if(Acq9063.ReadAcq(nbBytes, sample, 130))//harmonics cmd
+				if(Acq9063.ReadAcq(nbBytes, sample, (byte)LVEmsGlobal.EndPoints.Main))//harmonics cmd
 				{					
 					_9063Controller.ResetInputMinMax();			
 			
@@ -1111,7 +1111,7 @@ namespace RaltaLia.GarmeTec.Acq
 			if(Acq9063 != null)
 			{
 				//Ask data
-				if(Acq9063.ReadAcq(nbBytes, sample, 130))//harmonics cmd
+				if(Acq9063.ReadAcq(nbBytes, sample, (byte)LVEmsGlobal.EndPoints.Main))//harmonics cmd
 				{					
 					_9063Controller.ResetInputMinMax();			
 					float fundamentalFreq;
@@ -1150,7 +1150,7 @@ namespace RaltaLia.GarmeTec.Acq
 			if(Acq9063 != null)
 			{
 				//Ask data
-				if(Acq9063.ReadAcq(nbBytes, sample, 130))//phasor cmd
+				if(Acq9063.ReadAcq(nbBytes, sample, (byte)LVEmsGlobal.EndPoints.Main))//phasor cmd
 				{					
 					_9063Controller.ResetInputMinMax();
                     						
@@ -1194,7 +1194,7 @@ namespace RaltaLia.GarmeTec.Acq
 			if(Acq9063 != null)
 			{
 				//Ask data
-				if(Acq9063.ReadAcq(nbBytes, sample, 130))//phasor cmd
+				if(Acq9063.ReadAcq(nbBytes, sample, (byte)LVEmsGlobal.EndPoints.Main))//phasor cmd
 				{					
 					_9063Controller.ResetInputMinMax();			
 			
@@ -1257,7 +1257,7 @@ namespace RaltaLia.GarmeTec.Acq
 				waitingMeteringData = true;
 				returnValue = Acq9063.WriteAcq(cmd);
 				if(returnValue)
-					returnValue = Acq9063.ReadAcq(1, acqState, 129);//read busy flag
+					returnValue = Acq9063.ReadAcq(1, acqState, (byte)LVEmsGlobal.EndPoints.Trig);//read busy flag
 
 				if(returnValue && (acqState[0] == 0))//un trigg
 				{
@@ -1281,7 +1281,7 @@ namespace RaltaLia.GarmeTec.Acq
 					{
 						waitingMeteringData = false;
 						//read data
-						returnValue = Acq9063.ReadAcq(nbBytes, sample, 130);
+						returnValue = Acq9063.ReadAcq(nbBytes, sample, (byte)LVEmsGlobal.EndPoints.Main);
 
 					}
 				}
@@ -1589,7 +1589,7 @@ namespace RaltaLia.GarmeTec.Acq
 			if(Acq9063 != null)
 			{
 				//Ask data
-				if(Acq9063.ReadAcq(nbBytes, sample, 130))//series compensation cmd
+				if(Acq9063.ReadAcq(nbBytes, sample, (byte)LVEmsGlobal.EndPoints.Main))//series compensation cmd
 				{					
 					_9063Controller.ResetInputMinMax();			
 			
