@@ -1373,9 +1373,9 @@ namespace RaltaLia.GarmeTec.Acq
 			cmd.name = Commands.COM_8960_LU;
 			cmd.command = new byte [4];
 			cmd.command[0] = 0x01;
-			cmd.command[1] = (byte)language8960;
-			cmd.command[2] = (byte)units8960;
-			cmd.command[3] = (byte)analogOutputN8960;
+			cmd.command[1] = language8960;
+			cmd.command[2] = units8960;
+			cmd.command[3] = analogOutputN8960;
 			cmd.length = 0;
 			cmd.module = Module.LVDAC_8960;
 
@@ -2605,28 +2605,28 @@ namespace RaltaLia.GarmeTec.Acq
             // their signs flip with the sign of speed.
             if (speedMps > 0)
             {
-                friction1 = (float)-biCoeffRoll * biMass * 9.81f;
+                friction1 = -biCoeffRoll * biMass * 9.81f;
             }
             else
             {
-                friction1 = (float)biCoeffRoll * biMass * 9.81f;
+                friction1 = biCoeffRoll * biMass * 9.81f;
             }
             
             if (speedMps > 0)
             {
-                drag = (float)-biDrag * biAirDensity * biArea * (speedMps + biWindSpeed) * (speedMps + biWindSpeed) / 2.0f;
+                drag = -biDrag * biAirDensity * biArea * (speedMps + biWindSpeed) * (speedMps + biWindSpeed) / 2.0f;
             }
             else
             {
-                drag = (float)biDrag * biAirDensity * biArea * (speedMps + biWindSpeed) * (speedMps + biWindSpeed) / 2.0f;
+                drag = biDrag * biAirDensity * biArea * (speedMps + biWindSpeed) * (speedMps + biWindSpeed) / 2.0f;
             }
             
             // The grade is a percentage, so the uphill force is -m·g·grade / 100.
-            rampe = (float)-biMass * 9.81f * biRoadGrade / 100;
+            rampe = -biMass * 9.81f * biRoadGrade / 100;
             float torque;
             // The road forces are converted to shaft torque through the wheel radius (diameter /
             // 2000 m) and the gear ratio.
-            float friction2 = (float)(friction1 + drag + rampe) * biWheelDiam / 1000 / (2 * biGearRatio);
+            float friction2 = (friction1 + drag + rampe) * biWheelDiam / 1000 / (2 * biGearRatio);
             float loadPower;
             // The rider's torque is P / ω. At exactly 0 r/min a fixed 1000 stands in for the
             // torque, so that starting from rest does not divide by zero.
@@ -2636,7 +2636,7 @@ namespace RaltaLia.GarmeTec.Acq
             }
             else
             {
-                loadPower = (float)biPowerRider * 60 / (2.0f * (float)Math.PI * (float)Math.Abs(s));
+                loadPower = biPowerRider * 60 / (2.0f * (float)Math.PI * Math.Abs(s));
             }
             torque = friction2 + loadPower;
 			return torque;
