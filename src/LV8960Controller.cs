@@ -1250,7 +1250,7 @@ namespace RaltaLia.GarmeTec.Acq
 			// Every 180 accumulated samples, one averaging window closes. The means are published,
 			// the sums reset, and nbIteration counts down the windows used by the initial step of
 			// each charge program.
-			if (iterationForMean >= 180)
+			if (iterationForMean >= NB_ITERATION_FOR_MEAN)
 			{
 				lastMeanTemperature = meanTemperature;
 				meanVoltage = sumVoltage/iterationForMean;
@@ -2258,7 +2258,7 @@ namespace RaltaLia.GarmeTec.Acq
 							newTime = System.DateTime.Now.Ticks;
 							deltaT = newTime - initTime;
 							deltaT /= 10000000;
-							_8960Power = 0;
+							_8960Power = Power.stopped;
 							data8960Receiver.SetEndSweep(true);
 						break;
 					}
@@ -2324,7 +2324,7 @@ namespace RaltaLia.GarmeTec.Acq
 						break;
 						
 						case TorqueSweep.Stop:
-							_8960Power = 0;
+							_8960Power = Power.stopped;
 							data8960Receiver.SetEndSweep(true);
 						break;
 					}
