@@ -2623,7 +2623,6 @@ namespace RaltaLia.GarmeTec.Acq
             
             // The grade is a percentage, so the uphill force is -m·g·grade / 100.
             rampe = -biMass * 9.81f * biRoadGrade / 100;
-            float torque;
             // The road forces are converted to shaft torque through the wheel radius (diameter /
             // 2000 m) and the gear ratio.
             float friction2 = (friction1 + drag + rampe) * biWheelDiam / 1000 / (2 * biGearRatio);
@@ -2638,8 +2637,7 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 loadPower = biPowerRider * 60 / (2.0f * (float)Math.PI * Math.Abs(s));
             }
-            torque = friction2 + loadPower;
-			return torque;
+			return friction2 + loadPower;
 		}
 		
 		/// <summary>
