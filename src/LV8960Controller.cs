@@ -2596,7 +2596,7 @@ namespace RaltaLia.GarmeTec.Acq
 		
 		private float CalculBiTorqueFromSpeed(float s)
 		{
-            float friction1, drag, rampe;
+            float rollingResistance, drag, gradeForce;
             // Converts shaft r/min to road speed in m/s through the wheel radius (diameter in
             // millimetres / 2000 m) and the gear ratio.
             float speedMps = (float)(Math.PI * s * biWheelDiam / 1000 / 60 / biGearRatio);
@@ -2605,11 +2605,11 @@ namespace RaltaLia.GarmeTec.Acq
             // their signs flip with the sign of speed.
             if (speedMps > 0)
             {
-                friction1 = -biCoeffRoll * biMass * 9.81f;
+                rollingResistance = -biCoeffRoll * biMass * 9.81f;
             }
             else
             {
-                friction1 = biCoeffRoll * biMass * 9.81f;
+                rollingResistance = biCoeffRoll * biMass * 9.81f;
             }
             
             if (speedMps > 0)
@@ -2622,22 +2622,22 @@ namespace RaltaLia.GarmeTec.Acq
             }
             
             // The grade is a percentage, so the uphill force is -m·g·grade / 100.
-            rampe = -biMass * 9.81f * biRoadGrade / 100;
+            gradeForce = -biMass * 9.81f * biRoadGrade / 100;
             // The road forces are converted to shaft torque through the wheel radius (diameter /
             // 2000 m) and the gear ratio.
-            float friction2 = (friction1 + drag + rampe) * biWheelDiam / 1000 / (2 * biGearRatio);
-            float loadPower;
+            float roadTorque = (rollingResistance + drag + gradeForce) * biWheelDiam / 1000 / (2 * biGearRatio);
+            float riderTorque;
             // The rider's torque is P / ω. At exactly 0 r/min a fixed 1000 stands in for the
             // torque, so that starting from rest does not divide by zero.
             if(s == 0)
             {
-                loadPower = 1000;
+                riderTorque = 1000;
             }
             else
             {
-                loadPower = biPowerRider * 60 / (2.0f * (float)Math.PI * Math.Abs(s));
+                riderTorque = biPowerRider * 60 / (2.0f * (float)Math.PI * Math.Abs(s));
             }
-			return friction2 + loadPower;
+			return roadTorque + riderTorque;
 		}
 		
 		/// <summary>
@@ -2916,7 +2916,7 @@ namespace RaltaLia.GarmeTec.Acq
 				
 				case LVEms8960.LoadType.Bicycle:
 					// Only the bicycle caps the per-tick increment, at 500 r/min. This keeps the
-					// large loadPower used near zero speed from throwing the wheel straight to the
+					// large riderTorque used near zero speed from throwing the wheel straight to the
 					// clamp.
 					if (newSpeed > 500)
 					{
