@@ -2671,11 +2671,11 @@ namespace RaltaLia.GarmeTec.Acq
 				// Sweeps the diode voltage over 0..0.539 V in 512 steps and solves the
 				// single-diode cell model for current. The string voltage is 18 cells times the
 				// number of modules in series.
-				float xkr = SP_ECC1 * i / (NB_SOLAR_PANEL_POINTS - 1);
-				ipv[i] = SP_ISC - SP_I0 * ((float)Math.Exp(xkr / SP_VT) - 1) - xkr / SP_RP;
+				float diodeVoltage = SP_ECC1 * i / (NB_SOLAR_PANEL_POINTS - 1);
+				ipv[i] = SP_ISC - SP_I0 * ((float)Math.Exp(diodeVoltage / SP_VT) - 1) - diodeVoltage / SP_RP;
 				// Voltage drops across the series resistance and is clamped at zero, so the curve
 				// never goes negative.
-				vpv[i] = 18 * (xkr - SP_RS * ipv[i]) * speNbrInSeries;
+				vpv[i] = 18 * (diodeVoltage - SP_RS * ipv[i]) * speNbrInSeries;
 				if (vpv[i] < 0)
 				{
 					vpv[i] = 0;
@@ -2685,7 +2685,7 @@ namespace RaltaLia.GarmeTec.Acq
 		
 		private void CreateSolarPanelCurrent()
 		{
-			float xkr, korec;
+			float diodeVoltage, diodeTerm;
 			float irradiance = speIrradiance;
 			// Zero irradiance is replaced by 0.001 so the panel curve stays defined, with a
 			// near-zero current.
@@ -2696,12 +2696,12 @@ namespace RaltaLia.GarmeTec.Acq
 
 			for (int i=0; i < NB_SOLAR_PANEL_POINTS; i++)
 			{
-				xkr = SP_ECC1 * i / (NB_SOLAR_PANEL_POINTS - 1);
+				diodeVoltage = SP_ECC1 * i / (NB_SOLAR_PANEL_POINTS - 1);
 				// Lower irradiance moves the diode knee by 0.02 × (1 - G). Current then scales
 				// with modules in parallel and with irradiance.
-				korec = (xkr + 0.02f*(1-irradiance))/ SP_VT;
-				korec = (float)Math.Exp(korec) - 1;
-				ipv[i] = SP_ISC - SP_I0 * korec - xkr / SP_RP;
+				diodeTerm = (diodeVoltage + 0.02f*(1-irradiance))/ SP_VT;
+				diodeTerm = (float)Math.Exp(diodeTerm) - 1;
+				ipv[i] = SP_ISC - SP_I0 * diodeTerm - diodeVoltage / SP_RP;
 				ipv[i] = ipv[i] * speNbrInParallel * irradiance;
 				if (ipv[i] < 0)
 				{
