@@ -2759,33 +2759,33 @@ namespace RaltaLia.GarmeTec.Acq
 			}
 			else
 			{
-				float i;
+				float code;
 				if (parameterType == ParameterType.ACVoltage)
 				{
 					// AC amplitude is mapped onto a 12-bit code centred on 2048. Example: 140 V
 					// gives 2048 + 2596 = 4644.
-					i = voltage / 140 * 2596 + 2048;
-					x = (int)i;
+					code = voltage / 140 * 2596 + 2048;
+					x = (int)code;
 				}
 				else
 				{
-					i = voltage;
+					code = voltage;
 					// DC voltage is mapped linearly so that -154.70592 V encodes as 0 and the span
 					// of 309.3363 V covers 4096 codes. Example: 0 V lands close to code 2048.
-					i = (i - -154.70592f) * 4096 / 309.3363f;
+					code = (code - -154.70592f) * 4096 / 309.3363f;
 					// Rounds half away from zero before the truncating cast, so that negative
 					// codes round symmetrically.
-					i = i >= 0f ? i + 0.5f : i - 0.5f;
-					x = (int)i;
+					code = code >= 0f ? code + 0.5f : code - 0.5f;
+					x = (int)code;
 				}
 				cmd[4] = (byte)(x >> 8);
 				cmd[5] = (byte)(x & 0xFF);
 				
 				// Current uses the same scheme with a span of 17.2 A starting at -8.6021 A.
 				// Example: 0 A again lands near code 2048.
-				i = (current - -8.6021f) * 4096 / 17.2f;
-				i = i >= 0f ? i + 0.5f : i - 0.5f;
-				x = (int)i;
+				code = (current - -8.6021f) * 4096 / 17.2f;
+				code = code >= 0f ? code + 0.5f : code - 0.5f;
+				x = (int)code;
 				cmd[6] = (byte)(x >> 8);
 				cmd[7] = (byte)(x & 0xFF);
 				
