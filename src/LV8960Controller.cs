@@ -235,7 +235,7 @@ namespace RaltaLia.GarmeTec.Acq
 		private float tGen = 0.0f;
 		private float instantSpeed = 0.0f;
 		private float instantTorque = 0.0f;
-		private float sum = 0.0f;
+		private float integratedSpeed = 0.0f;
 		private Timer timerFirmwareLoop = null;
 		private long deltaT;
 		private bool loadSwitch = true;
@@ -366,7 +366,7 @@ namespace RaltaLia.GarmeTec.Acq
 			powerBtnState = _8960Power;
 			if (powerBtnState == Power.stopped || powerBtnState == Power.started)
 			{
-				sum = 0.0f;
+				integratedSpeed = 0.0f;
 				instantSpeed = 0.0f;
 				instantTorque = 0.0f;
 				tGen = 0.0f;
@@ -2888,14 +2888,14 @@ namespace RaltaLia.GarmeTec.Acq
 				case LVEms8960.LoadType.MachineLoad:
 					// A machine load may turn either way, so the integrated speed is clamped to
 					// ±3000 r/min rather than to 0..3000.
-					sum = sum + newSpeed;
-					if (sum > 3000)
+					integratedSpeed = integratedSpeed + newSpeed;
+					if (integratedSpeed > 3000)
 					{
-						sum = 3000;
+						integratedSpeed = 3000;
 					}
-					else if (sum < -3000)
+					else if (integratedSpeed < -3000)
 					{
-						sum = -3000;
+						integratedSpeed = -3000;
 					}
 				break;
 				
@@ -2903,14 +2903,14 @@ namespace RaltaLia.GarmeTec.Acq
 				case LVEms8960.LoadType.Hydraulicturbine:
 					// Turbines are never driven backwards here: the integrated speed is held
 					// between 0 and 3000 r/min.
-					sum = sum + newSpeed;
-					if (sum > 3000)
+					integratedSpeed = integratedSpeed + newSpeed;
+					if (integratedSpeed > 3000)
 					{
-						sum = 3000;
+						integratedSpeed = 3000;
 					}
-					else if (sum < 0)
+					else if (integratedSpeed < 0)
 					{
-						sum = 0;
+						integratedSpeed = 0;
 					}
 				break;
 				
@@ -2922,21 +2922,21 @@ namespace RaltaLia.GarmeTec.Acq
 					{
 						newSpeed = 500;
 					}
-					sum = sum + newSpeed;
-					if (sum > 3000)
+					integratedSpeed = integratedSpeed + newSpeed;
+					if (integratedSpeed > 3000)
 					{
-						sum = 3000;
+						integratedSpeed = 3000;
 					}
-					else if (sum < 0)
+					else if (integratedSpeed < 0)
 					{
-						sum = 0;
+						integratedSpeed = 0;
 					}
 				break;
 			}
 
-			// Rounds half up before sending. A negative sum still fits the two bytes as a 16-bit
+			// Rounds half up before sending. A negative integratedSpeed still fits the two bytes as a 16-bit
 			// two's-complement value, because >> keeps the sign.
-			x = (int)(sum + 0.5f);
+			x = (int)(integratedSpeed + 0.5f);
 			buffer[0] = (byte)(x >> 8);
 			buffer[1] = (byte)(x & 0xFF);
 
