@@ -290,9 +290,9 @@ namespace RaltaLia.GarmeTec.Acq
 		/*
 		 * IDataTableProxy
 		 */
-		public void SetIDataTableProxy(IDataTableProxy i)
+		public void SetIDataTableProxy(IDataTableProxy proxy)
 		{
-			iDataTableProxy = i;
+			iDataTableProxy = proxy;
 		}
 		
 		public void Set8960ControlMode(int controlMode)
@@ -1025,9 +1025,9 @@ namespace RaltaLia.GarmeTec.Acq
 		/// Resets the selected program to its first step and starts or stops the 50 ms emulation
 		/// timer. It then sends fresh set points.
 		/// </summary>
-		public void StartInFirmware(Power started)
+		public void StartInFirmware(Power powerState)
 		{
-			_8960Power = started;
+			_8960Power = powerState;
 			if (!loadSwitch)
 			{
                 switch (_8960PowerSupplyType)
@@ -1086,7 +1086,7 @@ namespace RaltaLia.GarmeTec.Acq
 					case LVEms8960.LoadType.MachineLoad:
                         // Only the emulated loads run the local timer. Every other load mode stops
                         // it.
-                        if (started == Power.started)
+                        if (powerState == Power.started)
                         {
                             timerFirmwareLoop.Interval = 50;
                             timerFirmwareLoop.Start();
@@ -1106,7 +1106,7 @@ namespace RaltaLia.GarmeTec.Acq
 					break;
 					
 					case LVEms8960.LoadType.Windturbine:
-                        if (started == Power.started)
+                        if (powerState == Power.started)
                         {
                             timerFirmwareLoop.Interval = 50;
                             timerFirmwareLoop.Start();
@@ -1118,7 +1118,7 @@ namespace RaltaLia.GarmeTec.Acq
 					break;
 					
 					case LVEms8960.LoadType.Hydraulicturbine:
-						if (started == Power.started)
+						if (powerState == Power.started)
                         {
                             timerFirmwareLoop.Interval = 50;
                             timerFirmwareLoop.Start();
@@ -1130,7 +1130,7 @@ namespace RaltaLia.GarmeTec.Acq
 					break;
 					
 					case LVEms8960.LoadType.Bicycle:
-						if (started == Power.started)
+						if (powerState == Power.started)
                         {
                             timerFirmwareLoop.Interval = 50;
                             timerFirmwareLoop.Start();
