@@ -786,7 +786,7 @@ namespace RaltaLia.GarmeTec.Acq
             int nbrOfSamples = meteringController.GetNbSamplePerInput();
             // Both factors are read from the metering controller at call time. Inputs or sample
             // counts changed after this call are not covered by the check.
-            int totalNumOfOutputBytes = nbrOfSamples * meteringController.NbInput;
+            int totalNbrOfSamples = nbrOfSamples * meteringController.NbInput;
 
             // Two limits apply to the samples per input times the input count, measured against a
             // 16384 buffer. Above 16384 the request is refused: 4 inputs × 4097 samples gives
@@ -795,12 +795,12 @@ namespace RaltaLia.GarmeTec.Acq
             // 2000, doubled 4000, so it is too low. 16 inputs × 1000 gives 16000, doubled 32000,
             // so it is accepted. A count of 2048 or more per input always passes the lower limit.
             // Zero inputs with fewer than 2048 samples is reported as too low.
-            if (totalNumOfOutputBytes > 16384)
+            if (totalNbrOfSamples > 16384)
             {
                 error = LVEmsGlobal.ErrorType.METERING_NUMBER_OF_SAMPLE_PER_INPUT_EXCEEDS_MAX;
             }
 
-            else if ( (totalNumOfOutputBytes * 2 <= 16384)
+            else if ( (totalNbrOfSamples * 2 <= 16384)
                     && (nbrOfSamples < 2048))
             {
                 error = LVEmsGlobal.ErrorType.METERING_NUMBER_OF_SAMPLE_PER_INPUT_TOO_LOW;
@@ -1012,18 +1012,18 @@ namespace RaltaLia.GarmeTec.Acq
             int nbrOfSamples = seriesCompensationController.NbSamplePerInput;
             // This uses the series compensation controller's own NbSamplePerInput and NbInput, so
             // the metering settings have no effect on this check.
-            int totalNumOfOutputBytes = nbrOfSamples * seriesCompensationController.NbInput;
+            int totalNbrOfSamples = nbrOfSamples * seriesCompensationController.NbInput;
 
             // These are the same limits as in SetStartMeteringAcq. Above 16384 is refused, and
             // fewer than 2048 samples per input is refused while twice the product would still
             // fit. For example, 3 inputs × 2000 gives 6000, doubled 12000, so it is too low. 8
             // inputs × 1500 gives 12000, doubled 24000, so it is accepted.
-            if (totalNumOfOutputBytes > 16384)
+            if (totalNbrOfSamples > 16384)
             {
                 error = LVEmsGlobal.ErrorType.METERING_NUMBER_OF_SAMPLE_PER_INPUT_EXCEEDS_MAX;
             }
 
-            else if ((totalNumOfOutputBytes * 2 <= 16384)
+            else if ((totalNbrOfSamples * 2 <= 16384)
                     && (nbrOfSamples < 2048))
             {
                 error = LVEmsGlobal.ErrorType.METERING_NUMBER_OF_SAMPLE_PER_INPUT_TOO_LOW;
