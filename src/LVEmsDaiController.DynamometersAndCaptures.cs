@@ -670,7 +670,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             // Error starts at the enum's zero value and holds the result of the last validator
             // that ran. The buffer checks below overwrite it only when a limit is hit.
-            LVEmsGlobal.ErrorType error = 0;
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
 
             // A module is validated only while it is powered; the generator is validated only
             // while its control is open. The modules are checked in this fixed order. The first
@@ -916,7 +916,7 @@ namespace RaltaLia.GarmeTec.Acq
             // Unlike metering, module inputs are validated on every call and there is no
             // sample-count check. The first failing module's error is returned and the harmonic
             // controller is not called.
-            LVEmsGlobal.ErrorType error = 0;
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
 
             if (chopperController.GetChopperPower())
             {
@@ -1005,7 +1005,7 @@ namespace RaltaLia.GarmeTec.Acq
             // Only the sample-count limits are checked here; no module inputs are validated. Value
             // is forwarded unchanged only if the limits pass, so a call with false is also refused
             // while the counts are out of range.
-            LVEmsGlobal.ErrorType error = 0;
+            LVEmsGlobal.ErrorType error = LVEmsGlobal.ErrorType.NoError;
 
             //The number of value pairs(V and I) requested by the user is not allowed to
             //exceed the buffer size (currently 16384).
