@@ -23,7 +23,7 @@ namespace RaltaLia.GarmeTec.Acq
         private LVEmsGlobal.ErrorType ValidateScopeInputForPwmRectifier()
         {
             LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
-            int[] scopeInput = new int[8];
+            int[] scopeInput = new int[(int)LVEmsScope.ChannelEnum.Count];
             // The array from GetScopeChInput replaces the one allocated just above. Every loop
             // reads indexes 0 to 7, so the returned array must have at least 8 entries or an
             // IndexOutOfRangeException is thrown.
@@ -31,7 +31,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             if (pwmRectifierController.GetPwmRectifierType() == LVEmsPwmRectifier.FunctionType.InductivePWMRectifier)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input1 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input1)
                     {
@@ -39,7 +39,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -47,7 +47,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -55,7 +55,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input4 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -63,7 +63,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     // Current_Input4 also matched the channel 4 check above, so a scope using
                     // Current_Input4 ends up with E_YLSCOPECHB1_NOT_ALLOWED, not the channel 4
@@ -75,7 +75,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     // Current_Input3 was already matched by the channel 3 loop, so this CHB2 code
                     // overrides it whenever Current_Input3 is selected.
@@ -85,7 +85,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     // Current_Input2 overlaps the channel 2 loop, so CHA2 takes precedence for
                     // that input.
@@ -95,7 +95,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     // This is the last loop for this type, so CHA1 wins over every earlier code.
                     // Any scope using Current_Input1 reports CHA1, never CH1.
@@ -110,7 +110,7 @@ namespace RaltaLia.GarmeTec.Acq
                 // The feedback variant checks exactly the same inputs in the same order as
                 // InductivePWMRectifier. A change to one branch's rules has to be mirrored here to keep
                 // them in step.
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input1 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input1)
                     {
@@ -118,7 +118,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -126,7 +126,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -134,7 +134,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input4 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -142,7 +142,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -150,7 +150,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -158,7 +158,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output1 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -166,7 +166,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output0 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input1)
                     {
@@ -188,12 +188,12 @@ namespace RaltaLia.GarmeTec.Acq
         private LVEmsGlobal.ErrorType ValidateScopeInputForSynchroscope()
         {
             LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
-            int[] scopeInput = new int[8];
+            int[] scopeInput = new int[(int)LVEmsScope.ChannelEnum.Count];
             scopeInput = scopeController.GetScopeChInput();
 
             if (synchroscopeController.GetSynchroscopeType() == LVEmsSynchroscope.FunctionType.SYNCHRONIZATION)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -201,7 +201,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     // This runs after the channel 3 loop, so a scope using both 3 and 4 reports
                     // the channel 4 error.
@@ -223,7 +223,7 @@ namespace RaltaLia.GarmeTec.Acq
         private LVEmsGlobal.ErrorType ValidateScopeInputForHomeEnergy()
         {
             LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
-            int[] scopeInput = new int[8];
+            int[] scopeInput = new int[(int)LVEmsScope.ChannelEnum.Count];
             // The type is read once and used by both conditional blocks below, so each block sees
             // the same value.
             LVEmsHomeEnergy.FunctionType homeEnergyType = homeEnergyController.GetHomeEnergyType();
@@ -231,7 +231,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             if (homeEnergyType == LVEmsHomeEnergy.FunctionType.DC)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -239,7 +239,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output1 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -247,7 +247,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -259,7 +259,7 @@ namespace RaltaLia.GarmeTec.Acq
             // This check runs for every home energy type, not only DC. Because it comes
             // after the DC CHB2 loop, Current_Input3 reports CH3 under DC. Under
             // AC, the CHB2 check below runs later and wins.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
             {
                 if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                 {
@@ -269,7 +269,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             // Unconditional as well. Current_Input4 here is later overridden by the CHB1 check at
             // line 262.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
             {
                 if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input4 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                 {
@@ -281,7 +281,7 @@ namespace RaltaLia.GarmeTec.Acq
             // ordering makes Current_Input3 report CHB2 rather than CH3 for this type.
             if (homeEnergyType == LVEmsHomeEnergy.FunctionType.AC)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output1 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -289,7 +289,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -300,7 +300,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             // This is the last check in the method and runs for every type, so Phasor_Output2 or
             // Current_Input4 always returns CHB1, whatever else clashed.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
             {
                 if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                 {
@@ -319,12 +319,12 @@ namespace RaltaLia.GarmeTec.Acq
         private LVEmsGlobal.ErrorType ValidateScopeInputForStatCom()
         {
             LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
-            int[] scopeInput = new int[8];
+            int[] scopeInput = new int[(int)LVEmsScope.ChannelEnum.Count];
             scopeInput = scopeController.GetScopeChInput();
 
             if (statComController.GetStatComType() == LVEmsStatCom.FunctionType.STATCOM)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input1 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input1)
                     {
@@ -332,7 +332,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -340,7 +340,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -348,7 +348,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input4 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -356,7 +356,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -364,7 +364,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -372,7 +372,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output1 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input2)
                     {
@@ -380,7 +380,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     // This is the final loop, so CHA1 overrides every earlier STATCOM code
                     // whenever Current_Input1 or Phasor_Output0 is selected.
@@ -402,7 +402,7 @@ namespace RaltaLia.GarmeTec.Acq
         private LVEmsGlobal.ErrorType ValidateScopeInputForDfig()
         {
             LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
-            int[] scopeInput = new int[8];
+            int[] scopeInput = new int[(int)LVEmsScope.ChannelEnum.Count];
             // The trigger source is read before the branches so that it can be tested after all
             // channel loops.
             int trigSource = scopeController.GetTrigSourceExt();
@@ -410,7 +410,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             if (dfigController.GetDfigType() == LVEmsDfig.FunctionType.HOME_DFIG)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.MotorStator_Power)
                     {
@@ -418,7 +418,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.MotorRotor_Power)
                     {
@@ -426,7 +426,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Gen_Power_Meter)
                     {
@@ -434,7 +434,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input4 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -442,7 +442,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     // Current_Input4 also matched the channel 4 loop just above, so the
                     // speed/torque code replaces it.
@@ -452,7 +452,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
@@ -469,7 +469,7 @@ namespace RaltaLia.GarmeTec.Acq
             }
             else if (dfigController.GetDfigType() == LVEmsDfig.FunctionType.DFIG_SMART)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.MotorStator_Power)
                     {
@@ -477,7 +477,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.MotorRotor_Power)
                     {
@@ -485,7 +485,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Gen_Power_Meter)
                     {
@@ -493,7 +493,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input4 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -501,7 +501,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
@@ -509,7 +509,7 @@ namespace RaltaLia.GarmeTec.Acq
                     }
                 }
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                 {
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output3 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input3)
                     {
