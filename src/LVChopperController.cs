@@ -464,7 +464,7 @@ namespace RaltaLia.GarmeTec.Acq
         {
             float tmp;
 
-            byte invertedVoltage = 0;
+            byte discardedHighByte = 0;
 
             // Chopper type
             initCtrl[0] = (byte)chopperType;
@@ -595,7 +595,7 @@ namespace RaltaLia.GarmeTec.Acq
 
                 // Only the low byte goes into the frame; the high byte lands in a scratch variable
                 // and is discarded, so codes above 255 are truncated.
-                Utils.ConvertFloatInTwoBytes(tmp, ref invertedVoltage, ref initCtrl[13]);
+                Utils.ConvertFloatInTwoBytes(tmp, ref discardedHighByte, ref initCtrl[13]);
             }
 
             if (chopperDecelerationRamp == 0)
@@ -614,7 +614,7 @@ namespace RaltaLia.GarmeTec.Acq
                     tmp = (float)(Math.Log(chopperDecelerationRamp) / Math.Log(1.0274595) + 85);
                 }
 
-                Utils.ConvertFloatInTwoBytes(tmp, ref invertedVoltage, ref initCtrl[14]);
+                Utils.ConvertFloatInTwoBytes(tmp, ref discardedHighByte, ref initCtrl[14]);
             }
 
             // Bytes 15 to 18 are shared: current-loop mode sends the current PI gains there, and
