@@ -451,7 +451,7 @@ namespace RaltaLia.GarmeTec.Acq
         {
             for (int i = 0; i < realData.GetLength(0); i++)
             {
-                realData[i] = data[i * 2] * (int)256 + data[i * 2 + 1];
+                realData[i] = data[i * 2] * 256 + data[i * 2 + 1];
             }
         }
 
