@@ -590,11 +590,11 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 // Motor types send full-load amps in hundredths (1.2 A gives 120). The other types
                 // scale the firing angle from 0-180° onto 0-4095 (90° gives 2047.5).
-                temp = (float)(thyristorMotorFullLoadAmps * 100);
+                temp = thyristorMotorFullLoadAmps * 100;
             }
             else
             {
-                temp = (float)(this.thyristorFiringAngle * 4095 / 180);
+                temp = this.thyristorFiringAngle * 4095 / 180;
             }
             Utils.ConvertFloatInTwoBytes(temp, ref this.initCtrl[5], ref this.initCtrl[6]);
 
@@ -638,7 +638,7 @@ namespace RaltaLia.GarmeTec.Acq
             }
             else
             {
-                temp = (float)(this.thyristorStartTime * 10000);
+                temp = this.thyristorStartTime * 10000;
             }
             // Sent as a 32-bit big-endian integer. 0.5 s with no feedback scaling gives 5000, so
             // bytes 11-14 are 0, 0, 19, 136.
@@ -653,7 +653,7 @@ namespace RaltaLia.GarmeTec.Acq
             }
             else
             {
-                temp = (float)(this.thyristorStopTime * 10000);
+                temp = this.thyristorStopTime * 10000;
             }
             this.initCtrl[15] = (byte)((uint)temp >> 24);
             this.initCtrl[16] = (byte)((uint)temp >> 16);
@@ -664,7 +664,7 @@ namespace RaltaLia.GarmeTec.Acq
             {
                 // External and scope command inputs send the full-scale value. The internal
                 // command is a percentage: 100% with a feedback maximum of 1 gives 4095.
-                temp = (float)(this.thyristorFeedbackMax * 4095);   
+                temp = this.thyristorFeedbackMax * 4095;   
             }
             else
             {
@@ -674,19 +674,19 @@ namespace RaltaLia.GarmeTec.Acq
             }
             Utils.ConvertFloatInTwoBytes(temp, ref this.initCtrl[19], ref this.initCtrl[20]);
 
-            temp = (float)(this.thyristorKp * 512);
+            temp = this.thyristorKp * 512;
             Utils.ConvertFloatInTwoBytes(temp, ref this.initCtrl[21], ref this.initCtrl[22]);
 
             // Kp is scaled by 512, so 1 gives 512. Ki is mapped so that 200 reaches 32767, so 1
             // gives about 163.8.
-            temp = (float)(this.thyristorKi / 200 * 32767);
+            temp = this.thyristorKi / 200 * 32767;
             Utils.ConvertFloatInTwoBytes(temp, ref this.initCtrl[23], ref this.initCtrl[24]);
 
             // Filter coefficient ×10000. With K ≈ 159.2 this is about -9875.
-            temp = (float)((1 - K) / (1 + K) * 10000);
+            temp = (1 - K) / (1 + K) * 10000;
             Utils.ConvertFloatInTwoBytes(temp, ref this.initCtrl[25], ref this.initCtrl[26]);
 
-            temp = (float)(this.thyristorInverterLimit * 4095.0f/180.0f);
+            temp = this.thyristorInverterLimit * 4095.0f/180.0f;
             Utils.ConvertFloatInTwoBytes(temp, ref this.initCtrl[27], ref this.initCtrl[28]);
 
               LVEmsCommand iCmd = new LVEmsCommand();
