@@ -536,12 +536,12 @@ namespace RaltaLia.GarmeTec.Acq
             switch (pmsmType)
             {
                 case LVEmsPmsm.FunctionType.RectifierInverter:
-                    ttmp = (float)Math.Abs(pmsmFrequency * 10);
+                    ttmp = Math.Abs(pmsmFrequency * 10);
                     break;
                 case LVEmsPmsm.FunctionType.ACMotorDrive:
                     if (pmsmControlMode == LVEmsPmsm.ControlModeEnum.VfEncoder)
                     {
-                        ttmp = (float)Math.Abs(pmsmFrequency * 10);
+                        ttmp = Math.Abs(pmsmFrequency * 10);
                     }
                     else
                     {
@@ -614,13 +614,13 @@ namespace RaltaLia.GarmeTec.Acq
             if (pmsmType == LVEmsPmsm.FunctionType.ACMotorDrive && 
                     pmsmControlMode == LVEmsPmsm.ControlModeEnum.VfEncoder)
             {
-                ttmp = (float)pmsmKneeVoltage;
+                ttmp = pmsmKneeVoltage;
                 Utils.ConvertFloatInTwoBytes(ttmp, ref initCtrl[15], ref initCtrl[16]);
 
-                ttmp = (float)pmsmKneeFrequency * 10;
+                ttmp = pmsmKneeFrequency * 10;
                 Utils.ConvertFloatInTwoBytes(ttmp, ref initCtrl[17], ref initCtrl[18]);
 
-                ttmp = (float)this.pmsmBoostVoltage;
+                ttmp = this.pmsmBoostVoltage;
                 Utils.ConvertFloatInTwoBytes(ttmp, ref initCtrl[19], ref initCtrl[20]);
             }
             else
