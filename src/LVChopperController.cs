@@ -717,8 +717,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private int SaturateSine(int x)
         {
-            int sat = (int)(0.0061774 * Math.Pow(x, 3) - 1.8737 * Math.Pow(x, 2) + 190.86 * x - 6426.8);
-            return sat;
+            return (int)(0.0061774 * Math.Pow(x, 3) - 1.8737 * Math.Pow(x, 2) + 190.86 * x - 6426.8);
         }
 
         public void GetFeedForwardData(float[] realData)

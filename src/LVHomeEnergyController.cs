@@ -477,8 +477,7 @@ namespace RaltaLia.GarmeTec.Acq
         private int SaturateSine(int x)
         {
             // Cubic fit evaluated in double precision and truncated toward zero when cast to int.
-            int val = (int)(0.0061774 * Math.Pow(x, 3) - 1.8737 * Math.Pow(x, 2) + 190.86 * x - 6426.8);
-            return val;
+            return (int)(0.0061774 * Math.Pow(x, 3) - 1.8737 * Math.Pow(x, 2) + 190.86 * x - 6426.8);
         }
 
         public void GetFeedForwardData(float[] realData)

@@ -664,8 +664,7 @@ namespace RaltaLia.GarmeTec.Acq
 
         private int SaturateSine(int x)
         {
-            double sat = 0.0061774 * Math.Pow(x, 3) - 1.8737 * Math.Pow(x, 2) + 190.86 * x - 6426.8;
-            return (int)sat;
+            return (int)(0.0061774 * Math.Pow(x, 3) - 1.8737 * Math.Pow(x, 2) + 190.86 * x - 6426.8);
         }
 
         /// <summary>
