@@ -492,7 +492,7 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private void CalculateFeedforward()
         {
-            double poffset = 0.0, gammaTmp = 0.0, tensionAmpl = 0.0, theta = 0.0, omega = 0.0, ymin = 0.0, ymax = 0.0, xmin = 5.5;
+            double poffset = 0.0, gammaTmp = 0.0, currentAmpl = 0.0, theta = 0.0, omega = 0.0, voltageAngle = 0.0, voltageAmpl = 0.0, xmin = 5.5;
             if (homeEnergyType == LVEmsHomeEnergy.FunctionType.Inverter)
             {
                 switch (dataReceiver.ACNetwork)
@@ -530,26 +530,25 @@ namespace RaltaLia.GarmeTec.Acq
             }
 
             // Peak current magnitude. For example, 1 A active and 0 A reactive gives √2 ≈ 1.414.
-            tensionAmpl = Math.Sqrt(Math.Pow(homeEnergyReactiveCurrentCommand, 2) + Math.Pow(homeEnergyActiveCurrentCommand, 2)) * Math.Sqrt(2);
+            currentAmpl = Math.Sqrt(Math.Pow(homeEnergyReactiveCurrentCommand, 2) + Math.Pow(homeEnergyActiveCurrentCommand, 2)) * Math.Sqrt(2);
             theta = Math.Atan2(homeEnergyReactiveCurrentCommand, homeEnergyActiveCurrentCommand);
             // Normalises the angle to [0, 2π).
             if (theta < 0.0)
             {
                 theta = theta + (2 * Math.PI);
             }
-            poffset = (tensionVg + ((((omega * inductanceTotal) * tensionAmpl) * Math.Cos((Math.PI / 2.0) + theta))) + ((xmin * tensionAmpl) * Math.Cos(theta)));
-            gammaTmp = ((((omega * inductanceTotal) * tensionAmpl) * Math.Sin((Math.PI / 2.0) + theta)) + ((xmin * tensionAmpl) * Math.Sin(theta)));
-            // ymax is the magnitude and ymin the angle of that voltage, not minimum or maximum
-            // values.
-            ymax = Math.Sqrt(Math.Pow(poffset, 2) + Math.Pow(gammaTmp, 2));
-            ymin = Math.Atan2(gammaTmp, poffset);
-            if (ymin < 0.0)
+            poffset = (tensionVg + ((((omega * inductanceTotal) * currentAmpl) * Math.Cos((Math.PI / 2.0) + theta))) + ((xmin * currentAmpl) * Math.Cos(theta)));
+            gammaTmp = ((((omega * inductanceTotal) * currentAmpl) * Math.Sin((Math.PI / 2.0) + theta)) + ((xmin * currentAmpl) * Math.Sin(theta)));
+            // Magnitude and angle of the voltage vector (poffset, gammaTmp).
+            voltageAmpl = Math.Sqrt(Math.Pow(poffset, 2) + Math.Pow(gammaTmp, 2));
+            voltageAngle = Math.Atan2(gammaTmp, poffset);
+            if (voltageAngle < 0.0)
             {
-                ymin = ymin + (2 * Math.PI);
+                voltageAngle = voltageAngle + (2 * Math.PI);
             }
             //Battery voltage
-            coeffCos = ymax * Math.Cos(ymin) / batteryVoltage;
-            coeffSin = ymax * Math.Sin(ymin) / batteryVoltage;
+            coeffCos = voltageAmpl * Math.Cos(voltageAngle) / batteryVoltage;
+            coeffSin = voltageAmpl * Math.Sin(voltageAngle) / batteryVoltage;
         }
 
         /// <summary>
