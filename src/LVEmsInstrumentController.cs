@@ -67,7 +67,7 @@ namespace RaltaLia.GarmeTec.Acq
         if (value < 0)
           return;
         nbSampleTotal = value;
-        if ((double) totalTime == 0.0 || nbInput == 0)
+        if (totalTime == 0.0 || nbInput == 0)
           return;
         // Frequency is per input: samples per input over total time, e.g. 1000 total, 4 inputs,
         // 0.5 s gives 500 Hz. Integer division drops any remainder first.
@@ -83,7 +83,7 @@ namespace RaltaLia.GarmeTec.Acq
       }
       set
       {
-        if ((double) value < 0.0)
+        if (value < 0.0)
           return;
         sampleFreq = value;
       }
@@ -231,7 +231,7 @@ namespace RaltaLia.GarmeTec.Acq
         // Peak-detect period in units of 0.1 ms over two sample periods, e.g. 1000 Hz gives 20;
         // the timer then runs at peakCount times half the sample frequency.
         float peakTime = 2f / sampleFreq * 10000f;
-        peakCount = (int) Math.Round((double) peakTime);
+        peakCount = (int) Math.Round(peakTime);
         SetTimer(peakCount * sampleFreq / 2f, ref command);
       }
       else
@@ -248,17 +248,17 @@ namespace RaltaLia.GarmeTec.Acq
       for (int index = 0; index < inputs.GetLength(0); ++index)
         command[index + 6] = (byte) inputs[index];
       // Flag byte: bit 0 sync, 1 encoder, 2 hardware trigger, 3 positive slope, 4 peak detect.
-      command[23] = (byte) 0;
+      command[23] = 0;
       if (sync)
-        command[23] |= (byte) 1;
+        command[23] |= 1;
       if (encoder)
-        command[23] |= (byte) 2;
+        command[23] |= 2;
       if (trigHardware)
-        command[23] |= (byte) 4;
+        command[23] |= 4;
       if (trigSlopePos)
-        command[23] |= (byte) 8;
+        command[23] |= 8;
       if (peakDetect)
-        command[23] |= (byte) 16;
+        command[23] |= 16;
       // Trigger level, delay and peak count go out big-endian, high byte first; only their low 16
       // bits survive.
       command[24] = (byte) (trigLevel >> 8);
@@ -289,7 +289,7 @@ namespace RaltaLia.GarmeTec.Acq
 
     public LVEmsCommand BuildRelayTable(bool[] inputRangeELow, bool[] inputRangeILow)
     {
-      byte[] relays = new byte[2]{ (byte) 0, (byte) 0 };
+      byte[] relays = new byte[2]{ 0, 0 };
       for (int index = 0; index < 4; ++index)
       {
         // Both arrays must hold at least 4 entries or this throws.
@@ -308,20 +308,20 @@ namespace RaltaLia.GarmeTec.Acq
     {
       byte[] encoderCommand = new byte[2];
       // Byte 1 stays 0 for an unlisted value, the same code as PPR240.
-      encoderCommand[0] = (byte) 1;
+      encoderCommand[0] = 1;
       switch (value)
       {
         case LVEmsGlobal.EncoderEnum.PPR240:
-          encoderCommand[1] = (byte) 0;
+          encoderCommand[1] = 0;
           break;
         case LVEmsGlobal.EncoderEnum.PPR480:
-          encoderCommand[1] = (byte) 1;
+          encoderCommand[1] = 1;
           break;
         case LVEmsGlobal.EncoderEnum.PPR1000:
-          encoderCommand[1] = (byte) 2;
+          encoderCommand[1] = 2;
           break;
         case LVEmsGlobal.EncoderEnum.PPR2000:
-          encoderCommand[1] = (byte) 3;
+          encoderCommand[1] = 3;
           break;
       }
       return new LVEmsCommand() { name = LVEmsGlobal.Commands.CmdInputRange, command = encoderCommand, length = 0, module = LVEmsGlobal.Module.MODULE_9063 };
@@ -361,7 +361,7 @@ namespace RaltaLia.GarmeTec.Acq
     protected void SetTotalTime(float time)
     {
       totalTime = time;
-      if ((double) time == 0.0 || nbInput == 0)
+      if (time == 0.0 || nbInput == 0)
         return;
       sampleFreq = (float) (nbSampleTotal / nbInput) / time;
     }
@@ -370,7 +370,7 @@ namespace RaltaLia.GarmeTec.Acq
     {
       int prescaler = 0;
       int divider = 0;
-      if ((double) freq != 0.0)
+      if (freq != 0.0)
       {
         // The timer period is 72,000,000 ticks divided by freq, rounded; it is split into two
         // 16-bit factors whose product approximates it.
@@ -400,17 +400,17 @@ namespace RaltaLia.GarmeTec.Acq
       int rest = n;
       // Splits off prime factors while the remainder exceeds 16 bits, giving each to whichever
       // running product still fits in 16 bits.
-      for (; rest > (int) ushort.MaxValue && factor != 1 && factor != rest; rest /= factor)
+      for (; rest > ushort.MaxValue && factor != 1 && factor != rest; rest /= factor)
       {
         factor = FindOneFactor(rest);
         if (factor1 > factor2)
         {
-          if (factor1 * factor > (int) ushort.MaxValue)
+          if (factor1 * factor > ushort.MaxValue)
             factor2 *= factor;
           else
             factor1 *= factor;
         }
-        else if (factor2 * factor > (int) ushort.MaxValue)
+        else if (factor2 * factor > ushort.MaxValue)
           factor1 *= factor;
         else
           factor2 *= factor;
@@ -420,7 +420,7 @@ namespace RaltaLia.GarmeTec.Acq
       else
         factor1 *= rest;
       // If no split fits in 16 bits, retries with n - 1, accepting a slightly shorter period.
-      while (factor1 > (int) ushort.MaxValue || factor2 > (int) ushort.MaxValue)
+      while (factor1 > ushort.MaxValue || factor2 > ushort.MaxValue)
         Factorize(n - 1, ref factor1, ref factor2);
       fout1 = factor1;
       fout2 = factor2;
@@ -434,8 +434,8 @@ namespace RaltaLia.GarmeTec.Acq
     {
       if (n % 2 == 0)
         return 2;
-      int root = (int) Math.Sqrt((double) n);
-      if ((double) root == Math.Sqrt((double) n))
+      int root = (int) Math.Sqrt(n);
+      if (root == Math.Sqrt(n))
       {
         if (IsPrime(root))
           return root;
