@@ -350,10 +350,10 @@ namespace RaltaLia.GarmeTec.Acq
       // With filtration, the channel list is repeated to double the sampling per channel, but only
       // while the doubled list still fits 16 slots, e.g. 5 inputs become 10, 9 inputs stay 9.
       filtrationFactor = count * 2 > 16 ? 1 : 2;
-      for (int index1 = 0; index1 < filtrationFactor - 1; ++index1)
+      for (int copy = 0; copy < filtrationFactor - 1; ++copy)
       {
-        for (int index2 = 0; index2 < count; ++index2)
-          inputs[count + index1 * count + index2] = inputs[index2];
+        for (int index = 0; index < count; ++index)
+          inputs[count + copy * count + index] = inputs[index];
       }
       NbInput = filtrationFactor * count;
     }
