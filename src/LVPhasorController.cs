@@ -143,7 +143,7 @@ namespace RaltaLia.GarmeTec.Acq
             // Each result channel i fills phasorData[i*3 .. i*3+2] with RMS, phase in degrees and
             // frequency, so phasorData needs at least 24 elements.
             float[][] dataTmp = new float[8][];
-            int tmp;
+            int index;
             for (int i = 0; i < phasorInput.GetLength(0); i++)
             {
 				dataTmp[i] = new float[NbSamplePerInput];
@@ -156,22 +156,22 @@ namespace RaltaLia.GarmeTec.Acq
 	                    // inputIndexTable, matching the interleaving in GetInputState.
 	                    if (inputPort >= 0 && inputPort < 4)
 	                    {
-	                        tmp = inputIndexTable[inputPort * 2];
+	                        index = inputIndexTable[inputPort * 2];
 	                    }
 	                    else if (inputPort >= 4 && inputPort < 8)
 	                    {
-	                        tmp = inputIndexTable[(inputPort - 4) * 2 + 1];
+	                        index = inputIndexTable[(inputPort - 4) * 2 + 1];
 	                    }
 	                    else
 	                    {
-	                        tmp = inputIndexTable[inputPort];
+	                        index = inputIndexTable[inputPort];
 	                    }
 	
 	                    for (int k = 0; k < NbSamplePerInput; k++)
 	                    {
 	                        // Samples are interleaved: sample k of a channel sits at its index
 	                        // plus k times the number of active inputs.
-	                        dataTmp[i][k] = data[tmp + k * NbInput];
+	                        dataTmp[i][k] = data[index + k * NbInput];
 	                    }
                     }
                     else
