@@ -104,8 +104,7 @@ namespace RaltaLia.GarmeTec.Acq
             // input must be 0..7; the array index throws otherwise. The hardware input list is
             // rebuilt on every change.
             phasorInput[input] = state;
-            bool[] list = GetInputState();
-            SetInputList(list);
+            SetInputList(GetInputState());
         }
 
         /// <summary>
@@ -209,8 +208,7 @@ namespace RaltaLia.GarmeTec.Acq
                 // The window holds two periods, so the phase is that of bin 2, at index N+3. It is
                 // converted from radians to degrees with the sign inverted.
                 phasorData[i * 3 + 1] = (float)(-(dataFFT[NbSamplePerInput + 3] * 180 / Math.PI));
-                float tt = 1F / SampleFreq;
-                phasorData[i * 3 + 2] = (float)calcul.CalculFrequency((double)tt);
+                phasorData[i * 3 + 2] = (float)calcul.CalculFrequency(1F / SampleFreq);
             }
         }
 
