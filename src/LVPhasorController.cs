@@ -69,7 +69,7 @@ namespace RaltaLia.GarmeTec.Acq
 
             // Total acquisition time follows from the clamped rate, so at a clamp limit the window
             // no longer matches the requested frequency.
-            SetTotalTime((float)(NbInput * NbSamplePerInput / newFreq));
+            SetTotalTime(NbInput * NbSamplePerInput / newFreq);
 
             lock (lockCmd)
             {
