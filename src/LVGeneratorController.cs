@@ -169,12 +169,12 @@ namespace RaltaLia.GarmeTec.Acq
             // resends the whole configuration, not just the changed value. Byte 0 is the function
             // type offset by 30; byte 1 tells the packets apart (0x00 here, 0x10 for the second).
             initCtrl[0] = (byte)((int)generatorCtrlType + 30);
-            initCtrl[1] = (byte)(0x00);
+            initCtrl[1] = 0x00;
             // The AC network value times 64 lands in bits 6 and 7 (values 0 to 3 fit); bit 0
             // carries the power flag, so it is OR-ed in after the shift.
             initCtrl[3] = (byte)((int)dataReceiver.ACNetwork * 64);
             initCtrl[3] |= (byte)(generatorCtrlPower ? 0x01 : 0x00);
-            initCtrl[4] = (byte)(0x00);
+            initCtrl[4] = 0x00;
             // Relay output takes the top bits (0x40 or 0x80) and AutoSync adds bit 5; the
             // assignments must come before the += or the AutoSync bit would be overwritten.
             if (generatorCtrlRelayOutput == LVEmsGeneratorCtrl.RelayOutputEnum.CircuitBreaker) initCtrl[4] = 0x40;
@@ -234,7 +234,7 @@ namespace RaltaLia.GarmeTec.Acq
             dataReceiver.AddCommand9063(cmd, LVEmsGlobal.PoolAdding.addNoChk);
 
             initCtrlPkt2[0] = (byte)((int)generatorCtrlType + 30);
-            initCtrlPkt2[1] = (byte)(0x10);
+            initCtrlPkt2[1] = 0x10;
             initCtrlPkt2[3] = (byte)((int)dataReceiver.ACNetwork * 64);
             initCtrlPkt2[3] |= (byte)(generatorCtrlPower ? 0x01 : 0x00);
             // Voltage Kp uses the same 512 scale: 5 gives 2560.
