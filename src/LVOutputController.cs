@@ -110,8 +110,8 @@ namespace RaltaLia.GarmeTec.Acq
 
             // Clamped to 0 to 100 so that the cast to a single byte in BuildAnalogOutputTable
             // keeps the value.
-            if (value > 100)
-                analogOutputFrequency[index] = 100;
+            if (value > ANALOG_OUTPUT_FREQUENCY_LIMIT)
+                analogOutputFrequency[index] = ANALOG_OUTPUT_FREQUENCY_LIMIT;
             else if (value < 0)
                 analogOutputFrequency[index] = 0;
             else
@@ -125,10 +125,10 @@ namespace RaltaLia.GarmeTec.Acq
                 return false;
 
             // Clamped to ±10. After scaling by 10, at most ±100 is encoded.
-            if (value > 10)
-                analogOutputAmplitude[index] = 10;
-            else if (value < -10)
-                analogOutputAmplitude[index] = -10;
+            if (value > ANALOG_OUTPUT_AMPLITUDE_LIMIT)
+                analogOutputAmplitude[index] = ANALOG_OUTPUT_AMPLITUDE_LIMIT;
+            else if (value < -ANALOG_OUTPUT_AMPLITUDE_LIMIT)
+                analogOutputAmplitude[index] = -ANALOG_OUTPUT_AMPLITUDE_LIMIT;
             else
                 analogOutputAmplitude[index] = value;
 
