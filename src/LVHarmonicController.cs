@@ -126,8 +126,7 @@ namespace RaltaLia.GarmeTec.Acq
 			this.harmonicInput = input;
 
 			// Nouvel etat des entrees
-			bool[] temp = this.GetInputState();
-			this.SetInputList(temp);
+			this.SetInputList(this.GetInputState());
 		}
 
 		public int GetHarmonicInput()
