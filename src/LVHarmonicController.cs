@@ -195,7 +195,7 @@ namespace RaltaLia.GarmeTec.Acq
 		/// </summary>
 		public void ConvertDataForHarmonic(float[] data, float[] harmonicData)
 		{
-			float[] temp;
+			float[] samples;
 			float[] harmonicDataConvert;
 			LVInstrumentsCalcul harmonicCalcul;
 
@@ -203,11 +203,11 @@ namespace RaltaLia.GarmeTec.Acq
             // under the same lock.
             lock (lockCmd)
             {
-                temp = this.GetHarmonicData(data);
+                samples = this.GetHarmonicData(data);
 
-                harmonicCalcul = new LVInstrumentsCalcul(temp);
+                harmonicCalcul = new LVInstrumentsCalcul(samples);
 
-                harmonicDataConvert = this.GetHarmonics(temp);
+                harmonicDataConvert = this.GetHarmonics(samples);
             }
 
 			for(int i = 0; i < harmonicDataConvert.Length; i++)
@@ -417,7 +417,7 @@ namespace RaltaLia.GarmeTec.Acq
 		{
 			int i;
 
-			float[] temp = new float[this.NbSamplePerInput];
+			float[] samples = new float[this.NbSamplePerInput];
 
 			try
 			{
@@ -426,14 +426,14 @@ namespace RaltaLia.GarmeTec.Acq
 				{
 					for(i = 0 ; i < this.NbSamplePerInput; i++)
 					{
-						temp[i] = data[i];
+						samples[i] = data[i];
 					}
 				}
 				else
 				{
 					for(i = 0; i < this.NbSamplePerInput; i++)
 					{
-						temp[i] = 0;
+						samples[i] = 0;
 					}
 				}
 			}
@@ -441,11 +441,11 @@ namespace RaltaLia.GarmeTec.Acq
 			{
 				for(i = 0; i < this.NbSamplePerInput; i++)
 				{
-					temp[i] = 0;
+					samples[i] = 0;
 				}
 			}
 
-			return temp;
+			return samples;
 		}
 	}
 }
