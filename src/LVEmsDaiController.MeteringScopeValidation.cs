@@ -470,8 +470,8 @@ namespace RaltaLia.GarmeTec.Acq
 				thyristorController.GetThyristorType() == LVEmsThyristor.FunctionType.NControlledBridgeRectifier||
 				thyristorController.GetThyristorType() == LVEmsThyristor.FunctionType.NNControlledBridgeRectifier)
             {
-                if (thyristorController.GetThyristorRefInput() == LVEmsThyristor.ControlInputEnum.Timer_Port1 ||
-                    thyristorController.GetThyristorRefInput() == LVEmsThyristor.ControlInputEnum.Timer_Port3)
+                if (thyristorController.GetThyristorControlInput() == LVEmsThyristor.ControlInputEnum.Timer_Port1 ||
+                    thyristorController.GetThyristorControlInput() == LVEmsThyristor.ControlInputEnum.Timer_Port3)
                 {
                     for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
                     if (scopeChInput[i] == (int)LVEmsScope.IndexChEnum.Timer)

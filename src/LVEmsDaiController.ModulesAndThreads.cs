@@ -941,8 +941,8 @@ namespace RaltaLia.GarmeTec.Acq
                 thyristorController.GetThyristorType() == LVEmsThyristor.FunctionType.ResistiveLoad ||
                 thyristorController.GetThyristorType() == LVEmsThyristor.FunctionType.Capacitive) 
             {
-                if (thyristorController.GetThyristorRefInput() == LVEmsThyristor.ControlInputEnum.Vdc1 ||
-                    thyristorController.GetThyristorRefInput() == LVEmsThyristor.ControlInputEnum.Vdc2)
+                if (thyristorController.GetThyristorControlInput() == LVEmsThyristor.ControlInputEnum.Vdc1 ||
+                    thyristorController.GetThyristorControlInput() == LVEmsThyristor.ControlInputEnum.Vdc2)
                 {
                     if (ins[8])
                         valid = LVEmsGlobal.ErrorType.ThyNoControlVdcConnection;

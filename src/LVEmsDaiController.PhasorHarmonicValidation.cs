@@ -336,7 +336,7 @@ namespace RaltaLia.GarmeTec.Acq {
             // Input 9 clashes only for the bridge and W types when the reference comes from
             // FREQ_100 or POT. The two AC-AC types are left out of this list.
             if (this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.DOUBLE_W || this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.MULT_STAGE_W || this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.SERIES_W || this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.PARALLEL_W || this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.THREE_PHASE_BRIDGE || this.thyristorController.GetThyristorType() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.FunctionType.SINGLE_PHASE_BRIDGE) {
-                if (this.thyristorController.GetThyristorRefInput() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.ControlInputEnum.FREQ_100 || this.thyristorController.GetThyristorRefInput() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.ControlInputEnum.POT) {
+                if (this.thyristorController.GetThyristorControlInput() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.ControlInputEnum.FREQ_100 || this.thyristorController.GetThyristorControlInput() == RaltaLia.GarmeTec.LVEmsCommon.LVEmsThyristor.ControlInputEnum.POT) {
                     if (this.harmonicController.GetHarmonicInput() == 9) {
                         result = RaltaLia.GarmeTec.LVEmsCommon.LVEmsGlobal.ErrorType.THYR_ERR_HAR13;
                     }

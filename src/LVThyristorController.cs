@@ -241,7 +241,7 @@ namespace RaltaLia.GarmeTec.Acq
             this.SetInitControl();
         }
 
-        public LVEmsThyristor.ControlInputEnum GetThyristorRefInput()
+        public LVEmsThyristor.ControlInputEnum GetThyristorControlInput()
         {
             return this.thyristorControlInput;
         }
