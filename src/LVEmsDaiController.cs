@@ -934,7 +934,7 @@ namespace RaltaLia.GarmeTec.Acq
 
     public void SetThyristorTStart(int value)
     {
-      thyristorController.SetThyristorTSTart(value);
+      thyristorController.SetThyristorTStart(value);
     }
 
     public void SetThyristorKickStartTime(LVEmsThyristor.KickStartTimeEnum value)

@@ -294,7 +294,7 @@ namespace RaltaLia.GarmeTec.Acq
             this.SetInitControl();
         }
 
-        public void SetThyristorTSTart(int value)
+        public void SetThyristorTStart(int value)
         {
             this.thyristorTStart = value;
             this.SetInitControl();
