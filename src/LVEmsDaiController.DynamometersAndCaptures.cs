@@ -606,7 +606,7 @@ namespace RaltaLia.GarmeTec.Acq
         }
         #endregion
 
-        #region Ds8154
+        #region 8540
 
         /// <summary>
         /// LV8540Controller.
