@@ -454,9 +454,9 @@ namespace RaltaLia.GarmeTec.Acq
             _8960Controller.Set8960SpeIrradiance(value);
         }
 
-        public void StartInFirmware(LVEms8960.Power started)
+        public void StartInFirmware(LVEms8960.Power powerState)
         {
-            _8960Controller.StartInFirmware(started);
+            _8960Controller.StartInFirmware(powerState);
         }
 
         /// <summary>

@@ -634,15 +634,15 @@ namespace RaltaLia.GarmeTec.Acq
         /// Instrument 0 sets the metering base frequency and instrument 8 sets the series
         /// compensation base frequency. Other IDs are silently ignored.
         /// </summary>
-        public void SetBaseFrequency(int instrumentID, Single samplingFrequency)
+        public void SetBaseFrequency(int instrumentID, Single baseFrequency)
         {
             switch (instrumentID)
             {
                 case 0:
-                    this.meteringController.BaseFreq = samplingFrequency;
+                    this.meteringController.BaseFreq = baseFrequency;
                     break;
                 case 8:
-                    this.seriesCompensationController.BaseFreq = samplingFrequency;
+                    this.seriesCompensationController.BaseFreq = baseFrequency;
                     break;
             }
         }
