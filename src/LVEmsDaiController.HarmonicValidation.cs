@@ -3,13 +3,6 @@ using System.Windows;
 
 
 using RaltaLia.Acq;
-using LVAcqEmsDaiDataReceiver = RaltaLia.GarmeTec.Acq.LVAcqEmsDaiDataReceiver;
-using LVMeteringController = RaltaLia.GarmeTec.Acq.LVMeteringController;
-using LVHarmonicController = RaltaLia.GarmeTec.Acq.LVHarmonicController;
-using LVSynchroscopeController = RaltaLia.GarmeTec.Acq.LVSynchroscopeController;
-using LVHomeEnergyController = RaltaLia.GarmeTec.Acq.LVHomeEnergyController;
-using LVPwmRectifierController = RaltaLia.GarmeTec.Acq.LVPwmRectifierController;
-using LVDfigController = RaltaLia.GarmeTec.Acq.LVDfigController;
 
 using RaltaLia.GarmeTec.LVEmsCommon;
 using RaltaLia.Settings;

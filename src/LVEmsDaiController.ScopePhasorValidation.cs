@@ -1,6 +1,5 @@
 using System;
 using RaltaLia.Acq;
-using RaltaLia.GarmeTec.Acq;
 using RaltaLia.GarmeTec.LVEmsCommon;
 
 

@@ -1,9 +1,5 @@
 using System;
 
-using LVAcqEmsDaiDataReceiver = RaltaLia.GarmeTec.Acq.LVAcqEmsDaiDataReceiver;
-using LVEmsInstrumentController = RaltaLia.GarmeTec.Acq.LVEmsInstrumentController;
-using LVInstrumentsCalcul = RaltaLia.GarmeTec.LVEmsCommon.LVInstrumentsCalcul;
-using LVEmsCommand = RaltaLia.GarmeTec.Acq.LVEmsCommand;
 using RaltaLia.GarmeTec.LVEmsCommon;
 
 namespace RaltaLia.GarmeTec.Acq

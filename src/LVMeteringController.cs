@@ -1,8 +1,5 @@
 using System.Collections;
 
-using LVAcqEmsDaiDataReceiver = RaltaLia.GarmeTec.Acq.LVAcqEmsDaiDataReceiver;
-using LVEmsInstrumentController = RaltaLia.GarmeTec.Acq.LVEmsInstrumentController;
-using LVEmsCommand = RaltaLia.GarmeTec.Acq.LVEmsCommand;
 using RaltaLia.GarmeTec.LVEmsCommon;
 
 namespace RaltaLia.GarmeTec.Acq
