@@ -488,8 +488,8 @@ namespace RaltaLia.GarmeTec.Acq
             int k2 = 0;
 
             // Timer period for a 72 MHz clock, rounded. Example: 20000 Hz switching gives 3600.
-            int prescTmp = (int)(72000000 / pmsmSwitchingFrequency + 0.5);
-            Factorize(prescTmp, ref k, ref k2);
+            int switchingPeriod = (int)(72000000 / pmsmSwitchingFrequency + 0.5);
+            Factorize(switchingPeriod, ref k, ref k2);
             
             // The smaller factor becomes the prescaler and is sent minus one; the larger is the
             // period.
