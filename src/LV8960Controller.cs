@@ -2314,7 +2314,7 @@ namespace RaltaLia.GarmeTec.Acq
 								dataTableStep++;
 							}
 							
-							// The torque sweep runs for ssStepNumber + 1 periods. Example: 26 × 5
+							// The torque sweep runs for tsStepNumber + 1 periods. Example: 26 × 5
 							// = 130 s.
 							if(deltaT >= ( tsStepTime * ( tsStepNumber + 1)))
 							{
