@@ -1581,7 +1581,7 @@ namespace RaltaLia.GarmeTec.Acq
                     parameterType = ParameterType.ACVoltage;
                     voltage = ac50VoltageValue;
                     current = CURRENT_LIMIT;
-                    frequency = 50f; ;
+                    frequency = 50f;
                     offset = 0;
                 break;
 

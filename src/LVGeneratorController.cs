@@ -163,7 +163,7 @@ namespace RaltaLia.GarmeTec.Acq
         public bool SetInitControl()
         {
             float tempFloat;
-            byte dummy = 0x00; ;
+            byte dummy = 0x00;
 
             // Rebuilds both setup packets from every stored field and queues them, so each setter
             // resends the whole configuration, not just the changed value. Byte 0 is the function
