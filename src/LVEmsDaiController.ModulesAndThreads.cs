@@ -782,13 +782,13 @@ namespace RaltaLia.GarmeTec.Acq
 
         /// <summary>
         /// Every validator in this region follows the same pattern. Checks run in sequence and each
-        /// match overwrites valid, so when several inputs conflict, the last matching check in
+        /// match overwrites ret, so when several inputs conflict, the last matching check in
         /// source order decides the error that is reported. NoError is returned only when
         /// nothing matched. Reordering the checks changes which error the user sees.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForChopper()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             // The 16-element allocation is replaced straight away by the array from
             // GetInputEnabled. Indexing assumes that array has at least as many entries as the
             // highest index used here (up to 11).
@@ -802,27 +802,27 @@ namespace RaltaLia.GarmeTec.Acq
                     this.chopperController.GetChopperRefInput() == LVEmsChopper.ReferenceInputEnum.Vdc2)
                 {
                     if (ins[8])
-                        valid = LVEmsGlobal.ErrorType.ErrNoConnectionVdc;
+                        ret = LVEmsGlobal.ErrorType.ErrNoConnectionVdc;
                 }
                 switch (this.chopperController.GetChopperFeedback())
                 {
                     case LVEmsChopper.FeedbackEnum.Vdc1:
                         if (ins[6])
-                            valid = LVEmsGlobal.ErrorType.ErrNoConnectionVdc1Feedback;
+                            ret = LVEmsGlobal.ErrorType.ErrNoConnectionVdc1Feedback;
                         break;
                     case LVEmsChopper.FeedbackEnum.Vdc2:
                         if (ins[7])
-                            valid = LVEmsGlobal.ErrorType.ErrNoConnectionVdc2Feedback;
+                            ret = LVEmsGlobal.ErrorType.ErrNoConnectionVdc2Feedback;
                         break;
                     case LVEmsChopper.FeedbackEnum.Vac:
                         if (ins[9])
-                            valid = LVEmsGlobal.ErrorType.ErrNoConnectionVacFeedback;
+                            ret = LVEmsGlobal.ErrorType.ErrNoConnectionVacFeedback;
                         break;
                     case LVEmsChopper.FeedbackEnum.Battery:
                         // In Battery feedback mode, either of the two DC inputs 6 and 7 triggers
                         // the same error.
                         if (ins[6] || ins[7])
-                        valid = LVEmsGlobal.ErrorType.ErrNoConnectionBatteryFeedback;                    
+                        ret = LVEmsGlobal.ErrorType.ErrNoConnectionBatteryFeedback;                    
                         break;
                 }
             }
@@ -830,8 +830,8 @@ namespace RaltaLia.GarmeTec.Acq
             // HomeEnergy match replaces any earlier result.
             if (this.chopperController.GetChopperType() == LVEmsChopper.FunctionType.HomeEnergy &&
                 ins[6])
-                valid = LVEmsGlobal.ErrorType.ChpNoVdcBatteryConnection;
-            return valid;
+                ret = LVEmsGlobal.ErrorType.ChpNoVdcBatteryConnection;
+            return ret;
         }
 
         /// <summary>
@@ -840,68 +840,68 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForPmsm()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 
             if (this.pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.Alternator)
             {
                 if (ins[8])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoVoltageAlterInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoVoltageAlterInput;
                 if (ins[9])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoCurrentAlterInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoCurrentAlterInput;
                 if (ins[10])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoFrequencyAlterInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoFrequencyAlterInput;
             }
             else if (this.pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.Generic)
             {
                 if (this.pmsmController.GetPmsmControlMode() == LVEmsPmsm.ControlModeEnum.PmsmRI)
                 {
                     if (ins[8])
-                        valid = LVEmsGlobal.ErrorType.PmsmNoVoltageAlterInput;
+                        ret = LVEmsGlobal.ErrorType.PmsmNoVoltageAlterInput;
                     if (ins[9])
-                        valid = LVEmsGlobal.ErrorType.PmsmNoCurrentAlterInput;
+                        ret = LVEmsGlobal.ErrorType.PmsmNoCurrentAlterInput;
                     if (ins[10])
-                        valid = LVEmsGlobal.ErrorType.PmsmNoFrequencyAlterInput;
+                        ret = LVEmsGlobal.ErrorType.PmsmNoFrequencyAlterInput;
 
                     if (ins[5])
-                        valid = LVEmsGlobal.ErrorType.PmsmNoVoltagePhaseCInput;
+                        ret = LVEmsGlobal.ErrorType.PmsmNoVoltagePhaseCInput;
                     if (ins[6])
-                        valid = LVEmsGlobal.ErrorType.PmsmNoVoltagePhase2Input;
+                        ret = LVEmsGlobal.ErrorType.PmsmNoVoltagePhase2Input;
                     if (ins[7])
-                        valid = LVEmsGlobal.ErrorType.PmsmNoCurrentPhaseCInput;
+                        ret = LVEmsGlobal.ErrorType.PmsmNoCurrentPhaseCInput;
 
                     // Input 11 only matters when a command input is selected. With
                     // CommandInputEnum.None it is ignored.
                     if (this.pmsmController.GetPmsmCommandInput() != LVEmsPmsm.CommandInputEnum.None &&
                         ins[11])
-                        valid = LVEmsGlobal.ErrorType.PmsmNoCommandInput;
+                        ret = LVEmsGlobal.ErrorType.PmsmNoCommandInput;
                 }
             }
             else if (this.pmsmController.GetPmsmType() == LVEmsPmsm.FunctionType.PtiAlternator)
             {
                 if (ins[8])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoVoltageAlterInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoVoltageAlterInput;
                 if (ins[9])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoCurrentAlterInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoCurrentAlterInput;
                 if (ins[10])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoFrequencyAlterInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoFrequencyAlterInput;
 
                 if (ins[5])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoVoltagePhaseCInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoVoltagePhaseCInput;
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoVoltagePhase2Input;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoVoltagePhase2Input;
                 if (ins[7])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoCurrentPhaseCInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoCurrentPhaseCInput;
 
                 // In PtiAlternator, input 11 is tied to the MPP tracker being in Track mode rather
                 // than to the command input setting.
                 if (this.pmsmController.GetPmsmMPPTracker() == LVEmsPmsm.MPPTrackerEnum.Track &&
                     ins[11])
-                    valid = LVEmsGlobal.ErrorType.PmsmNoCommandInput;
+                    ret = LVEmsGlobal.ErrorType.PmsmNoCommandInput;
             }
 
-            return valid;
+            return ret;
         }
 
         /// <summary>
@@ -910,26 +910,26 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForThyristor()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 
             if (thyristorController.GetThyristorType() == LVEmsThyristor.FunctionType.RectifierOutput)
             {
                 if (ins[7])
-                    valid = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc2Connection;
+                    ret = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc2Connection;
             }
             else if (thyristorController.GetThyristorType() == LVEmsThyristor.FunctionType.FcPwm)
             {
                 if (ins[7])
-                    valid = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc2Connection;
+                    ret = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc2Connection;
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.ThyNoVdcConnection;
+                    ret = LVEmsGlobal.ErrorType.ThyNoVdcConnection;
             }
             else
             {
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.ThyNoVdcConnection;
+                    ret = LVEmsGlobal.ErrorType.ThyNoVdcConnection;
             }
             #region reference input
             // Only these six function types route their reference through a DC input. Input 8 is
@@ -945,7 +945,7 @@ namespace RaltaLia.GarmeTec.Acq
                     thyristorController.GetThyristorControlInput() == LVEmsThyristor.ControlInputEnum.Vdc2)
                 {
                     if (ins[8])
-                        valid = LVEmsGlobal.ErrorType.ThyNoControlVdcConnection;
+                        ret = LVEmsGlobal.ErrorType.ThyNoControlVdcConnection;
                 }
             }
             #endregion
@@ -956,56 +956,56 @@ namespace RaltaLia.GarmeTec.Acq
                 {
                     case LVEmsThyristor.FeedbackEnum.Vdc1:
                         if (ins[4])
-                            valid = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc1Connection;
+                            ret = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc1Connection;
                         break;
                     case LVEmsThyristor.FeedbackEnum.Vdc2:
                         if (ins[7])
-                            valid = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc2Connection;
+                            ret = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc2Connection;
                         break;
                     case LVEmsThyristor.FeedbackEnum.Vac:
                         if (ins[9])
-                            valid = LVEmsGlobal.ErrorType.ThyNoFeedbackVacConnection;
+                            ret = LVEmsGlobal.ErrorType.ThyNoFeedbackVacConnection;
                         break;
                     // Battery-voltage feedback involves inputs 4 and 7, so either one triggers the
                     // battery error.
                     case LVEmsThyristor.FeedbackEnum.BatteryVoltage:
                         if (ins[4] || ins[7])
-                            valid = LVEmsGlobal.ErrorType.ThyNoFeedbackBatteryVdcConnection;
+                            ret = LVEmsGlobal.ErrorType.ThyNoFeedbackBatteryVdcConnection;
                         break;
                     // Voltage feedback checks the same input as Vdc1 and reports the same error.
                     case LVEmsThyristor.FeedbackEnum.Voltage:
                         if (ins[4])
-                            valid = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc1Connection;
+                            ret = LVEmsGlobal.ErrorType.ThyNoFeedbackVdc1Connection;
                         break;
                 }
             }
             #endregion
-            return valid;
+            return ret;
         }
 
         private LVEmsGlobal.ErrorType ValidateMeteringInputForSvc()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 
             if (svcController.GetSvcType() == LVEmsSvc.FunctionType.Svc)
             {
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.SvcBatteryVdcInputNoConnect;
+                    ret = LVEmsGlobal.ErrorType.SvcBatteryVdcInputNoConnect;
                 // The fixed-capacitor check depends on input 4. The VLT mode checks that follow
                 // use inputs 5 and 7.
                 if (svcController.GetSvcModeSVC() == LVEmsSvc.CtrlModeSVC.FixedCap && ins[4])
-                    valid = LVEmsGlobal.ErrorType.SvcCompReferenceNoConnect;
+                    ret = LVEmsGlobal.ErrorType.SvcCompReferenceNoConnect;
                 if (svcController.GetSvcModeSVC() == LVEmsSvc.CtrlModeSVC.VLT)
                 {
                     if (ins[5])
-                        valid = LVEmsGlobal.ErrorType.SvcVlimtReferenceNoConnect;
+                        ret = LVEmsGlobal.ErrorType.SvcVlimtReferenceNoConnect;
                     if (ins[7])
-                        valid = LVEmsGlobal.ErrorType.SvcMeasureNoConnect;
+                        ret = LVEmsGlobal.ErrorType.SvcMeasureNoConnect;
                 }
             }
-            return valid;
+            return ret;
         }
 
         /// <summary>
@@ -1014,59 +1014,59 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         private LVEmsGlobal.ErrorType ValidateMeteringInputForGenerator()
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
+            LVEmsGlobal.ErrorType ret = LVEmsGlobal.ErrorType.NoError;
             bool[] ins = new bool[16];
             ins = this.meteringController.GetInputEnabled();
 
             if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.MagneticPole)
             {
                 if (ins[2])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILaNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILaNotValid;
                 if (ins[4])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
                 if (ins[5])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
                 if (ins[7])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
             }
             else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.Variable)
             {
                 if (ins[4])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
                 if (ins[5])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
                 if (ins[7])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
             }
             else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.Droop)
             {
                 if (ins[4])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
                 if (ins[5])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
                 if (ins[7])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
             }
             else if (generatorController.GetGeneratorCtrlType() == LVEmsGeneratorCtrl.FunctionType.PermanentMagnetGenerator)
             {
                 if (ins[2])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILaNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILaNotValid;
                 if (ins[4])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILbNotValid;
                 if (ins[6])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelILcNotValid;
                 if (ins[5])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelVLbNotValid;
                 if (ins[7])
-                    valid = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
+                    ret = LVEmsGlobal.ErrorType.ErrChannelFrequencyGeneratorNotValid;
             }
-            return valid;
+            return ret;
         }
         #endregion
     }
