@@ -88,9 +88,8 @@ namespace RaltaLia.GarmeTec.Acq
         /// </summary>
         public LVEmsGlobal.ErrorType SetSynchroscopePower(bool power)
         {
-            LVEmsGlobal.ErrorType valid = LVEmsGlobal.ErrorType.NoError;
             synchroscopeController.SetSynchroscopePower(power);
-            return valid;
+            return LVEmsGlobal.ErrorType.NoError;
         }
 
         public void RefreshSynchroscope()

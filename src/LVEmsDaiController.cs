@@ -1088,10 +1088,8 @@ namespace RaltaLia.GarmeTec.Acq
     /// </summary>
     public LVEmsGlobal.ErrorType SetPwmRectifierPower(bool power)
     {
-        LVEmsGlobal.ErrorType result = LVEmsGlobal.ErrorType.NoError;
-       
         pwmRectifierController.SetPwmRectifierPower(power);
-        return result;
+        return LVEmsGlobal.ErrorType.NoError;
     }
 
     public void SetPwmRectifierActiveCurrentCommand(float activeCurrentCommand)
