@@ -67,7 +67,7 @@ namespace RaltaLia.GarmeTec.Acq
                     // Current_Input4 also matched the channel 4 check above, so a scope using
                     // Current_Input4 ends up with E_YLSCOPECHB1_NOT_ALLOWED, not the channel 4
                     // code. For example, channels {Current_Input4, 0, 0, 0, 0, 0, 0, 0} first set
-                    // CH4 at line 57, and this loop then replaces it with CHB1.
+                    // CH4 in the loop above, and this loop then replaces it with CHB1.
                     if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Output2 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
                     {
                         ret = LVEmsGlobal.ErrorType.E_YLSCOPECHB1_NOT_ALLOWED;
@@ -267,7 +267,7 @@ namespace RaltaLia.GarmeTec.Acq
             }
 
             // Unconditional as well. Current_Input4 here is later overridden by the CHB1 check at
-            // line 262.
+            // below.
             for (int i = 0; i < (int)LVEmsScope.ChannelEnum.Count; i++)
             {
                 if (scopeInput[i] == LVEmsScope.ChannelInput.Phasor_Input4 || scopeInput[i] == LVEmsScope.ChannelInput.Current_Input4)
@@ -622,7 +622,7 @@ namespace RaltaLia.GarmeTec.Acq
         #region LV9585_AC_Controlled_DC_Motor
         /// <summary>
         /// Every thyristor type reserves at least one phasor input. DelayAndSequencingCircuit falls
-        /// into the final else at line 575 and then runs the feedback switch, which can replace
+        /// into the final else and then runs the feedback switch, which can replace
         /// that result.
         /// </summary>
         private LVEmsGlobal.ErrorType ValidatePhasorInputForThyristor()
