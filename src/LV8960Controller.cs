@@ -2934,8 +2934,8 @@ namespace RaltaLia.GarmeTec.Acq
 				break;
 			}
 
-			// Rounds half up before sending. A negative integratedSpeed still fits the two bytes as a 16-bit
-			// two's-complement value, because >> keeps the sign.
+			// Rounds half up before sending. A negative integratedSpeed still fits the two bytes as a
+			// 16-bit two's-complement value, because >> keeps the sign.
 			x = (int)(integratedSpeed + 0.5f);
 			buffer[0] = (byte)(x >> 8);
 			buffer[1] = (byte)(x & 0xFF);
